@@ -1,0 +1,202 @@
+// Stand-in for UnityEngine.UI, UnityEngine.Events and UnityEngine.EventSystems, and the Canvas types of
+// UnityEngine, written for this project: plain holders of what the game sets and reads; a Button's
+// onClick really invokes its listeners. Nothing is drawn.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> _listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) { _listeners.Add(call); }
+        public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
+        public int GetPersistentEventCount() { return 0; }
+        public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
+    }
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
+        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
+        public void RemoveAllListeners() { _listeners.Clear(); }
+        public void Invoke(T0 arg) { foreach (UnityAction<T0> a in _listeners.ToArray()) a(arg); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class UIBehaviour : MonoBehaviour { }
+
+    public class EventSystem : UIBehaviour
+    {
+        public static EventSystem current { get; set; }
+        /// <summary>Set by the start's input while the pointer is over a UI object.</summary>
+        public GameObject currentSelectedGameObject { get; private set; }
+        public static GameObject PointerOverGameObject;
+        void OnEnable() { if (current == null) current = this; }
+        void OnDisable() { if (current == this) current = null; }
+        public bool IsPointerOverGameObject() { return PointerOverGameObject != null; }
+        public bool IsPointerOverGameObject(int pointerId) { return PointerOverGameObject != null; }
+        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+    }
+}
+
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public class Canvas : Behaviour
+    {
+        public Camera worldCamera;
+        public RenderMode renderMode;
+        public int sortingOrder;
+        public bool overrideSorting;
+        public string sortingLayerName = "Default";
+        public float planeDistance = 100f;
+    }
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+    }
+    public class CanvasRenderer : Component
+    {
+        float _alpha = 1f;
+        Color _color = Color.white;
+        public void SetAlpha(float alpha) { _alpha = alpha; }
+        public float GetAlpha() { return _alpha; }
+        public void SetColor(Color color) { _color = color; }
+        public Color GetColor() { return _color; }
+        public bool cull;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    using UnityEngine.Events;
+    using UnityEngine.EventSystems;
+
+    [RequireComponent(typeof(CanvasRenderer))]
+    public class Graphic : UIBehaviour
+    {
+        public Color color = Color.white;
+        public Material material;
+        public bool raycastTarget = true;
+        public RectTransform rectTransform { get { return transform as RectTransform; } }
+        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
+        public virtual void SetNativeSize() { }
+        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
+        public void SetAllDirty() { }
+    }
+    public class MaskableGraphic : Graphic { public bool maskable = true; }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
+        public enum OriginHorizontal { Left, Right }
+        public enum OriginVertical { Bottom, Top }
+        public enum Origin360 { Bottom, Right, Top, Left }
+        public Sprite sprite;
+        public Sprite overrideSprite;
+        public Type type;
+        public FillMethod fillMethod = FillMethod.Radial360;
+        public float fillAmount = 1f;
+        public int fillOrigin;
+        public bool fillClockwise = true, fillCenter = true, preserveAspect;
+    }
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+        public Rect uvRect = new Rect(0, 0, 1, 1);
+    }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+    public enum VerticalWrapMode { Truncate, Overflow }
+    public class Text : MaskableGraphic
+    {
+        public string text = "";
+        public Font font;
+        public int fontSize = 14;
+        public FontStyle fontStyle;
+        public TextAnchor alignment;
+        public bool supportRichText = true, resizeTextForBestFit;
+        public float lineSpacing = 1f;
+        public HorizontalWrapMode horizontalOverflow;
+        public VerticalWrapMode verticalOverflow;
+        public float preferredWidth { get { return text.Length * fontSize / 2f; } }
+        public float preferredHeight { get { return fontSize; } }
+    }
+
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+        public Graphic targetGraphic;
+        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
+        public bool IsInteractable() { return interactable && isActiveAndEnabled; }
+    }
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+        /// <summary>What a click does: onClick's listeners run when the button can be pressed.</summary>
+        public void Press() { if (IsInteractable()) onClick.Invoke(); }
+    }
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+        public ToggleEvent onValueChanged = new ToggleEvent();
+        bool _isOn;
+        public bool isOn { get { return _isOn; } set { if (_isOn != value) { _isOn = value; onValueChanged.Invoke(value); } } }
+    }
+    public class Scrollbar : Selectable
+    {
+        public class ScrollEvent : UnityEvent<float> { }
+        public ScrollEvent onValueChanged = new ScrollEvent();
+        public float size = 0.2f;
+        public int numberOfSteps;
+        float _value;
+        public float value { get { return _value; } set { float v = Mathf.Clamp01(value); if (v != _value) { _value = v; onValueChanged.Invoke(v); } } }
+    }
+    public class Slider : Selectable
+    {
+        public float minValue, maxValue = 1f, value;
+    }
+    public class ScrollRect : UIBehaviour
+    {
+        public class ScrollRectEvent : UnityEvent<Vector2> { }
+        public RectTransform content, viewport;
+        public bool horizontal = true, vertical = true, inertia = true;
+        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
+        public Vector2 velocity;
+        public Vector2 normalizedPosition;
+        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
+        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
+        public void StopMovement() { velocity = Vector2.zero; }
+    }
+    public class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); public TextAnchor childAlignment; }
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public Vector2 cellSize = new Vector2(100, 100), spacing;
+        public Constraint constraint;
+        public int constraintCount = 2;
+    }
+    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class ContentSizeFitter : UIBehaviour { }
+    public class LayoutElement : UIBehaviour { public float minWidth, minHeight, preferredWidth, preferredHeight; }
+    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
+    public class Shadow : UIBehaviour { public Color effectColor = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance = new Vector2(1, -1); }
+    public class Outline : Shadow { }
+}
+
+namespace UnityEngine
+{
+    [Serializable]
+    public class RectOffset { public int left, right, top, bottom; }
+}
