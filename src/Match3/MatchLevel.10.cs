@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace Match3
 {
-    [Serializable]
     public partial class MatchLevel : MonoBehaviour
     {
         /// <summary>

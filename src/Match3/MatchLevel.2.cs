@@ -1,5 +1,5 @@
 using Zenrevik;
-using Zenrevik.Directions;
+using static Zenrevik.Directions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -152,17 +152,6 @@ namespace Match3
             [SerializeField]
             public List<MatchCell> CellsArray;
 
-            [Serializable]
-            public class FieldEffectInfo
-            {
-                  public Single Delay;
-
-                  public Int32 EffectType;
-                  public Int32 CombinationLength;
-                  public MatchCell Cell;
-                  public Boolean Disappered;
-            }
-
             private Boolean _autoDestoryMode = false;
             private Boolean _canObtainGift;
             private readonly List<Int32> _autoDestoryModeElementIds = new List<Int32>();
