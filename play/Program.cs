@@ -1,27 +1,108 @@
-// The start: does Unity's part for the game's scripts. Until the game's scenes can be built (the
-// runtime issue), it loads the game's assembly, runs the frames it is told to, and ends on quit.
+// The start: does Unity's part for the game's scripts. It registers the scenes, loads scene 0 and reads
+// commands from standard input, one a line (README): frames, click, press, over, release, swipe, key,
+// tree and quit.
 using System;
+using System.IO;
+using System.Linq;
+using System.Text;
 using UnityEngine;
+using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
-    static int Main()
+    public static int Main()
     {
-        var game = typeof(SeltaNix.SeltaNixChunksHolder).Assembly;
-        Console.WriteLine("Loaded " + game.GetName().Name + " (" + game.GetTypes().Length + " types)");
+        Start(Console.Out);
         string line;
-        while ((line = Console.ReadLine()) != null)
-        {
-            string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (words.Length == 0) continue;
-            if (words[0] == "quit") { Application.Quit(); break; }
-            if (words[0] == "frames" && words.Length == 2)
-            {
-                for (int i = int.Parse(words[1]); i > 0; i--) Runtime.Frame();
-                Console.WriteLine("frame " + Time.frameCount);
-            }
-            else Console.WriteLine("unknown command: " + line);
-        }
+        while (!Application.isQuitting && (line = Console.ReadLine()) != null) Console.Write(Command(line));
+        if (!Application.isQuitting) Application.Quit();
         return 0;
+    }
+
+    /// <summary>Registers the scenes and loads scene 0, as Unity does when the game opens.</summary>
+    public static void Start(TextWriter log)
+    {
+        Application.logMessageReceived += (text, stack, type) => log.WriteLine(type == LogType.Log ? text : type + ": " + text);
+        Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadNow(0);
+    }
+
+    /// <summary>Runs one typed command and returns what it prints.</summary>
+    public static string Command(string line)
+    {
+        string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return "";
+        try
+        {
+            switch (words[0])
+            {
+                case "frames": Frames(int.Parse(words[1])); return "frame " + Time.frameCount + "\n";
+                case "click": return Click(Find(words[1]));
+                case "press": Pointer.Press(Find(words[1])); Frames(1); return "";
+                case "over": Pointer.MoveOver(Find(words[1])); Frames(1); return "";
+                case "release": Pointer.Release(); Frames(1); return "";
+                case "swipe":
+                    Pointer.Press(Find(words[1])); Frames(1);
+                    Pointer.MoveOver(Find(words[2])); Frames(1);
+                    Pointer.Release(); Frames(1);
+                    return "";
+                case "key":
+                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                    Input.PressKey(key); Input.ReleaseKey(key); Frames(2);
+                    return "";
+                case "tree": return Tree(words.Length > 1 ? Find(words[1]) : null);
+                case "quit": Application.Quit(); return "";
+                default: return "unknown command: " + line + "\n";
+            }
+        }
+        catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
+        {
+            return "error: " + e.Message + "\n";
+        }
+    }
+
+    public static void Frames(int count) { for (int i = 0; i < count && !Application.isQuitting; i++) Runtime.Frame(); }
+
+    /// <summary>The active object at a path of names from a root ("Hud/TopPanel/Button").</summary>
+    public static GameObject Find(string path)
+    {
+        string[] parts = path.Split('/');
+        foreach (GameObject root in Runtime.Roots().Where(r => r.name == parts[0] && r.activeInHierarchy))
+        {
+            Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+            if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+        }
+        throw new ArgumentException("no active object at " + path);
+    }
+
+    static string Click(GameObject target)
+    {
+        Button button = target.GetComponent<Button>();
+        if (button != null) { button.Press(); Frames(1); return ""; }
+        Pointer.Press(target); Frames(1);
+        Pointer.Release(); Frames(1);
+        return "";
+    }
+
+    /// <summary>The screen: the active objects with their components and the contents of their texts.</summary>
+    public static string Tree(GameObject from)
+    {
+        var sb = new StringBuilder();
+        foreach (GameObject root in from != null ? new[] { from } : Runtime.Roots().ToArray()) Tree(root, 0, sb);
+        return sb.ToString();
+    }
+
+    static void Tree(GameObject go, int depth, StringBuilder sb)
+    {
+        if (!go.activeInHierarchy) return;
+        sb.Append(' ', depth * 2).Append(go.name);
+        var names = go.GetComponents<Component>().Where(c => !(c is Transform)).Select(c => c.GetType().Name).ToArray();
+        if (names.Length > 0) sb.Append(" [").Append(string.Join(", ", names)).Append(']');
+        Text text = go.GetComponent<Text>();
+        if (text != null) sb.Append(" \"").Append(text.text).Append('"');
+        TextMesh mesh = go.GetComponent<TextMesh>();
+        if (mesh != null) sb.Append(" \"").Append(mesh.text).Append('"');
+        sb.Append('\n');
+        foreach (Transform child in go.transform) Tree(child.gameObject, depth + 1, sb);
     }
 }

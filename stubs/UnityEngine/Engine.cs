@@ -86,12 +86,13 @@ namespace UnityEngine
         public static void SetTouches(IEnumerable<Touch> touches) { _touches.Clear(); _touches.AddRange(touches); }
         internal static void BeginFrame()
         {
+            // A key pressed and released between two frames is down in the first and up in the next.
+            var releaseLater = new HashSet<KeyCode>(_nextUp.Where(_nextDown.Contains));
             _down.Clear(); _up.Clear();
             foreach (KeyCode k in _nextDown) { _down.Add(k); _held.Add(k); }
-            foreach (KeyCode k in _nextUp) { if (_nextDown.Contains(k)) continue; _up.Add(k); _held.Remove(k); }
-            _nextDown.RemoveWhere(k => !_nextUp.Contains(k));
-            _nextUp.RemoveWhere(k => !_nextDown.Contains(k));
-            _nextDown.Clear();
+            foreach (KeyCode k in _nextUp) if (!releaseLater.Contains(k)) { _up.Add(k); _held.Remove(k); }
+            _nextDown.Clear(); _nextUp.Clear();
+            _nextUp.UnionWith(releaseLater);
         }
         internal static void EndFrame() { }
 

@@ -240,6 +240,7 @@ namespace UnityEngine
                 if (!s.Started && !b.destroyed && b.isActiveAndEnabled) { s.Started = true; Send(b, "Start"); }
             }
             Input.BeginFrame();
+            Pointer.Frame();
             Each("Update");
             RunRoutines(false);
             foreach (Timer t in _timers.ToArray())
@@ -351,7 +352,8 @@ namespace UnityEngine
         {
             foreach (GameObject go in _objects.ToArray()) go.destroyed = true;
             _objects.Clear(); _kept.Clear(); _states.Clear(); _routines.Clear(); _timers.Clear(); _pendingDestroy.Clear();
-            Time.Reset();
+            Time.Reset(); Pointer.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); PlayerPrefs.Reload();
+            Application.ResetQuit(); DG.Tweening.DOTween.KillAll(false);
         }
     }
 
