@@ -38,11 +38,24 @@ public class BotAI : Addon
 
     public override void Initialize(AddonManager manager, MatchLevel level)
     {
+        base.Initialize(manager, level);
     }
 
+    /// <summary>
+    /// Called on every quiet frame. In bot mode (key B) the bot makes a move once the field has
+    /// been quiet for a second, when the player could move too.
+    /// </summary>
     public bool FieldСalmDown()
     {
-        return false;
+        if (!SingletonBehaviour<GameGlobals>.Instance.BotStatistic.Mode || Manager.Monsters.AnyFeedback)
+            return false;
+        _autoPlayCounter += Time.deltaTime;
+        if (_autoPlayCounter < 1f)
+            return false;
+        _autoPlayCounter = 0f;
+        SelectStrategi();
+        Level.ForEachCells(EvaluationCell);
+        return DoMove();
     }
     #region bot 2020
 

@@ -14,6 +14,12 @@ public const float BrickSwapTime = 0.2f;
 
     public const float FadeWait = .5f;
 
+    /// <summary>
+    /// World y of the game field's centre: half a unit below the middle, so that a nine-row field
+    /// (9 x 0.64) tops out just under the monsters' row at y 2.4.
+    /// </summary>
+    public const float GameFieldOffsetY = -0.5f;
+
     public static readonly string _PEARSIE = "Pear";
 
     public static readonly string _APPLE = "Apple";

@@ -5,10 +5,7 @@ using UnityEngine.UI;
 using Farfalla;
 using System.Linq;
 using UnityEngine.EventSystems;
-using SpecialOffer;
-using CM;
 using RewardSystem;
-using MiniJSON;
 using ADS;
 
 using AppMetricaBinding;
@@ -274,7 +271,7 @@ public class GlobalMapMain : MonoBehaviour
         string targetLevel = GameGlobals.Instance.ToLoadLevelObject.name;
         // The level point is set to WallPassed at once. The reward itself waits 2.3 s for the
         // freeing animation.
-        LevelPoint.SetStateNow(targetLevel, LevelPoint.LevelPointStates.WallPassed);
+        LevelPoint.SetStateNow(targetLevel, LevelPoint.LevelPointStates.WallPassed, true);
         TimeBomb.Create(null, 2.3f, "fairy freeing animation delay").OnComplete += delegate(GameObject obj)
         {
             LevelDesc levelData = GameGlobals.Instance.StoryLine.GetLastChapterData();
@@ -362,7 +359,7 @@ public class GlobalMapMain : MonoBehaviour
             int alterGems = level.AltGemsCount;
             string description = null;
 
-            LevelPoint.SetStateNow(level.Name, LevelPoint.LevelPointStates.WallPassed);
+            LevelPoint.SetStateNow(level.Name, LevelPoint.LevelPointStates.WallPassed, true);
             if (skill != null)
             {
                 description = skill.Id;
@@ -684,10 +681,10 @@ public class GlobalMapMain : MonoBehaviour
         }
         else
         {
-            // If there is no next level, or it is still Locked, Next goes to the wall point, if
+            // If there is no next level, or it is still locked, Next goes to the wall point, if
             // one exists, instead of loading a level.
             if (levelData == null ||
-                GameGlobals.Instance.LevelsStatistics[levelData.Name].State == LevelPoint.LevelPointStates.Locked)
+                GameGlobals.Instance.LevelsStatistics[levelData.Name].IsLocked())
             {
                 if (WallPass.Current != null)
                     window.winScript.OnNext += WallPass.Current.OnMouseUpAsButton;

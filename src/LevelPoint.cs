@@ -69,7 +69,7 @@ public class LevelPoint : TerrainElement
 						lvl.SetStateNow(LevelPointStates.Used);
 			}
 			TerrainRoll roll = FindObjectOfType<TerrainRoll>();
-			roll.MoveToLastLevel();
+			roll.MoveToLastLevel(0f, true, false);
 		}
 
 		if (IsLocked() || Info == null)

@@ -701,7 +701,7 @@ public class MatchElement : MonoBehaviour
         }
     }
 
-    public void AutoExplode(float time, bool blockForCombination, int scores, int multicolorId)
+    public void AutoExplode(float time, bool blockForCombination, int scores = 0, int multicolorId = -1)
     {
         // Ignored for destination pieces and for pieces already counting down. A time of zero or
         // less stores the values but does not arm the countdown, because only a positive time sets

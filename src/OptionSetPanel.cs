@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using DG.Tweening;
 using Farfalla;
-using Velvovel.Analytics;
 
 /// <summary>
 /// Панель настройки

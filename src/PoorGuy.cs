@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using CustomUnityEditor;
-using ME_PageWindows;
 
 
 public class PoorGuy : TerrainElement

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Match3;
-using Match3.Data;
-using SimpleJSON;
 using UnityEngine;
 
 /// <summary>

@@ -172,8 +172,7 @@ using Button = UnityEngine.UI.Button;
                     float duration = 0.2f;
                     if (mG != null) if (mG.DestroyEffect == SelfDestroyEffects.Around) duration = 0.55f;
 
-                    // Link strikes happen only below level 5.
-                    _cell.Explode(false, prevValuableSquares:-1, distributionExplosion: 50, clusterExplode:true, strikeToLinks:(Model.Level < 5), causerSkill: -1);
+                    _cell.Explode(false);
                     var destroyedObjects = new List<GameObject>();
                     // Above level 3 the wand also removes the Special layer and the LockedVirus
                     // layer. Level 3 removes only a LockedVirus element of the snowblocker family.

@@ -1,12 +1,11 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Velvovel.Analytics;
 
 public class StartFairyWindow : ManagedWindow<INoModel>
 {
     public static void Initialize()
     {
-        var window = Load("gui/StartFairyWindow");
+        var window = AnimatedPanel.Load("gui/StartFairyWindow");
         // Uses GlobalMapMain.Current, so this works only on the world map. The scale is reset
         // because SetParent keeps world scale.
         window.transform.SetParent(GlobalMapMain.Current.Hud.transform);

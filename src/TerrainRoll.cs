@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using AssetBundles;
 using System.Linq;
-using M3;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 
@@ -646,7 +645,7 @@ public class TerrainRoll : MonoBehaviour {
 						dir.x = 0;
 						
 						// Only unlocked points within 5 units of the ray origin, ignoring x.
-						if (dir.magnitude < 5.0f && point.State != LevelPoint.LevelPointStates.Locked) {
+						if (dir.magnitude < 5.0f && !point.IsLocked()) {
 							dir.Normalize();
 							
 							float pointDir = Vector3.Dot(clickRay.direction, dir);
@@ -690,7 +689,7 @@ public class TerrainRoll : MonoBehaviour {
 				LevelPoint[] points = chapter.GetComponentsInChildren<LevelPoint>();
 				if (points != null)
 					foreach (var point in points) {
-						if (point.State != LevelPoint.LevelPointStates.Locked) {
+						if (!point.IsLocked()) {
 							maxNotLocked = Math.Max(maxNotLocked, point.FlatPos().z);
 						}
 					}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -514,7 +515,7 @@ public class UIManager: MonoBehaviour
 	/// <param name="resourcePath">Resource path to prefab.</param>
 	/// <param name="modalEventsObject">optional events for all windows.</param>
 	/// <param name="prms">Optional window show parameters.</param>
-	public WindowScriptPair<W> CreateWindowAndShow<W, M>(string resourcePath, M modalEventsObject, params object[] prms) where W:MonoBehaviour, IManagedWindow
+	public WindowScriptPair<W> CreateWindowAndShow<W, M>(string resourcePath, M modalEventsObject = default(M), params object[] prms) where W:MonoBehaviour, IManagedWindow
 	{
 		// Kept only so that error messages can name the resource path.
 		lastResourceName = resourcePath;

@@ -2,7 +2,6 @@ using System;
 using Zenrevik;
 using UnityEngine;
 using UnityEngine.UI;
-using AnimationNames = SpineAnimationController.AnimationNames;
 
 /// <summary>
 /// Gate between map stages. Its state comes from PrevPoint: it is active while that point is Used
@@ -118,7 +117,7 @@ public class WallPass : TerrainElement
 		// frame.
 		PrevPoint.SetStateNow(LevelPoint.LevelPointStates.WallPassed);
 		SingletonBehaviour<GameGlobals>.Instance.WallPassTime=DateTime.MinValue;
-		LevelPoint.UpdateBeforeWallPass();
+		LevelPoint.UpdateBeforeWallPass(true);
 		var roll=FindObjectOfType<TerrainRoll>();
 		roll.MoveToLastLevel(0, true, true);
 		var popup=FindObjectOfType<WallPassPopUp>();

@@ -15,6 +15,10 @@ namespace Match3
         /// Seconds of fall per path point; all fall durations scale from it.
         /// </summary>
         public static readonly float BrickFallTime = 0.06f;
+        /// <summary>
+        /// World size of a cell, the step between neighbours; StencilArea draws its quads at it.
+        /// </summary>
+        public static readonly float CellScale = 0.64f;
 
         public event Action<MatchCell> OnExplode;
 
@@ -231,7 +235,7 @@ namespace Match3
             GameGlobals.Instance.CurrentLevel.UserReleased(this);
         }
 
-        public MatchElement Element(FieldLayersType layer)
+        public MatchElement Element(FieldLayersType layer = FieldLayersType.Gameplay)
         {
             return Elements.FirstOrDefault(elm => elm.Layer == layer);
         }
@@ -254,6 +258,14 @@ namespace Match3
         public MatchElement Element(Func<MatchElement, bool> func)
         {
             return Elements.FirstOrDefault(func);
+        }
+
+        /// <summary>
+        /// The element of this cell marked Generated (a kind the generator spawns), or null.
+        /// </summary>
+        public MatchElement Generated
+        {
+            get { return Elements.FirstOrDefault(elm => elm.Generated); }
         }
 
         public MatchElement ElementUp
@@ -341,7 +353,7 @@ namespace Match3
             return defaultSprite;
         }
 
-        public int ElementDestroy(FieldLayersType layer)
+        public int ElementDestroy(FieldLayersType layer = FieldLayersType.Gameplay)
         {
             var element = Elements.FirstOrDefault(elm => elm.Layer == layer);
             if (element == null) return -1;

@@ -187,7 +187,7 @@ namespace Match3
             {
               gpObject1.DestroyEffect = SelfDestroyEffects.Simple;
               gpObject2.DestroyEffect = SelfDestroyEffects.Simple;
-              ExplodeAround5Effect(gpObject1.Cell, gpObject2.Cell);
+              ExplodeAround5Effect(gpObject1.Cell, gpObject2.Cell, gpObject1.InternalId);
               return true;
             }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Farfalla;
-using Match3.Addons;
 using System.Linq;
 using UnityEngine;
 
@@ -633,12 +632,12 @@ namespace Match3
 
         public void TargetGroupElementCollected(TargetGroup group, Vector3 elementPosition, int elementId, int need, bool completed)
 		{
-			TargetElementGroupCollected?.Invoke(group, elementPosition, elementId, need, completed);
+			OnTargetGroupElementCollected?.Invoke(group, elementPosition, elementId, need, completed);
 		}
 		
 		public void TargetElementCollected(Vector3 elementPosition, int elelemtId, int need, bool completed)
 		{
-			TargetElementsCollected?.Invoke(elementPosition, elelemtId, need, completed);
+			OnTargetElementCollected?.Invoke(elementPosition, elelemtId, need, completed);
 		}
         #endregion
         public bool CellEnabled(int x, int y)

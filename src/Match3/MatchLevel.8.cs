@@ -73,14 +73,14 @@ namespace Match3 {
 
 		public void UserSelectSecondary(MatchCell cell) {
 			// Unlike the primary selection, which is refused only after a win, swaps are refused
-			// for any finish type other than Normal.
+			// once the level has any finish type (None is a level in play).
 			if (!IsEnabled ||
 				AnimatedPanel.LockPanel != null ||
 				SingletonBehaviour<GameGlobals>.Instance.Fade.FadeStatus == FadeStatus.FadeIn ||
 				Addons.Monsters.AnyFeedback ||
 				SingletonBehaviour<GameGlobals>.Instance.MessageShown ||
 				SingletonBehaviour<GameGlobals>.Instance.BlockInput ||
-				SingletonBehaviour<GameGlobals>.Instance.LevelFinishType != FinishType.Normal)
+				SingletonBehaviour<GameGlobals>.Instance.LevelFinishType != FinishType.None)
 				return;
 			if (Shufling || cell == null || cell.Atacked || SwappedElementsCount != 0 || FallBricks.Any () || DestroyBricks.Any () || FlyFruitsCount > 0 || TemporaryBlockId >= 0)
 				return;

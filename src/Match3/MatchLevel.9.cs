@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Zenrevik;
-using Match3.Animations;
-using Match3.Init;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -496,7 +494,7 @@ namespace Match3
 			timeBomb.OnComplete += target =>
 			                       {
 				                       SingletonBehaviour<GameGlobals>.Instance.MessageShown = false;
-				                       LevelStatistic levelStatistic = SingletonBehaviour<GameGlobals>.Instance.LevelsStatistics[SingletonBehaviour<GameGlobals>.Instance.ToLoadLevelObject.name];
+				                       LevelStatistics levelStatistic = SingletonBehaviour<GameGlobals>.Instance.LevelsStatistics[SingletonBehaviour<GameGlobals>.Instance.ToLoadLevelObject.name];
 				                       // Stars and score keep the best result over all attempts,
 				                       // and a gift once earned stays set.
 				                       levelStatistic.Stars = Math.Max(SingletonBehaviour<GameGlobals>.Instance.LevelStarCount, SingletonBehaviour<GameGlobals>.Instance.LevelsStatistics[SingletonBehaviour<GameGlobals>.Instance.ToLoadLevelObject.name].Stars);

@@ -1,8 +1,5 @@
 using UnityEngine;
-using Svelto.Tasks.Lean;
-using Svelto.Tasks.Unity;
 using System.Linq;
-using Maths = Zenrevik.Maths;
 using Screen = UnityEngine.Screen;
 using Zenrevik;
 using DG.Tweening;

@@ -6,7 +6,6 @@ using Zenrevik;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
-using Utility = Zenrevik.Utility;
 
 namespace Match3
 {

@@ -373,7 +373,7 @@ namespace Match3
         {
             var combinations = new List<KeyValuePair<int, CombinationInfo>>();
             var firstCell = RootCell;
-            // Walks the grid one column at a time, going Up from each cell and then Right to the
+            // Walks the grid one column at a time, going Down from each cell and then Right to the
             // next column, starting from RootCell.
             while (firstCell != null)
             {
@@ -383,7 +383,7 @@ namespace Match3
                     var comb = CombinationNow(childCell);
                     if (comb != null && comb.Count > 0)
                         combinations.Add(new KeyValuePair<int, CombinationInfo>(comb.Count, comb));
-                    childCell = childCell.Neighbors[(int) Directions.DirectionTypes.Up];
+                    childCell = childCell.Neighbors[(int) Directions.DirectionTypes.Down];
                 }
                 firstCell = firstCell.Neighbors[(int) Directions.DirectionTypes.Right];
             }

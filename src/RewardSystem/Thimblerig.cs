@@ -370,7 +370,7 @@ namespace RewardSystem
         {
             if (applyReward)
             {
-                CloseWindow(0);
+                StartCoroutine(CloseWindow(0));
             }
         }
 

@@ -291,6 +291,7 @@ namespace UnityEngine
             Transform st = source.transform;
             if (st is RectTransform) go.ReplaceTransform(new RectTransform());
             CopyFields(st, go.transform, map);
+            go.transform.ForgetCopiedHierarchy();
             map[st] = go.transform;
             foreach (Component c in source.components)
             {

@@ -22,6 +22,14 @@ namespace UnityEngine
             foreach (Transform c in children) c._parent = this;
         }
 
+        /// <summary>Drops the parent and children that copying a Transform's fields brought along: a clone
+        /// is built as its own hierarchy.</summary>
+        internal void ForgetCopiedHierarchy()
+        {
+            _parent = null;
+            children.Clear();
+        }
+
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
         public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
         public int childCount { get { return children.Count; } }

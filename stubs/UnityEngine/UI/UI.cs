@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.UI, UnityEngine.Events and UnityEngine.EventSystems, and the Canvas types of
 // UnityEngine, written for this project: plain holders of what the game sets and reads; a Button's
-// onClick really invokes its listeners. Nothing is drawn.
+// onClick really invokes its listeners (events are serializable, so each clone gets its own, without the
+// listeners added at run time). Nothing is drawn.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +10,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    [Serializable]
     public class UnityEvent
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
@@ -18,6 +20,7 @@ namespace UnityEngine.Events
         public int GetPersistentEventCount() { return 0; }
         public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
     }
+    [Serializable]
     public class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
@@ -31,6 +34,11 @@ namespace UnityEngine.Events
 namespace UnityEngine.EventSystems
 {
     public class UIBehaviour : MonoBehaviour { }
+    public class BaseEventData { }
+    public class PointerEventData : BaseEventData { public Vector2 position, delta; }
+    public interface IEventSystemHandler { }
+    /// <summary>Sent to the dragged object when a drag ends.</summary>
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
     public class EventSystem : UIBehaviour
     {
@@ -140,21 +148,21 @@ namespace UnityEngine.UI
     }
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
         /// <summary>What a click does: onClick's listeners run when the button can be pressed.</summary>
         public void Press() { if (IsInteractable()) onClick.Invoke(); }
     }
     public class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
         bool _isOn;
         public bool isOn { get { return _isOn; } set { if (_isOn != value) { _isOn = value; onValueChanged.Invoke(value); } } }
     }
     public class Scrollbar : Selectable
     {
-        public class ScrollEvent : UnityEvent<float> { }
+        [Serializable] public class ScrollEvent : UnityEvent<float> { }
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float size = 0.2f;
         public int numberOfSteps;
@@ -167,7 +175,7 @@ namespace UnityEngine.UI
     }
     public class ScrollRect : UIBehaviour
     {
-        public class ScrollRectEvent : UnityEvent<Vector2> { }
+        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content, viewport;
         public bool horizontal = true, vertical = true, inertia = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
