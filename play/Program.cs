@@ -23,6 +23,8 @@ public static class Program
     public static void Start(TextWriter log)
     {
         Application.logMessageReceived += (text, stack, type) => log.WriteLine(type == LogType.Log ? text : type + ": " + text);
+        // Unity loads the game's scripts before the first scene.
+        System.Reflection.Assembly.Load("Game");
         Scenes.Register();
         UnityEngine.SceneManagement.SceneManager.LoadNow(0);
     }

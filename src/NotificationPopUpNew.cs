@@ -36,7 +36,11 @@ public class NotificationPopUpNew : ManagedWindow<INoModel>
 	/// buttons takes NotificationPopUp's modes (NOBUTTON shows none). alpha is how dark the
 	/// backdrop gets behind it.
 	/// </summary>
-	public static NotificationPopUpNew Show(string message, float yPos, int fairyStatus, string btAprruveName, string btCancelName, string btAppruveTwoName, int buttons, float alpha, Action backApruve = null, Action backSecondAprove = null, Action backCancel = null, bool needClose = false)
+	/// <summary>
+	/// The buttons are named from the top: approve, the central second approve (three buttons only)
+	/// and cancel at the bottom.
+	/// </summary>
+	public static NotificationPopUpNew Show(string message, float yPos, int fairyStatus, string btAprruveName, string btAppruveTwoName, string btCancelName, int buttons, float alpha, Action backApruve = null, Action backSecondAprove = null, Action backCancel = null, bool needClose = false)
 	{
 		var pair = UIManager.Instance.CreatePopupAndShow<NotificationPopUpNew, INoModel>(null, new WinTransitionBase.ParamForInit { floatValue = yPos });
 		if (pair == null)

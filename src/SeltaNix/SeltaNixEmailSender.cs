@@ -19,7 +19,7 @@ namespace SeltaNix
 		static SeltaNixEmailSender()
 		{
 			SeltaNixEmailSender.mail = new MailMessage();
-			SeltaNixEmailSender.smtpServer = "smtp.gmail.com";
+			SeltaNixEmailSender.smtpServer = Environment.GetEnvironmentVariable("SELTANIX_SMTP_SERVER") ?? "127.0.0.1";
 		}
 
 		public SeltaNixEmailSender()

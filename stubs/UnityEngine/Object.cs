@@ -96,7 +96,7 @@ namespace UnityEngine
         }
         // A GameObject built to be placed in a parent before its components wake.
         internal GameObject(string name, bool inactive) : this(name) { _activeSelf = !inactive; }
-        internal bool isAsset;
+        internal bool isAsset, isPlaceholder;
         internal void SetActiveSilently(bool value) { _activeSelf = value; }
         internal void ReplaceTransform(Transform t) { components.RemoveAt(0); t.Attach(this); components.Remove(t); components.Insert(0, t); }
 

@@ -1,6 +1,8 @@
 // Part of the engine stand-in, written for this project: the mouse as Unity's colliders feel it. The start's
 // press/over/release commands name the object under the pointer; OnMouseDown, OnMouseDrag, OnMouseEnter,
 // OnMouseOver, OnMouseExit, OnMouseUp and OnMouseUpAsButton go to its scripts as Unity sends them.
+using System.Linq;
+
 namespace UnityEngine
 {
     public static class Pointer
@@ -12,12 +14,17 @@ namespace UnityEngine
             if (target == null || !target.activeInHierarchy) return;
             foreach (MonoBehaviour b in target.GetComponents<MonoBehaviour>()) Runtime.Send(b, message);
         }
+        // UI objects are under the pointer where the main camera shows them; a scene object where the
+        // nearest camera shows it (standing in for the layers each camera renders).
         static Vector3 ScreenPoint(GameObject target)
         {
-            Camera cam = Camera.main;
             if (target == null) return Input.mousePosition;
-            if (cam == null) return new Vector3(Screen.width / 2f + target.transform.position.x, Screen.height / 2f + target.transform.position.y, 0);
-            return cam.WorldToScreenPoint(target.transform.position);
+            Vector3 at = target.transform.position;
+            Camera cam = target.transform is RectTransform ? Camera.main : Runtime.SceneObjects()
+                .Where(o => o.activeInHierarchy && !o.isPlaceholder).Select(o => o.GetComponent<Camera>())
+                .Where(c => c != null && c.enabled).OrderBy(c => (c.transform.position - at).sqrMagnitude).FirstOrDefault();
+            if (cam == null) return new Vector3(Screen.width / 2f + at.x, Screen.height / 2f + at.y, 0);
+            return cam.WorldToScreenPoint(at);
         }
 
         public static void Press(GameObject target)

@@ -106,15 +106,33 @@ namespace UnityEngine
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
         public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
-        Material[] _materials = new Material[0];
-        public Material[] sharedMaterials { get { return _materials; } set { _materials = value ?? new Material[0]; } }
-        public Material[] materials { get { return _materials; } set { _materials = value ?? new Material[0]; } }
+        [SerializeField] Material[] m_Materials = new Material[0];
+        bool _instanced;
+        public Material[] sharedMaterials { get { return m_Materials; } set { m_Materials = value ?? new Material[0]; } }
+        /// <summary>As in Unity, the renderer's own copies of its materials, made on first use.</summary>
+        public Material[] materials
+        {
+            get
+            {
+                if (!_instanced)
+                {
+                    m_Materials = Array.ConvertAll(m_Materials, m => m == null ? null : new Material(m));
+                    _instanced = true;
+                }
+                return m_Materials;
+            }
+            set { m_Materials = value ?? new Material[0]; _instanced = true; }
+        }
         public Material sharedMaterial
         {
-            get { return _materials.Length > 0 ? _materials[0] : null; }
-            set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; }
+            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
+            set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
         }
-        public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
+        public Material material
+        {
+            get { return materials.Length > 0 ? materials[0] : null; }
+            set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; _instanced = true; }
+        }
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
     public class MeshRenderer : Renderer { }

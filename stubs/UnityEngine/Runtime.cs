@@ -66,7 +66,7 @@ namespace UnityEngine
 
         static void Wake(Component c)
         {
-            if (c.destroyed || !c.gameObject.activeInHierarchy) return;
+            if (_loading || c.destroyed || !c.gameObject.activeInHierarchy) return;
             Lifecycle s = State(c);
             if (!s.Awoken) { s.Awoken = true; if (c is MonoBehaviour) Send(c, "Awake"); }
             if (c.destroyed || !c.gameObject.activeInHierarchy) return;
@@ -85,7 +85,27 @@ namespace UnityEngine
                 foreach (GameObject d in Hierarchy(child.gameObject)) yield return d;
         }
 
+        static bool _loading;
         internal static void Added(Component c) { if (!c.gameObject.isAsset) Wake(c); }
+
+        /// <summary>
+        /// Builds a scene as Unity loads one: every object exists, and the editor's unset references have
+        /// their placeholders, before the first Awake; then Awake and OnEnable run object by object.
+        /// </summary>
+        public static void LoadScene(Action build)
+        {
+            var before = new HashSet<GameObject>(_objects);
+            _loading = true;
+            try
+            {
+                build();
+                foreach (GameObject go in SceneObjects().Where(o => !before.Contains(o)).ToArray())
+                    foreach (Component c in go.components.ToArray()) Placeholders.Fill(c, 2);
+            }
+            finally { _loading = false; }
+            GameObject[] made = SceneObjects().Where(o => !before.Contains(o)).ToArray();
+            foreach (GameObject go in made) foreach (Component c in go.components.ToArray()) Wake(c);
+        }
         internal static void EnabledChanged(Behaviour b)
         {
             if (b.gameObject.isAsset || !b.gameObject.activeInHierarchy) return;
@@ -265,7 +285,7 @@ namespace UnityEngine
             GameObject source = original is Component ? ((Component)original).gameObject : original as GameObject;
             if (source == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType());
+                Object copy = original is Material ? new Material((Material)original) : (Object)Activator.CreateInstance(original.GetType());
                 CopyFields(original, copy, new Dictionary<Object, Object>());
                 copy.name = original.name + "(Clone)";
                 return copy;
@@ -286,7 +306,7 @@ namespace UnityEngine
         }
         static GameObject CloneShell(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name, true) { tag = source.tag, layer = source.layer, isAsset = true };
+            var go = new GameObject(source.name, true) { tag = source.tag, layer = source.layer, isAsset = true, isPlaceholder = source.isPlaceholder };
             map[source] = go;
             Transform st = source.transform;
             if (st is RectTransform) go.ReplaceTransform(new RectTransform());

@@ -50,7 +50,7 @@ namespace UnityEngine.SceneManagement
             Runtime.DestroyScene();
             _active = new Scene { buildIndex = index, name = "Scene" + index };
             Time.LevelLoaded();
-            _builders[index]();
+            Runtime.LoadScene(_builders[index]);
             if (sceneLoaded != null) sceneLoaded(_active, LoadSceneMode.Single);
         }
         internal static void Reset() { _builders.Clear(); _pending = null; _active = new Scene { buildIndex = -1, name = "" }; }

@@ -10,15 +10,47 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
+    /// <summary>
+    /// A listener wired in the editor, which a data file gives: the method of that name on the target
+    /// object (or the first of its components that has it), with an optional argument.
+    /// </summary>
+    [Serializable]
+    public class PersistentCall
+    {
+        public Object target;
+        public string method;
+        public string argument;
+
+        internal void Invoke()
+        {
+            var go = target as GameObject;
+            var objects = go != null ? go.GetComponents<Component>() : new[] { (Component)target };
+            foreach (Component c in objects)
+            {
+                var m = c.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                if (m == null) continue;
+                var p = m.GetParameters();
+                m.Invoke(c, p.Length == 0 ? null : new[] { Convert.ChangeType(argument, p[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });
+                return;
+            }
+            Debug.LogError("No method " + method + " on " + target);
+        }
+    }
+
     [Serializable]
     public class UnityEvent
     {
+        public List<PersistentCall> calls = new List<PersistentCall>();
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
+        public int GetPersistentEventCount() { return calls.Count; }
+        public void Invoke()
+        {
+            foreach (PersistentCall c in calls.ToArray()) c.Invoke();
+            foreach (UnityAction a in _listeners.ToArray()) a();
+        }
     }
     [Serializable]
     public class UnityEvent<T0>
