@@ -86,7 +86,10 @@ public static class Program
         return "";
     }
 
-    /// <summary>The screen: the active objects with their components and the contents of their texts.</summary>
+    /// <summary>
+    /// The screen: the active objects with their components, the contents of their texts, and the
+    /// world position of what is drawn in the world.
+    /// </summary>
     public static string Tree(GameObject from)
     {
         var sb = new StringBuilder();
@@ -104,6 +107,8 @@ public static class Program
         if (text != null) sb.Append(" \"").Append(text.text).Append('"');
         TextMesh mesh = go.GetComponent<TextMesh>();
         if (mesh != null) sb.Append(" \"").Append(mesh.text).Append('"');
+        // What is drawn in the world shows where it is.
+        if (go.GetComponent<Renderer>() != null) sb.Append(" @").Append(go.transform.position);
         sb.Append('\n');
         foreach (Transform child in go.transform) Tree(child.gameObject, depth + 1, sb);
     }

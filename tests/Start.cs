@@ -1,0 +1,46 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// Runs the start (play/) as the player does: a process of its own on a profile folder, with typed
+/// commands on its standard input; returns what it printed.
+/// </summary>
+public static class Start
+{
+    public static string NewProfile()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    public static string Run(string profile, params string[] commands)
+    {
+        var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Play.dll") + "\"")
+        {
+            WorkingDirectory = profile,
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false
+        };
+        info.Environment["PLAYERPREFS_PATH"] = Path.Combine(profile, "PlayerPrefs.json");
+        info.Environment["RESOURCES_PATH"] = Path.Combine(Repository(), "src", "Assets", "Resources");
+        using (Process p = Process.Start(info))
+        {
+            var error = p.StandardError.ReadToEndAsync();
+            p.StandardInput.Write(string.Join("\n", commands) + "\n");
+            p.StandardInput.Close();
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output + error.Result;
+        }
+    }
+
+    static string Repository([CallerFilePath] string here = "")
+    {
+        return Path.GetDirectoryName(Path.GetDirectoryName(here));
+    }
+}
