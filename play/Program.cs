@@ -107,8 +107,17 @@ public static class Program
         if (text != null) sb.Append(" \"").Append(text.text).Append('"');
         TextMesh mesh = go.GetComponent<TextMesh>();
         if (mesh != null) sb.Append(" \"").Append(mesh.text).Append('"');
-        // What is drawn in the world shows where it is.
+        // What is drawn in the world shows where it is, and its size when not its own (a hint pulses).
         if (go.GetComponent<Renderer>() != null) sb.Append(" @").Append(go.transform.position);
+        if (go.GetComponent<Renderer>() != null && go.transform.localScale != Vector3.one) sb.Append(" x").Append(go.transform.localScale);
+        // A legacy animation shows the clip it plays.
+        Animation animation = go.GetComponent<Animation>();
+        if (animation != null) foreach (AnimationClip clip in animation.clips) if (animation.IsPlaying(clip.name)) sb.Append(" playing ").Append(clip.name);
+        // A camera shows where it looks from, to the hundredth (a shake moves it a little).
+        if (go.GetComponent<Camera>() != null) sb.Append(" @").Append(go.transform.position.ToString("F2"));
+        // A bar shows how full it is.
+        Scrollbar bar = go.GetComponent<Scrollbar>();
+        if (bar != null) sb.Append(" size ").Append(bar.size.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
         sb.Append('\n');
         foreach (Transform child in go.transform) Tree(child.gameObject, depth + 1, sb);
     }

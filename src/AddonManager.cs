@@ -39,9 +39,14 @@ public class AddonManager
         _addons.ForEach(addon => addon.Initialize(this, level));
     }
 
+    /// <summary>
+    /// Every frame: the monsters, their rules on time (a rule fires at the level time its Times
+    /// gives), and the bot.
+    /// </summary>
     public void Update()
     {
         Monsters.Update();
+        Monsters.ActivateRulez(null, -1, MonsterRule.RuleType.OnTime);
         Bot.Update();
     }
 

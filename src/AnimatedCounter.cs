@@ -24,8 +24,13 @@ public class AnimatedCounter : MonoBehaviour
         _text = GetComponent<Text>();
     }
 
+    /// <summary>
+    /// Callers may ask for the same value every frame: a run already heading there goes on.
+    /// </summary>
     public void Animate(int value)
     {
+        if (Animated && value == _to)
+            return;
         int shown;
         _from = int.TryParse(_text.text, out shown) ? shown : value;
         _to = value;

@@ -27,10 +27,13 @@ public class FairysScreen : ManagedWindow<INoModel>
 		List<Fairy> fairys = GameGlobals.Instance.Fairys.Pool;
 		for (int i = 0; i < fairys.Count; i++)
 		{
-			SkillPanel panel = Instantiate(PanelPrefab, PanelPrefab.transform.parent);
+			// Built outside the window, which is still inactive here: SkillPanel finds the skill
+			// buttons it makes through GetComponentInChildren, which skips inactive objects.
+			SkillPanel panel = Instantiate(PanelPrefab);
 			panel.gameObject.SetActive(true);
-			panel.transform.localScale = new Vector3(1f, 1f, 1f);
 			panel.Initialization(fairys[i], TypeScreen.ALL_VIEWER, i % 2 == 0);
+			panel.transform.SetParent(PanelPrefab.transform.parent, false);
+			panel.transform.localScale = new Vector3(1f, 1f, 1f);
 			panel.OnCharacter += OnCharacter;
 			panels.Add(panel);
 		}

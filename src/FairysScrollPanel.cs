@@ -146,7 +146,7 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
         SingletonBehaviour<GameGlobals>.Instance.OnCloseNotificationPanel += FairyAnimationOn;
         SingletonBehaviour<GameGlobals>.Instance.OnOpenNotificationPanel += FairyAnimationOff;
 
-        ScrollPage scroll = GetComponentInChildren<ScrollPage>();
+        ScrollPage scroll = GetComponentInChildren<ScrollPage>(true);
         scroll.Cell = screenWeight;
         scroll.OnEndDragEvent += OnEndDrag;
 

@@ -505,7 +505,10 @@ public class LevelScreen : MonoBehaviour
     private void tutorial_load2()
     {
         // Unlike tutorial_load1, the level stays disabled until the tutorial completes. The fade
-        // is set behind the tutorial when it shows, and QueueFade is called on completion.
+        // is set behind the tutorial when it shows, and QueueFade is called on completion. The start
+        // messages are over, so, as in tutorial_load1, they no longer hold the input.
+        SingletonBehaviour<GameGlobals>
+			.Instance.MessageShown = false;
         if (SingletonBehaviour<GameGlobals>
 			.Instance.CurrentLevel.LevelTutorial != null)
         {
@@ -682,6 +685,7 @@ public class LevelScreen : MonoBehaviour
         LevelNumber.text = Localization.GetLocalizedString("key_level") + GameGlobals.Instance.CurrentLevel.name;
 		
 		InitElements();
+		InitTargets();
 		StartElmemex();
         bool excluded = false;
         // On gift-excluded levels the gift is hidden and marked as already obtained.
@@ -763,6 +767,40 @@ public class LevelScreen : MonoBehaviour
 					.SetActive(false);
 			}
 	}
+
+    /// <summary>
+    /// The goal panel: a copy of TargItem for each kind of piece the level asks to destroy or bring
+    /// down, showing how many are left; the level reports each one collected.
+    /// </summary>
+    private void InitTargets()
+    {
+        var items = new Dictionary<int, TargetItem>();
+        foreach (var pair in GameGlobals.Instance.CurrentLevel.ElementsOnScene)
+        {
+            MatchElement element = GameGlobals.Instance.Elements.Pool.FirstOrDefault(elm => elm.InternalId == pair.Key);
+            if (element == null || !(element.MustBeDestroyed || element.NeedDestination))
+                continue;
+            TargetItem item = Instantiate(TargItem, TargItem.transform.parent).GetComponent<TargetItem>();
+            item.gameObject.SetActive(true);
+            item.Id = pair.Key;
+            item.CurrentCount = pair.Value;
+            item.InitForScene(element.DefaultSprite, pair.Value.ToString(CultureInfo.InvariantCulture));
+            items[pair.Key] = item;
+        }
+        GameGlobals.Instance.CurrentLevel.OnTargetElementCollected += (position, elementId, need, completed) =>
+        {
+            TargetItem item;
+            if (!items.TryGetValue(elementId, out item))
+                return;
+            item.CurrentCount = need;
+            item.Finish = completed;
+            item.UpdateCount(need);
+            if (completed)
+                item.TargetFinalEffects();
+            else
+                item.TargetEffect();
+        };
+    }
 
     private void InitElements()
     {

@@ -347,7 +347,7 @@ public class MonsterRule
 
             case FeedbackType.BreakCombination:
                 // Scans the whole board for a possible combination of at least 3 cells. A
-                // candidate is rejected if any of its cells was taken earlier or passes
+                // candidate is rejected if any of its cells was taken earlier or fails
                 // Monster.ValidateCell. The accepted cells go into _destroyedList, so with
                 // ElementsCount above 1 each call breaks a different combination.
                 var allCells = SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.SelectCells(null);
@@ -359,7 +359,7 @@ public class MonsterRule
                     var isValidate = false;
                     foreach (var n in breakCell)
                     {
-                        if (_destroyedList.Contains(n) || Monster.ValidateCell(n))
+                        if (_destroyedList.Contains(n) || !Monster.ValidateCell(n))
                             isValidate = true;
                     }
                     if (isValidate)

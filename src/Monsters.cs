@@ -123,8 +123,9 @@ public class Monsters : Addon
             if(monster == null)
                 continue;
 
-            monster.gameObject.SetActive(false);
+            // Initialized while still active, so that it finds the parts of the bar it adds.
             monster.Initialize();
+            monster.gameObject.SetActive(false);
 
             switch(monster.Range)
             {

@@ -47,6 +47,8 @@ public class Penguin : MonoBehaviour
         fatality = false;
         // The damage effect stays hidden until PlayDamage2 places it.
         HardDamage.SetActive(false);
+        // Nothing else builds the sparkles, and Update turns them from the first frame on.
+        InitializeSparcles();
     }
     /// <summary>
     /// Создаем звездочки над головой пингвинчика

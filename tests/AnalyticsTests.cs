@@ -18,6 +18,7 @@ public class AnalyticsTests
         string prefs = Path.Combine(Path.GetTempPath(), "AnalyticsTests.PlayerPrefs.json");
         File.Delete(prefs);
         Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
+        Environment.SetEnvironmentVariable("RESOURCES_PATH", Path.Combine(global::Start.Repository(), "src", "Assets", "Resources"));
         UnityEngine.Runtime.Reset();
         Analytics.Sent.Clear();
         Singleton<DDNA>.Instance.RecordedEvents.Clear();

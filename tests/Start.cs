@@ -39,7 +39,7 @@ public static class Start
         }
     }
 
-    static string Repository([CallerFilePath] string here = "")
+    public static string Repository([CallerFilePath] string here = "")
     {
         return Path.GetDirectoryName(Path.GetDirectoryName(here));
     }

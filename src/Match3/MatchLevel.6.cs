@@ -493,6 +493,11 @@ namespace Match3
 			}
 
 			++DestroyedBricksTypes[element.InternalId];
+			if (element.MustBeDestroyed || element.NeedDestination)
+			{
+				int left = ElementsOnScene.ContainsKey(element.InternalId) ? ElementsOnScene[element.InternalId] : 0;
+				TargetElementCollected(element.transform.position, element.InternalId, left, left <= 0);
+			}
 			Addons.Monsters.ActivateRulez(element.Cell, element.InternalId,
 				MonsterRule.RuleType.DestructElementsCount, CombinationTypes.Any);
 		}

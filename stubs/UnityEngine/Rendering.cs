@@ -234,7 +234,7 @@ namespace UnityEngine
         readonly Queue<string> _queue = new Queue<string>();
         public AnimationClip GetClip(string name) { return clips.Find(c => c != null && c.name == name) ?? (clip != null && clip.name == name ? clip : null); }
         public AnimationClip this[string name] { get { return GetClip(name); } }
-        public bool isPlaying { get { return _playing != null && (Time.time < _endsAt || Looping(_playing)); } }
+        public bool isPlaying { get { Advance(); return _playing != null && (Time.time < _endsAt || Looping(_playing)); } }
         public bool IsPlaying(string name) { return isPlaying && _playing == name; }
         bool Looping(string name) { AnimationClip c = GetClip(name); return c != null && (c.wrapMode == WrapMode.Loop || wrapMode == WrapMode.Loop); }
         public bool Play() { return clip != null && Play(clip.name); }
@@ -255,10 +255,15 @@ namespace UnityEngine
             return new AnimationState { name = name };
         }
         public void Stop() { _playing = null; _queue.Clear(); }
-        void Update()
+        // A queued clip starts when the one before it ends (an engine component gets no Update of its own here,
+        // so the queue is walked whenever the state is read).
+        void Advance()
         {
-            if (_playing != null && Time.time >= _endsAt && !Looping(_playing))
-                if (_queue.Count > 0) Play(_queue.Dequeue()); else _playing = null;
+            while (_playing != null && Time.time >= _endsAt && !Looping(_playing) && _queue.Count > 0)
+            {
+                AnimationClip c = GetClip(_queue.Dequeue());
+                if (c != null) { _playing = c.name; _endsAt += c.length; }
+            }
         }
         public IEnumerator GetEnumerator() { return clips.GetEnumerator(); }
     }

@@ -247,7 +247,13 @@ namespace UnityEngine
         static void Each(string method)
         {
             foreach (MonoBehaviour b in ActiveScripts())
+            {
+                if (b.destroyed || !b.isActiveAndEnabled) continue;
+                // As in Unity, Start comes before a script's first Update, also for one made earlier in this frame.
+                Lifecycle s = State(b);
+                if (!s.Started) { s.Started = true; Send(b, "Start"); }
                 if (!b.destroyed && b.isActiveAndEnabled) Send(b, method);
+            }
         }
 
         /// <summary>Runs one frame: Start, Update, coroutines, Invoke, tweens, LateUpdate, end of frame.</summary>
@@ -293,7 +299,7 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject clone = CloneShell(source, map);
             foreach (var pair in map.ToArray())
-                if (!(pair.Key is GameObject) && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
+                if (!(pair.Key is GameObject) && !(pair.Key is Transform)) { CopyFields(pair.Key, pair.Value, map); Placeholders.CopyEmpty(pair.Key, pair.Value); }
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
             if (parent != null) t.SetParent(parent, false);
@@ -362,7 +368,8 @@ namespace UnityEngine
                 return list;
             }
             Type vt = v.GetType();
-            if (vt.IsValueType || !vt.IsDefined(typeof(SerializableAttribute), false) || vt.GetConstructor(Type.EmptyTypes) == null) return v;
+            // A [Serializable] struct is copied field by field as well, so that the references it holds are remapped.
+            if (!vt.IsDefined(typeof(SerializableAttribute), false) || (!vt.IsValueType && vt.GetConstructor(Type.EmptyTypes) == null)) return v;
             object obj = Activator.CreateInstance(vt);
             CopyFields(v, obj, map);
             return obj;
@@ -371,7 +378,8 @@ namespace UnityEngine
         /// <summary>Forgets every object and timer: a fresh engine for the next run.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in _objects.ToArray()) go.destroyed = true;
+            // Every object goes, with its components (a destroyed object's components equal null too).
+            foreach (GameObject go in _objects.ToArray()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
             _objects.Clear(); _kept.Clear(); _states.Clear(); _routines.Clear(); _timers.Clear(); _pendingDestroy.Clear();
             Time.Reset(); Pointer.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); PlayerPrefs.Reload();
             Application.ResetQuit(); DG.Tweening.DOTween.KillAll(false);

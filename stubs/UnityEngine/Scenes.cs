@@ -66,7 +66,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly Type[] _art = { typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(Material), typeof(Shader), typeof(AudioClip), typeof(Font) };
+        static readonly Type[] _art = { typeof(Sprite), typeof(Texture), typeof(Texture2D), typeof(Material), typeof(Shader), typeof(AudioClip), typeof(Font), typeof(AnimationClip) };
         static readonly Dictionary<string, Object> _cache = new Dictionary<string, Object>();
 
         /// <summary>The folder read: RESOURCES_PATH, else src/Assets/Resources above the working folder.</summary>

@@ -41,6 +41,8 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, _parent)) return;
+            // As Unity does, a parent that is the transform itself or one of its children is refused.
+            for (Transform t = p; t != null; t = t._parent) if (ReferenceEquals(t, this)) return;
             Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             if (_parent != null) _parent.children.Remove(this);

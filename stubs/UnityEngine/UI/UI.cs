@@ -27,7 +27,9 @@ namespace UnityEngine.Events
             var objects = go != null ? go.GetComponents<Component>() : new[] { (Component)target };
             foreach (Component c in objects)
             {
-                var m = c.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public);
+                // Unity binds a persistent call to the overload that takes its argument (or none).
+                var m = Array.Find(c.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public),
+                    x => x.Name == method && x.GetParameters().Length == (argument == null ? 0 : 1));
                 if (m == null) continue;
                 var p = m.GetParameters();
                 m.Invoke(c, p.Length == 0 ? null : new[] { Convert.ChangeType(argument, p[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) });

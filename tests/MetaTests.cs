@@ -1,0 +1,281 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using UnityEngine.Purchasing;
+using Xunit;
+
+/// <summary>
+/// The map's meta game, played through the start: lives, gems and the store, fairies, options and
+/// the rewards on the map.
+/// </summary>
+public class MetaTests
+{
+    const string Hud = "GlobalMapMain/Hud/";
+
+    /// <summary>A profile that has been through one session, with some of its values changed.</summary>
+    static string Profile(params (string key, object value)[] values)
+    {
+        string profile = Start.NewProfile();
+        Start.Run(profile, "frames 2");
+        Change(profile, values);
+        return profile;
+    }
+
+    static void Change(string profile, params (string key, object value)[] values)
+    {
+        string file = Path.Combine(profile, "PlayerPrefs.json");
+        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+        foreach (var (key, value) in values)
+            prefs[key] = value is DateTime ? ((DateTime)value).ToBinary().ToString() : JsonValue.Create(value);
+        File.WriteAllText(file, prefs.ToJsonString());
+    }
+
+    static string Counter(string output, string button)
+    {
+        return Regex.Match(output, button + "\\(Clone\\).*\\n\\s+Count .*\"(.*)\"").Groups[1].Value;
+    }
+
+    [Fact]
+    public void LivesShowTheirCountAndTimeOpenTheRightWindowAndComeBackEveryHalfHour()
+    {
+        string profile = Profile(("LifeCount", 2), ("TimeToAwardLife", DateTime.Now.AddMinutes(-45)));
+        string output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
+            "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUp(Clone)");
+        Assert.Matches("Count .*\"4\"\\n.*Time .*\"14:[0-5]\\d\"", output);
+        Assert.Matches("Message .*\"Need more lives\\?\"\\n.*ApproveButton.*\\n.*\"Bank\"", output);
+
+        Change(profile, ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20)));
+        output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level1", "frames 60", "tree " + Hud + "NoMoreLifePanel(Clone)",
+            "click " + Hud + "NoMoreLifePanel(Clone)/CloseButton", "frames 60",
+            "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NoMoreLifePanel(Clone)", "tree LevelScreen");
+        Assert.Equal(2, Regex.Matches(output, "NoMoreLifePanel\\(Clone\\) .*OnMoreLifs.*\\n.*\\n\\s+Time .*\"19:[0-5]\\d\"").Count);
+        Assert.Contains("error: no active object at LevelScreen", output);
+
+        Change(profile, ("LifeCount", 1), ("UndyendTime", DateTime.Now.AddHours(2)));
+        output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
+            "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUpNew(Clone)");
+        Assert.Matches("Count .*\"5\"\\n.*Time .*\"1:59:[0-5]\\d\"", output);
+        Assert.Contains("Your lives are full!", output);
+
+        Change(profile, ("UndyendTime", DateTime.Now), ("LifeCount", 3), ("TimeToAwardLife", DateTime.Now.AddMinutes(-75)));
+        output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
+            "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUpNew(Clone)");
+        Assert.Matches("Count .*\"5\"\\n.*Time .*\"Full\"", output);
+        Assert.Contains("Your lives are full!", output);
+    }
+
+    /// <summary>
+    /// Runs the start in this process (Program.Start and Program.Command), so that a test can set the
+    /// stand-ins' switches by its own call between commands.
+    /// </summary>
+    static string InProcess(string profile, Action<Func<string, string>> play)
+    {
+        string prefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH"), resources = Environment.GetEnvironmentVariable("RESOURCES_PATH");
+        Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(profile, "PlayerPrefs.json"));
+        Environment.SetEnvironmentVariable("RESOURCES_PATH", Path.Combine(Repository(), "src", "Assets", "Resources"));
+        UnityEngine.Runtime.Reset();
+        var log = new StringWriter();
+        Program.Start(log);
+        try
+        {
+            play(line => { string said = Program.Command(line); log.Write(said); return said; });
+        }
+        finally
+        {
+            Program.Command("quit");
+            UnityPurchasing.PurchasesPay = false;
+            Integration.Instance.Client.PurchasesApproved = false;
+            Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", prefs);
+            Environment.SetEnvironmentVariable("RESOURCES_PATH", resources);
+        }
+        return log.ToString();
+    }
+
+    static string Repository([CallerFilePath] string here = "")
+    {
+        return Path.GetDirectoryName(Path.GetDirectoryName(here));
+    }
+
+    [Fact]
+    public void TheBankListsTheCatalogueAndAPackIsPaidOnlyWhenTheStoreTakesItAndTheServerApprovesIt()
+    {
+        string profile = Start.NewProfile();
+        string bank = Hud + "CurrencyBuyPanelPopUp(Clone)";
+        string output = Start.Run(profile, "frames 2", "click " + Hud + "CurencyCounterButton(Clone)", "frames 60", "tree " + bank,
+            "click " + bank + "/Items/Item(Clone)", "frames 120", "tree " + Hud + "ErrorPopUp(Clone)", "tree " + Hud + "CurencyCounterButton(Clone)");
+        Assert.Matches("Value .*\"50\"\\n.*Cost .*\"199\"\\n.*\\n.*Value .*\"150\"\\n.*Cost .*\"499\"", output);
+        Assert.Contains("PaymentDeclined", output);
+        Assert.Matches("Title .*\"Purchase failed\"\\n.*\"The store did not take the payment.\"", output);
+        Assert.Equal("10", Counter(output, "CurencyCounterButton"));
+        Assert.DoesNotContain("ProductStash.", File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")));
+
+        output = InProcess(profile, command =>
+        {
+            command("frames 2");
+            UnityPurchasing.PurchasesPay = true;
+            Integration.Instance.Client.PurchasesApproved = true;
+            command("click " + Hud + "CurencyCounterButton(Clone)"); command("frames 60");
+            command("click " + bank + "/Items/Item(Clone)"); command("frames 120");
+            command("tree " + Hud + "RewardsPopUp(Clone)");
+            command("click " + Hud + "RewardsPopUp(Clone)/CloseButton"); command("frames 120");
+            command("tree " + Hud + "CurencyCounterButton(Clone)");
+            Integration.Instance.Client.PurchasesApproved = false;
+            command("click " + bank + "/Items/Item(Clone)"); command("frames 120");
+            command("tree " + Hud + "ErrorPopUp(Clone)"); command("frames 60");
+            command("tree " + Hud + "CurencyCounterButton(Clone)");
+        });
+        Assert.Contains("Purchase Successfull for item gems_50", output);
+        Assert.Contains("Server approved!", output);
+        Assert.Matches("Description .*\"You get 50 gems!\"", output);
+        Assert.Contains("Server does not allow!", output);
+        Assert.Matches("Description .*\"The purchase was not confirmed.\"", output);
+        Assert.Equal(new[] { "60", "60" }, Regex.Matches(output, "CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"(.*)\"").Select(m => m.Groups[1].Value));
+        Assert.DoesNotContain("ProductStash.", File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")));
+    }
+
+    [Fact]
+    public void TheThimblerigShowsItsPrizesShufflesItsChestsAndThePickedChestGivesItsPrize()
+    {
+        string profile = Profile(("LifeCount", 3));
+        string output = InProcess(profile, command =>
+        {
+            command("frames 2");
+            // The video offer opens it once a video has been watched; the ad stand-in never has one.
+            UIManager.Instance.CreateWindowAndShow<RewardSystem.Thimblerig, INoModel>("gui/Thimblerig");
+            command("frames 40"); command("tree " + Hud + "Thimblerig(Clone)");
+            for (int i = 0; i < 8; i++) { command("frames 15"); command("tree " + Hud + "Thimblerig(Clone)/ThimblerigChest"); }
+            command("frames 60");
+            command("click " + Hud + "Thimblerig(Clone)/ThimblerigChest"); command("frames 150");
+            command("tree " + Hud + "Thimblerig(Clone)"); command("tree " + Hud + "LifeCounterButton(Clone)");
+        });
+        Assert.Matches("ExtraLife .*\\n\\s+UnlimitedLife .*\\n\\s+MagicWand .*\\n(.*\\n)?(\\s+ThimblerigChest .*\\n){3}", output);
+        var chestsAt = Regex.Matches(output, "\\n\\s*ThimblerigChest \\[.*\\] @(\\(.*?\\))").Select(m => m.Groups[1].Value).ToList();
+        Assert.True(chestsAt.Distinct().Count() > 3);
+        Assert.Contains("Description [CanvasRenderer, Text] \"You win!\"", output);
+        Assert.Equal("4", Counter(output, "LifeCounterButton"));
+    }
+
+    [Fact]
+    public void TheFirstTapOpensTheStartFairyWindowWhichStartsLevel001()
+    {
+        string output = Start.Run(Start.NewProfile(), "frames 2", "click TerrainRoll", "frames 150", "tree " + Hud + "StartFairyWindow(Clone)",
+            "click " + Hud + "StartFairyWindow(Clone)/ContinueButton", "frames 5", "tree LevelScreen");
+        Assert.Contains("Message [CanvasRenderer, Text] \"Help the fairies: match three pieces of a kind!\"", output);
+        Assert.Matches("\\nLevelScreen \\[LevelScreen\\]", output);
+    }
+
+    [Fact]
+    public void TheOptionsSwitchAndSaveTheVolumesOpenHelpAndSupportAndFacebookIsRefused()
+    {
+        string profile = Start.NewProfile();
+        string panel = Hud + "OptionSetPanel/";
+        string output = Start.Run(profile, "frames 2", "click " + Hud + "OptionButton", "frames 60", "tree " + Hud + "OptionSetPanel",
+            "click " + panel + "MusicButton", "click " + panel + "SoundButton",
+            "click " + panel + "HelpButton", "frames 60", "tree " + Hud + "InfoPanelWin(Clone)",
+            "click " + Hud + "InfoPanelWin(Clone)/CloseButton", "frames 60",
+            "click " + panel + "SupportButton", "frames 60", "tree " + Hud + "NotificationPopUp(Clone)",
+            "click " + Hud + "NotificationPopUp(Clone)/ApproveButton", "frames 60",
+            "click " + panel + "FBButton", "frames 60", "tree GlobalMapMain/Hud");
+        Assert.Matches("OptionSetPanel \\[OptionSetPanel\\]\\n\\s+MusicButton .*\\n\\s+SoundButton .*\\n\\s+HelpButton .*\\n\\s+FBButton .*\\n\\s+SupportButton", output);
+        Assert.Contains("Page1 [CanvasRenderer, Text] \"Swap two neighbouring pieces", output);
+        Assert.Matches("Message .*\"Need help\\? Write to us.*\"\\n.*\\n.*\"E-mail\"\\n.*\\n.*\"F.A.Q.\"", output);
+        Assert.Contains("OpenURL mailto:support@example.com?subject=Support", output);
+        Assert.Contains("Facebook: sign-in refused", output);
+        string hud = output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal));
+        Assert.Contains("FBbButton", hud);
+        Assert.DoesNotContain("MailButton", hud);
+
+        JsonObject prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
+        Assert.Equal(0, prefs["MusicVolume"].GetValue<double>());
+        Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
+        output = Start.Run(profile, "frames 2", "key Menu", "frames 60", "click " + panel + "MusicButton", "key Menu", "frames 60");
+        prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
+        Assert.Equal(0.5, prefs["MusicVolume"].GetValue<double>(), 3);
+        Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
+    }
+
+    static string Pref(string profile, string key)
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))[key].ToString();
+    }
+
+    [Fact]
+    public void TheGateOpensByTimeOrGemsThePoorGuyTakesOneDonationAndTheVideoOfferFindsNoAd()
+    {
+        const string Past = "001,3,3,0,100;002,4,3,0,100;003,4,3,0,100;004,3,3,0,100;";
+        string profile = Profile(("LevelsStatistics", Past + "005,3,0,0,0;006,0,0,0,0"));
+        string output = Start.Run(profile, "frames 300", "tree " + Hud + "WallPassPopUp(Clone)",
+            "click " + Hud + "WallPassPopUp(Clone)/WaitButton", "frames 30",
+            "click chapter2(Clone)/Level4/PoorGuy(Clone)", "frames 60", "click " + Hud + "DonatePopUp(Clone)/DonateButton", "frames 60",
+            "click " + Hud + "ADButton", "frames 60", "click " + Hud + "ViewingVideoOffers(Clone)/WatchButton", "frames 5",
+            "tree " + Hud + "ViewingVideoOffers(Clone)", "tree " + Hud + "CurencyCounterButton(Clone)", "tree chapter2(Clone)/Level4");
+        Assert.Matches("Time .*\"24:00:00\"\\n(.*\\n){2}.*BuyButton.*\\n\\s+Price .*\"8\"", output);
+        Assert.Contains("NoVideo [CanvasRenderer, Text] \"No video to watch right now. Try again later.\"", output);
+        Assert.Equal("5", Counter(output, "CurencyCounterButton"));
+        Assert.DoesNotContain("PoorGuy", output.Substring(output.LastIndexOf("Level4 [", StringComparison.Ordinal)));
+        Assert.Equal("1", Pref(profile, "PoorGuy"));
+
+        Change(profile, ("FreeCurrencyCount", 20));
+        output = Start.Run(profile, "frames 30", "tree chapter2(Clone)/Level4", "click chapter2(Clone)/Level5/WallPass(Clone)", "frames 60",
+            "tree " + Hud + "WallPassPopUp(Clone)", "click " + Hud + "WallPassPopUp(Clone)/BuyButton", "frames 120");
+        Assert.DoesNotContain("PoorGuy", output);
+        Assert.Matches("Time .*\"23:59:\\d\\d\"\\n\\s+BuyButton", output);
+        Assert.Contains("EventTollBothsPassed", output);
+        Assert.Matches("005,4,.*006,2,", Pref(profile, "LevelsStatistics"));
+
+        Change(profile, ("LevelsStatistics", Past + "005,3,0,0,0;006,0,0,0,0"), ("WallPassTime", DateTime.Now.AddMinutes(-1)));
+        output = Start.Run(profile, "frames 300");
+        Assert.Contains("EventTollBothsPassed", output);
+        Assert.Matches("005,4,.*006,2,", Pref(profile, "LevelsStatistics"));
+    }
+
+    [Fact]
+    public void TheMailBadgeCountsTheLifeAndPassRequestsAndTheLivesInTheInbox()
+    {
+        string profile = Profile(("Inbox", "ASK_LIFE,friend1\nLIFE,friend2\nPASS,friend3\nASK_PASS,friend4"));
+        Assert.DoesNotContain("MailButton", Start.Run(profile, "frames 2", "tree GlobalMapMain/Hud"));
+        string output = InProcess(profile, command =>
+        {
+            command("frames 2");
+            // The sign-in stand-in refuses every sign-in; this is what its answer would do on success.
+            GlobalMapMain.Current.MailButton.gameObject.SetActive(true);
+            command("frames 1"); command("tree " + Hud + "MailButton");
+        });
+        Assert.Matches("MailButton .*\\n\\s+MailCounter .*\\n\\s+Count .*\"3\"", output);
+    }
+
+    [Fact]
+    public void WinningTheLevelOfAFairyFreesItFromItsBoxShowsItAndRevealsItsSkill()
+    {
+        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
+        string output = InProcess(profile, command =>
+        {
+            command("frames 2"); command("tree chapter1(Clone)/Level2");
+            command("click chapter1(Clone)/Level2"); command("frames 60");
+            // The level is won as its win exit leaves it (playing the board is the level tests' part).
+            GameGlobals.Instance.LevelFinishType = Match3.FinishType.Win;
+            UnityEngine.SceneManagement.SceneManager.LoadScene(3);
+            command("frames 2"); command("tree " + Hud + "WinPanel(Clone)");
+            command("click " + Hud + "WinPanel(Clone)/ContinueButton"); command("frames 30"); command("tree chapter1(Clone)/Level2");
+            command("frames 150"); command("tree " + Hud + "RewardsPopUp(Clone)");
+            command("click " + Hud + "RewardsPopUp(Clone)/CloseButton"); command("frames 60");
+        });
+        Assert.Matches("FairyBox\\(Clone\\) .*\\n.*\\n\\s+FApple\\(Clone\\)", output);
+        Assert.Matches("WinPanel\\(Clone\\)(.*\\n)*\\s+ContinueButton", output);
+        Assert.Matches("FApple\\(Clone\\) .*\\n\\s+FairyIceEffect\\(Clone\\)", output);
+        Assert.Matches("RewardsPopUp\\(Clone\\) .*\\n\\s+AnimationPlace\\n\\s+FApple\\(Clone\\) .*\\n\\s+Description .*\"Apple's magic wand breaks any piece you tap.\"", output);
+        Assert.Equal("0", Pref(profile, "fairy_blockedApple"));
+        Assert.Contains("002,4,", Pref(profile, "LevelsStatistics"));
+
+        output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level2", "click " + Hud + "FaryButton", "frames 60", "tree " + Hud + "FairysScreen(Clone)",
+            "click " + Hud + "FairysScreen(Clone)/Fairies/Fairy(Clone)/CharacterButton", "frames 60", "tree " + Hud + "FairysOptionScreen(Clone)/Scroll");
+        Assert.DoesNotContain("FairyBox", output);
+        Assert.Equal(6, Regex.Matches(output, "Fairy\\(Clone\\) \\[SkillPanel\\]").Count);
+        Assert.Equal(5, Regex.Matches(output, "BlockedButton").Count);
+        Assert.Equal(6, Regex.Matches(output, "FairyPage\\(Clone\\) \\[SkillPanel\\]").Count);
+        Assert.Matches("Name .*\"Apple\"\\n.*\\n\\s+SkillButton\\(Clone\\)(.*\\n)+?\\s+ItemCount .*\"3\"(.*\\n)+?\\s+NameSkill .*\"Magic Wand\"", output);
+    }
+}
