@@ -1,0 +1,250 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// Playing a level through the start: level 001 (a 9x9 board whose pieces and refills are fixed by
+/// its cells, with one piece of ice at the bottom right) and level 002 (a 5x5 board that runs out
+/// of moves). Cells are named Cell_x_y, x from the left and y from the top.
+/// </summary>
+public class LevelTests
+{
+    /// <summary>From a new profile to level 001: the first tap, the start-fairy window, and the goal banner.</summary>
+    static readonly string[] Enter001 =
+    {
+        "frames 2", "click TerrainRoll", "frames 150", "click GlobalMapMain/Hud/StartFairyWindow(Clone)/ContinueButton", "frames 60"
+    };
+
+    /// <summary>Level 001 entered and its goal banner gone, so that it takes moves.</summary>
+    static string[] Play(params string[] commands)
+    {
+        return Enter001.Concat(new[] { "frames 420" }).Concat(commands).ToArray();
+    }
+
+    static string Swipe(string level, int x1, int y1, int x2, int y2)
+    {
+        return "swipe " + level + "(Clone)/Cell_" + x1 + "_" + y1 + " " + level + "(Clone)/Cell_" + x2 + "_" + y2;
+    }
+
+    static string Swipe(int x1, int y1, int x2, int y2)
+    {
+        return Swipe("001", x1, y1, x2, y2);
+    }
+
+    /// <summary>The pump: top left, two columns of three at once, refilled as they were.</summary>
+    static readonly string[] Pump = { Swipe(0, 2, 1, 2), "frames 80" };
+
+    static JsonObject Prefs(string profile)
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
+    }
+
+    /// <summary>The pieces a tree of the level shows, by cell: their names without "(Clone)".</summary>
+    static Dictionary<(int, int), string> Board(string tree, int size)
+    {
+        var board = new Dictionary<(int, int), string>();
+        foreach (Match m in Regex.Matches(tree, @"^  (\w+)\(Clone\) \[SpriteRenderer, MatchElement\] @\(([-\d.]+), ([-\d.]+), [-\d.]+\)", RegexOptions.Multiline))
+        {
+            float x = float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture);
+            float y = float.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
+            // Cells are 0.64 apart around the centre; the board sits 0.5 below it.
+            var cell = ((int)Math.Round(x / 0.64 + (size - 1) / 2.0), (int)Math.Round(-(y + 0.5) / 0.64 + (size - 1) / 2.0));
+            if (m.Groups[1].Value != "Ice") board[cell] = m.Groups[1].Value;
+        }
+        return board;
+    }
+
+    static bool ReadyMatch(Dictionary<(int, int), string> board)
+    {
+        string At(int x, int y) => board.TryGetValue((x, y), out string n) ? n : null;
+        foreach (var ((x, y), n) in board)
+        {
+            if (n == At(x + 1, y) && n == At(x + 2, y)) return true;
+            if (n == At(x, y + 1) && n == At(x, y + 2)) return true;
+            if (n == At(x + 1, y) && n == At(x, y + 1) && n == At(x + 1, y + 1)) return true;
+        }
+        return false;
+    }
+
+    static string[] Trees(string output, string root)
+    {
+        return Regex.Split(output, "^frame \\d+$", RegexOptions.Multiline).Where(part => part.Contains(root)).ToArray();
+    }
+
+    [Fact]
+    public void EnteringTheLevelFillsTheBoardWithNoReadyMatchAndShowsMovesScoreAndGoals()
+    {
+        string output = Start.Run(Start.NewProfile(), Enter001.Concat(new[]
+        {
+            "tree LevelScreen/Hud/ElmeMexe", "frames 420", "tree LevelScreen/Hud", "tree 001(Clone)"
+        }).ToArray());
+
+        Assert.Contains("MessageText [CanvasRenderer, Text] \"Break the ice and score 120 points!\"", output);
+        Assert.Matches("MovesText .*\"Moves\"\\n\\s+MovesValue .*\"12\"", output);
+        Assert.Contains("ScoreBar [Scrollbar] size 0.00", output);
+        Assert.DoesNotMatch("(Bronze|Silver|Gold)Star", output);
+        Assert.Matches("TargetItem\\(Clone\\)[^\\n]*\\n(\\s+\\S+ .*\\n){2}\\s+Count .*\"1\"", output);
+        var board = Board(output, 9);
+        Assert.Equal(81, board.Count);
+        Assert.False(ReadyMatch(board));
+    }
+
+    [Fact]
+    public void ASwapMakingALineScoresFallsRefillsAndCostsAMoveAndALifeAWrongOneCostsNothing()
+    {
+        string profile = Start.NewProfile();
+        string output = Start.Run(profile, Play(
+            Swipe(6, 5, 6, 6)).Concat(Enumerable.Repeat(new[] { "frames 10", "tree" }, 12).SelectMany(c => c)).Concat(new[] {
+            "frames 60", "tree LevelScreen/Hud", "tree 001(Clone)",
+            Swipe(0, 8, 1, 8), "frames 60", "tree LevelScreen/Hud/MoveTimePanel", "tree 001(Clone)",
+            "press 001(Clone)/Cell_0_8", "release", "tree 001(Clone)/DashedSprite(Clone)",
+            "press 001(Clone)/Cell_2_8", "release", "tree 001(Clone)/DashedSprite(Clone)" }).ToArray());
+
+        // Three pieces in a column: 30 points; the piece above them falls and makes a row: 30 + 3 x 10.
+        Assert.Contains("ScoreBonus(Clone) [MeshRenderer, TextMesh] \"30\"", output);
+        Assert.Contains("ScoreBonus(Clone) [MeshRenderer, TextMesh] \"60\"", output);
+        Assert.Matches("MovesValue .*\"11\"\\n\\s*ScoreBar \\[Scrollbar\\] size 0.19", output);
+        string[] boards = Trees(output, "001(Clone) [MatchLevel]").Skip(12).ToArray();
+        Assert.Equal(81, Board(boards[0], 9).Count);
+        Assert.False(ReadyMatch(Board(boards[0], 9)));
+        Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
+
+        // The wrong swap goes back: same board, same moves.
+        Assert.Equal(Board(boards[0], 9), Board(boards[1], 9));
+        string after = output.Substring(Regex.Match(output, "^Hud ", RegexOptions.Multiline).Index);
+        Assert.Equal(2, Regex.Matches(after, "MovesValue .*\"11\"").Count);
+        // A press selects (the dashed frame shows), a press on a cell that is not beside it drops it.
+        int selected = output.IndexOf("DashedSprite(Clone) [SpriteRenderer]", StringComparison.Ordinal);
+        Assert.True(selected > 0);
+        Assert.Contains("error: no active object at 001(Clone)/DashedSprite(Clone)", output.Substring(selected));
+    }
+
+    [Fact]
+    public void SpecialsAreMadeByFourFiveAnLAndASquareAndGoOffAloneOrTogether()
+    {
+        string output = Start.Run(Start.NewProfile(), Play(
+            Swipe(5, 6, 4, 6), "frames 300", "tree 001(Clone)",      // four in column 5: a vertical line piece
+            Swipe(2, 2, 3, 2), "frames 300", "tree 001(Clone)",      // four in column 2: another
+            Swipe(2, 1, 3, 1), "frames 300", "tree 001(Clone)",      // three with it: column 2 goes
+            Swipe(4, 2, 4, 3), "frames 300", "tree 001(Clone)",      // an L: an area bomb
+            Swipe(3, 0, 4, 0), "frames 300", "tree 001(Clone)",      // three with it: the area around it goes
+            Swipe(0, 6, 1, 6), "frames 300", "tree 001(Clone)",      // five in column 0: a multicolour
+            Swipe(8, 1, 8, 2), "frames 300", "tree 001(Clone)",      // a square: a line piece flies to the other Pear
+            Swipe(6, 7, 5, 7), "frames 600", "tree 001(Clone)",      // two line pieces swapped: a row and a column go
+            "tree LevelScreen/Hud/MoveTimePanel",
+            Swipe(0, 8, 1, 8), "frames 60").Concat(Enumerable.Repeat(new[] { "frames 3", "tree" }, 15).SelectMany(c => c))
+            .Concat(new[] { "frames 200", "tree 001(Clone)" }).ToArray());
+
+        string[] boards = Trees(output, "001(Clone) [MatchLevel]");
+        int Count(int i, string name) => Board(boards[i], 9).Values.Count(n => n == name);
+        Assert.Equal(1, Count(0, "CherryVertical"));
+        Assert.Equal(1, Count(1, "PlumVertical"));
+        Assert.Equal(0, Count(2, "PlumVertical"));
+        Assert.Equal(1, Count(3, "AppleBomb"));
+        Assert.Equal(0, Count(4, "AppleBomb"));
+        Assert.Equal(1, Count(5, "Multicolor"));
+        Assert.Equal("Pear", Board(boards[5], 9)[(6, 7)]);
+        Assert.Matches("^Pear(Horizontal|Vertical)$", Board(boards[6], 9)[(6, 7)]);
+        Assert.Equal("CherryVertical", Board(boards[6], 9)[(5, 7)]);
+        Assert.DoesNotContain(Board(boards[7], 9).Values, n => n.StartsWith("Pear") || n == "CherryVertical");
+        Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"4\"", output);
+        // The multicolour swapped with a Plum sends a fireball to every Plum: each goes for 50 points.
+        int plums = Count(7, "Plum");
+        int swapped = Regex.Match(output, "^MoveTimePanel", RegexOptions.Multiline).Index;
+        int fifties = Regex.Split(output.Substring(swapped), "^frame \\d+$", RegexOptions.Multiline)
+            .Max(tree => Regex.Matches(tree, "TextMesh\\] \"50\"").Count);
+        Assert.True(plums > 3 && fifties == plums, plums + " plums, " + fifties + " fireballs");
+        Assert.Equal(0, Board(boards.Last(), 9).Values.Count(n => n == "Multicolor"));
+    }
+
+    [Fact]
+    public void AnIdleBoardShowsAPossibleMoveAndABoardWithNoneIsShuffled()
+    {
+        var hint = new List<string>(Enter001);
+        for (int i = 0; i < 60; i++) hint.AddRange(new[] { "frames 15", "tree 001(Clone)" });
+        string output = Start.Run(Start.NewProfile(), hint.ToArray());
+        Assert.Matches(@"\(Clone\) \[SpriteRenderer, MatchElement\] @\(.*\) x\(1\.[2-5]", output);
+
+        // Level 002 opened: one move leaves it with no possible move.
+        string profile = Start.NewProfile();
+        Start.Run(profile, "frames 2");
+        JsonObject prefs = Prefs(profile);
+        prefs["LevelsStatistics"] = "001,3,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
+        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
+        var shuffle = new List<string> { "frames 2", "click chapter1(Clone)/Level2", "frames 480", "tree 002(Clone)", Swipe("002", 1, 3, 1, 4), "frames 100", "tree 002(Clone)" };
+        for (int i = 0; i < 20; i++) shuffle.AddRange(new[] { "frames 15", "tree LevelScreen/Hud/ElmeMexe" });
+        shuffle.AddRange(new[] { "frames 200", "tree 002(Clone)" });
+        output = Start.Run(profile, shuffle.ToArray());
+
+        Assert.Contains("MessageText [CanvasRenderer, Text] \"No more possible moves\"", output);
+        string[] boards = Trees(output, "002(Clone) [MatchLevel]");
+        var before = Board(boards[1], 5);
+        var after = Board(boards[2], 5);
+        Assert.Equal(25, after.Count);
+        Assert.Equal(before.Values.OrderBy(n => n), after.Values.OrderBy(n => n));
+        Assert.NotEqual(before, after);
+        Assert.False(ReadyMatch(after));
+    }
+
+    [Fact]
+    public void ReachingTheGoalsWinsTheMovesLeftGoOffAndTheMapShowsTheWinAndOpensTheNextLevel()
+    {
+        string profile = Start.NewProfile();
+        var commands = new List<string>(Play());
+        for (int i = 0; i < 9; i++) commands.AddRange(Pump);
+        commands.AddRange(new[] { Swipe(0, 6, 1, 6), "frames 300" });   // five in column 0: a multicolour
+        commands.Add(Swipe(0, 8, 1, 8));                          // it takes every Plum, the one on the ice too
+        // Specials made along the way go off too, and what falls in may match again: up to two minutes.
+        for (int i = 0; i < 240; i++) commands.AddRange(new[] { "frames 30", "tree LevelScreen/Hud/Compliments", "tree LevelScreen/Hud/MoveTimePanel" });
+        commands.AddRange(new[] { "tree GlobalMapMain/Hud/WinPanel(Clone)", "click GlobalMapMain/Hud/WinPanel(Clone)/NextButton", "frames 400", "tree 002(Clone)" });
+        string output = Start.Run(profile, commands.ToArray());
+
+        Assert.Matches("\"(Juicy!|Bingo!|Unmerciful!|Way)\"", output);
+        // One move was left: it turned into a special and went off.
+        Assert.Matches("MovesValue .*\"1\"(.|\\n)*MovesValue .*\"0\"", output);
+        Match win = Regex.Match(output, "WinPanel\\(Clone\\).*\\n.*LevelNumber .*\"Level 001\"\\n.*ScoreText .*\"(\\d+)\"\\n\\s+Stars\\n\\s+Star1 .*\\n\\s+Star2 .*\\n\\s+NextButton");
+        Assert.True(win.Success, output);
+        int score = int.Parse(win.Groups[1].Value);
+        Assert.True(score >= 300);
+        Assert.Contains("002(Clone) [MatchLevel]", output);
+
+        JsonObject prefs = Prefs(profile);
+        Assert.Contains("001,3,2,0," + score, prefs["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("002,2,", prefs["LevelsStatistics"].GetValue<string>());
+        Assert.Equal(5, prefs["LifeCount"].GetValue<int>());
+    }
+
+    [Fact]
+    public void OutOfMovesOffersMovesForGemsThenLosesAndQuittingFromTheOptionsLeaves()
+    {
+        string profile = Start.NewProfile();
+        var commands = new List<string>(Play());
+        for (int i = 0; i < 12; i++) commands.AddRange(Pump);
+        commands.AddRange(new[] { "frames 120", "tree LevelScreen/Hud/BuyMovesPopUp(Clone)",
+            "click LevelScreen/Hud/BuyMovesPopUp(Clone)/BuyButton", "frames 60", "tree LevelScreen/Hud/MoveTimePanel" });
+        for (int i = 0; i < 5; i++) commands.AddRange(Pump);
+        commands.AddRange(new[] { "frames 120", "click LevelScreen/Hud/BuyMovesPopUp(Clone)/CloseButton", "frames 300", "tree GlobalMapMain/Hud" });
+        string output = Start.Run(profile, commands.ToArray());
+
+        Assert.Matches("BuyMovesPopUp\\(Clone\\).*\\n.*Message .*\"You are close to winning! Take more moves\\?\"\\n.*MovesText .*\"\\+5\"\\n.*BuyButton.*\\n.*PriceText .*\"9\"", output);
+        Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"5\"", output);
+        Assert.Matches("CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"1\"", output);
+        Assert.Matches("LosePanel\\(Clone\\).*\\n.*Title .*\"Out of moves!\"\\n.*Description .*\\n.*Tasks .*\"1 left to break.\"", output);
+        Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
+        Assert.Contains("001,2,0,0,0", Prefs(profile)["LevelsStatistics"].GetValue<string>());
+
+        output = Start.Run(Start.NewProfile(), Play(Pump.Concat(new[]
+        {
+            "click LevelScreen/Hud/OptionsButton", "frames 40", "click LevelScreen/Hud/OptionSetPanel/ExitButton", "frames 40",
+            "tree LevelScreen/Hud/NotificationPopUp(Clone)", "click LevelScreen/Hud/NotificationPopUp(Clone)/ApproveButton", "frames 60", "tree"
+        }).ToArray()));
+        Assert.Contains("Message [CanvasRenderer, Text] \"Are you sure you want to leave the level?\"", output);
+        Assert.DoesNotContain("LevelScreen", output.Substring(output.LastIndexOf("ApproveButton", StringComparison.Ordinal)));
+        Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"4\"", output);
+    }
+}
