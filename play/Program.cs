@@ -71,7 +71,10 @@ public static class Program
         string[] parts = path.Split('/');
         foreach (GameObject root in Runtime.Roots().Where(r => r.name == parts[0] && r.activeInHierarchy))
         {
-            Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
+            // Of children with the same name (clones of one template), the first active one.
+            Transform t = root.transform;
+            foreach (string part in parts.Skip(1))
+                t = t == null ? null : t.Cast<Transform>().FirstOrDefault(c => c.name == part && c.gameObject.activeInHierarchy);
             if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
         }
         throw new ArgumentException("no active object at " + path);

@@ -1,0 +1,123 @@
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// Skills, boosters and power-ups, played from the map on a profile on which level 001 is won
+/// (cells Cell_x_y of its 9x9 board, x from the left and y from the top, are drawn 0.64 apart
+/// around (0, -0.5)).
+/// </summary>
+public class SkillTests
+{
+    const string Down = "LevelScreen/Hud/DownSkillPanel";
+
+    /// <summary>A profile with level 001 won and the given skills unlocked, plus other saved values.</summary>
+    static string Profile(string[] skills, params (string key, JsonNode value)[] values)
+    {
+        string profile = Start.NewProfile();
+        Start.Run(profile, "frames 2");
+        string file = Path.Combine(profile, "PlayerPrefs.json");
+        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+        prefs["LevelsStatistics"] = "001,3,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
+        foreach (string skill in skills) prefs["skill_blocked" + skill] = 0;
+        foreach (var (key, value) in values) prefs[key] = value;
+        File.WriteAllText(file, prefs.ToJsonString());
+        return profile;
+    }
+
+    static string Saved(string profile, string key)
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))[key]?.ToString();
+    }
+
+    /// <summary>Level 001 entered from the map, its goal banner gone.</summary>
+    static readonly string[] Level1 = { "frames 2", "click chapter1(Clone)/Level1", "frames 480" };
+
+    static string[] InLevel(params string[] commands)
+    {
+        return Level1.Concat(commands).Concat(new[] { "quit" }).ToArray();
+    }
+
+    [Fact]
+    public void TheBoosterPanelShowsEachPowerUpWithItsCountAndEachOneUsedIsSpentAndSaved()
+    {
+        // All four power-ups: a button each with its count; the magic wand breaks the tapped cell.
+        string profile = Profile(new[] { "PowerUpMagicWand", "PowerUpBomb", "PowerUpPineaple", "PowerUpSwap" });
+        string output = Start.Run(profile, InLevel("tree " + Down, "click " + Down + "/SkillButton(Clone)", "frames 2",
+            "click 001(Clone)/Cell_4_4", "frames 100", "tree " + Down));
+        string[] panels = Regex.Split(output, "^DownSkillPanel ", RegexOptions.Multiline);
+        Assert.Equal(4, Regex.Matches(panels[1], "ItemCount .*\"3\"").Count);
+        Assert.Contains("FindSourcePath Cell_4_4 ", output);
+        Assert.Contains("\"2\"", panels[2].Split('\n').First(l => l.Contains("ItemCount")));
+        Assert.Equal("2", Saved(profile, "skill_count_freePowerUpMagicWand"));
+
+        // The bomb turns the tapped plum into a plum bomb.
+        profile = Profile(new[] { "PowerUpBomb" });
+        output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 2", "tree 001(Clone)"));
+        Assert.Contains("PlumBomb(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
+        Assert.Equal("2", Saved(profile, "skill_count_freePowerUpBomb"));
+
+        // The pineapple turns it into a multicolour that goes off at once: every plum breaks.
+        profile = Profile(new[] { "PowerUpPineaple" });
+        output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 1", "tree 001(Clone)", "frames 100"));
+        Assert.Contains("Multicolor(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
+        Assert.Contains("FindSourcePath Cell_8_1 ", output);
+        Assert.Equal("2", Saved(profile, "skill_count_freePowerUpPineaple"));
+
+        // The swap: two taps a diagonal apart swap the carrot and the apple.
+        profile = Profile(new[] { "PowerUpSwap" });
+        output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_5", "frames 15",
+            "click 001(Clone)/Cell_5_6", "frames 60", "tree 001(Clone)"));
+        Assert.Contains("Apple(Clone) [SpriteRenderer, MatchElement] @(0.0, -1.1, 0.0)", output);
+        Assert.Contains("Carrot(Clone) [SpriteRenderer, MatchElement] @(0.6, -1.8, 0.0)", output);
+        Assert.Equal("2", Saved(profile, "skill_count_freePowerUpSwap"));
+
+        // +5 moves, chosen in the start window (shown once a fairy is free): 12 moves become 17.
+        profile = Profile(new string[0], ("fairy_blockedApple", 0));
+        output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level1", "frames 60",
+            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/Boosters/SkillButton(Clone)", "frames 2",
+            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/PlayButton", "frames 480", "tree LevelScreen/Hud/MoveTimePanel", "quit");
+        Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"17\"", output);
+        Assert.Equal("2", Saved(profile, "skill_count_freeBooster5Moves"));
+    }
+
+    [Fact]
+    public void ASkillWithNoCountLeftOpensTheShopWhoseRowsSellCountsForGemsButNotWithTooFewGems()
+    {
+        string shop = "LevelScreen/Hud/SkillBuyPanelPopUp(Clone)";
+        string[] buy = InLevel("click " + Down + "/SkillButton(Clone)", "frames 30", "tree " + shop,
+            "click " + shop + "/Items/Item(Clone)/BuyButton", "frames 30", "tree " + Down, "tree LevelScreen/Hud");
+
+        // 10 gems: the first row, 3 bombs for 5 gems, is bought.
+        string profile = Profile(new[] { "PowerUpBomb" }, ("skill_count_freePowerUpBomb", 0));
+        string output = Start.Run(profile, buy);
+        Assert.Matches("SkillName .*\"Bomb\"\n  Items\n    Item\\(Clone\\) \\[BuySkillItem\\]\n      CountItemText .*\"3\"\n.*\n        PriceText .*\"5\"", output);
+        Assert.Equal(2, Regex.Matches(output, "Item\\(Clone\\) \\[BuySkillItem\\]").Count);
+        Assert.Contains("ItemCount [CanvasRenderer, Text] \"3\"", output);
+        Assert.Equal("5", Saved(profile, "FreeCurrencyCount"));
+        Assert.Equal("3", Saved(profile, "skill_count_purchasedPowerUpBomb"));
+
+        // 4 gems: nothing is bought, and the bank opens.
+        profile = Profile(new[] { "PowerUpBomb" }, ("skill_count_freePowerUpBomb", 0), ("FreeCurrencyCount", 4));
+        output = Start.Run(profile, buy);
+        Assert.Contains("CurrencyBuyPanelPopUp(Clone)", output);
+        Assert.Equal("4", Saved(profile, "FreeCurrencyCount"));
+        Assert.Equal("0", Saved(profile, "skill_count_purchasedPowerUpBomb"));
+    }
+
+    [Fact]
+    public void AChargedProtectorBlocksTheBossSpittingAStoneOnItsElements()
+    {
+        // Level 004 (see MonsterTests): three blue pieces hit the boss, which spits a stone at (0, 5).
+        // The ice protector charges from those three blue pieces and stops the stone.
+        string profile = Profile(new[] { "SkillIceProtector" },
+            ("LevelsStatistics", "001,3,3,0,100;002,3,3,0,100;003,3,3,0,100;004,2,0,0,0;005,2,0,0,0;006,2,0,0,0"));
+        string output = Start.Run(profile, "frames 2", "click chapter2(Clone)/Level4", "frames 400",
+            "swipe 004(Clone)/Cell_4_0 004(Clone)/Cell_4_1", "frames 400", "tree 004(Clone)", "tree " + Down, "quit");
+        Assert.Contains("[Passive skill SkillIceCreamProtector] SkillIceProtector", output);
+        Assert.DoesNotContain("Stone(Clone)", output);
+        Assert.Matches("SkilPowerPassiveParticle \\[ParticleSystem\\](.*\\n)+?\\s+skillPassiveAttack\\(Clone\\)", output);
+    }
+}
