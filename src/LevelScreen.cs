@@ -402,6 +402,13 @@ public class LevelScreen : MonoBehaviour
 			if (!AddBoosters)
 			{
 				AddBoosters = true;
+				// The target panel shows a BustItem copy for each booster taken into the level.
+				foreach (Skill booster in GameGlobals.Instance.Skills.GetAllBooster().Where(skill => skill.BoosterActive && skill.Count.Value > 0))
+				{
+					BusterItem item = Instantiate(BustItem, BustItem.transform.parent).GetComponent<BusterItem>();
+					item.gameObject.SetActive(true);
+					item.InitForScene(booster.Levels[booster.Level <= 0 ? 0 : booster.Level - 1].Icon, "1");
+				}
 				SingletonBehaviour<GameGlobals>.Instance.Skills.AddBustersInGame();
 			}
 			return;

@@ -74,12 +74,14 @@ public class SkillTests
         Assert.Contains("Carrot(Clone) [SpriteRenderer, MatchElement] @(0.6, -1.8, 0.0)", output);
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpSwap"));
 
-        // +5 moves, chosen in the start window (shown once a fairy is free): 12 moves become 17.
+        // +5 moves, chosen in the start window (shown once a fairy is free): 12 moves become 17, and
+        // the booster shows in the target panel.
         profile = Profile(new string[0], ("fairy_blockedApple", 0));
         output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level1", "frames 60",
             "click GlobalMapMain/Hud/LevelStartWindow(Clone)/Boosters/SkillButton(Clone)", "frames 2",
-            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/PlayButton", "frames 480", "tree LevelScreen/Hud/MoveTimePanel", "quit");
+            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/PlayButton", "frames 480", "tree LevelScreen/Hud/MoveTimePanel", "tree LevelScreen/Hud/Targets", "quit");
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"17\"", output);
+        Assert.Contains("BusterItem(Clone) [CanvasRenderer, Image, Button, BusterItem]", output);
         Assert.Equal("2", Saved(profile, "skill_count_freeBooster5Moves"));
     }
 
