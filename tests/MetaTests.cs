@@ -298,4 +298,19 @@ public class MetaTests
         Assert.Contains("Description [CanvasRenderer, Text] \"You found a Magic Wand! Tap any piece with it to break it.\"", output);
         Assert.Equal("0", Pref(profile, "skill_blockedPowerUpMagicWand"));
     }
+
+    [Fact]
+    public void WinningALevelAtItsGiftScoreShowsTheGiftAndGivesItsGems()
+    {
+        // Level 003's one possible move, three cherries in column 1, scores 30: its gift score.
+        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,3,3,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
+        string output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level3", "frames 460",
+            "swipe 003(Clone)/Cell_1_3 003(Clone)/Cell_1_4", "frames 400", "tree LevelScreen/Hud",
+            "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud");
+        Assert.Matches("GoldStar .*\\n\\s+Gift (.*\\n)+?\\s+RewardsPopUp\\(Clone\\)(.*\\n)+?\\s+Description .*\"You get 5 gems!\"\\n\\s+Count .*\"x5\"", output);
+        Assert.Matches("WinPanel\\(Clone\\)(.*\\n)+?\\s+ContinueButton", output);
+        Assert.Equal("15", Counter(output, "CurencyCounterButton"));
+        Assert.Equal("15", Pref(profile, "FreeCurrencyCount"));
+        Assert.Contains("003,3,3,1,30", Pref(profile, "LevelsStatistics"));
+    }
 }
