@@ -26,6 +26,10 @@ public class Tutorial : AnimatedPanel
     public GameObject RingMask = null;
     public List<GameObject> Hands = null;
     public System.Action OnComplete = null;
+    /// <summary>
+    /// The gems that CompleteTutorial gives when the tutorial is played to its end.
+    /// </summary>
+    public int Bonus;
 
     protected TutorialMessagePopUp CurrentPopUp = null;
     protected List<GameObject> FadeElements = new List<GameObject>();
@@ -82,8 +86,8 @@ public class Tutorial : AnimatedPanel
     }
 
     /// <summary>
-    /// Returns true when there is no last chapter, or when that chapter's state is Used. Subclasses
-    /// then skip the tutorial.
+    /// Returns true when there is no last chapter, or when that chapter is passed (Used, or
+    /// WallPassed once its reward is given). Subclasses then skip the tutorial.
     /// </summary>
     protected bool CheckUsedLevel()
     {
@@ -93,7 +97,7 @@ public class Tutorial : AnimatedPanel
             return true;
         }
         LevelStatistics last = GameGlobals.Instance.LevelsStatistics[lastChapter.Name];
-        bool used = last.State == LevelPoint.LevelPointStates.Used;
+        bool used = last.IsPassed();
 
         if (used)
         {
@@ -196,8 +200,8 @@ public class Tutorial : AnimatedPanel
 
     public void OnSkip()
     {
-        // Only the panel currently held as LockPanel reacts to skip.
-        if (LockPanel != this)
+        // Skip is ignored while another panel holds the lock.
+        if (LockPanel != null && LockPanel != this)
         {
             return;
         }

@@ -207,6 +207,7 @@ public class Tutorial001_1 : Tutorial
         CloseAllHands();
         Fade.SetActive(false);
         CurrentPopUp.Hide();
+        CompleteTutorial(Bonus);
         // Ends the tutorial without DOHideComplete, so neither Next nor OnComplete runs from here.
         Destroy();
     }

@@ -211,6 +211,7 @@ public class Tutorial002_1 : Tutorial
         CloseAllHands();
         Fade.SetActive(false);
         CurrentPopUp.Hide();
+        CompleteTutorial(Bonus);
         // Destroy also clears the skill wait flag and the selection handler set in step one.
         Destroy();
     }

@@ -8,6 +8,7 @@ public class BotTests
     {
         string output = Start.Run(Start.NewProfile(), "frames 2", "click TerrainRoll", "frames 150",
             "click GlobalMapMain/Hud/StartFairyWindow(Clone)/ContinueButton", "frames 480",
+            "click LevelScreen/Hud/Tutorial001_1/SkipButton", "frames 40",
             "key B", "frames 100", "tree LevelScreen/Hud/MoveTimePanel",
             "key B", "frames 600", "tree LevelScreen/Hud/MoveTimePanel",
             "key B", "frames 200", "tree LevelScreen/Hud/MoveTimePanel");

@@ -20,10 +20,10 @@ public class LevelTests
         "frames 2", "click TerrainRoll", "frames 150", "click GlobalMapMain/Hud/StartFairyWindow(Clone)/ContinueButton", "frames 60"
     };
 
-    /// <summary>Level 001 entered and its goal banner gone, so that it takes moves.</summary>
+    /// <summary>Level 001 entered, its goal banner gone and its tutorial skipped, so that it takes moves.</summary>
     static string[] Play(params string[] commands)
     {
-        return Enter001.Concat(new[] { "frames 420" }).Concat(commands).ToArray();
+        return Enter001.Concat(new[] { "frames 420", "click LevelScreen/Hud/Tutorial001_1/SkipButton", "frames 40" }).Concat(commands).ToArray();
     }
 
     static string Swipe(string level, int x1, int y1, int x2, int y2)
@@ -69,6 +69,17 @@ public class LevelTests
             if (n == At(x + 1, y) && n == At(x, y + 1) && n == At(x + 1, y + 1)) return true;
         }
         return false;
+    }
+
+    /// <summary>A profile that has won 001 and 002, so that 003 (a 5x5 board like 002 was, and no tutorial) is open.</summary>
+    static string Level003Opened()
+    {
+        string profile = Start.NewProfile();
+        Start.Run(profile, "frames 2");
+        JsonObject prefs = Prefs(profile);
+        prefs["LevelsStatistics"] = "001,3,1,0,200;002,3,1,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
+        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
+        return profile;
     }
 
     static string[] Trees(string output, string root)
@@ -131,7 +142,7 @@ public class LevelTests
             Swipe(5, 6, 4, 6), "frames 300", "tree 001(Clone)",      // four in column 5: a vertical line piece
             Swipe(2, 2, 3, 2), "frames 300", "tree 001(Clone)",      // four in column 2: another
             Swipe(2, 1, 3, 1), "frames 300", "tree 001(Clone)",      // three with it: column 2 goes
-            Swipe(4, 2, 4, 3), "frames 300", "tree 001(Clone)",      // an L: an area bomb
+            Swipe(3, 2, 4, 2), "frames 300", "tree 001(Clone)",      // an L: an area bomb
             Swipe(3, 0, 4, 0), "frames 300", "tree 001(Clone)",      // three with it: the area around it goes
             Swipe(0, 6, 1, 6), "frames 300", "tree 001(Clone)",      // five in column 0: a multicolour
             Swipe(8, 1, 8, 2), "frames 300", "tree 001(Clone)",      // a square: a line piece flies to the other Pear
@@ -165,24 +176,20 @@ public class LevelTests
     [Fact]
     public void AnIdleBoardShowsAPossibleMoveAndABoardWithNoneIsShuffled()
     {
-        var hint = new List<string>(Enter001);
+        var hint = new List<string>(Play());
         for (int i = 0; i < 60; i++) hint.AddRange(new[] { "frames 15", "tree 001(Clone)" });
         string output = Start.Run(Start.NewProfile(), hint.ToArray());
         Assert.Matches(@"\(Clone\) \[SpriteRenderer, MatchElement\] @\(.*\) x\(1\.[2-5]", output);
 
-        // Level 002 opened: one move leaves it with no possible move.
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        JsonObject prefs = Prefs(profile);
-        prefs["LevelsStatistics"] = "001,3,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
-        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
-        var shuffle = new List<string> { "frames 2", "click chapter1(Clone)/Level2", "frames 480", "tree 002(Clone)", Swipe("002", 1, 3, 1, 4), "frames 100", "tree 002(Clone)" };
+        // Level 003 opened: one move leaves it with no possible move.
+        string profile = Level003Opened();
+        var shuffle = new List<string> { "frames 2", "click chapter1(Clone)/Level3", "frames 480", "tree 003(Clone)", Swipe("003", 1, 3, 1, 4), "frames 100", "tree 003(Clone)" };
         for (int i = 0; i < 20; i++) shuffle.AddRange(new[] { "frames 15", "tree LevelScreen/Hud/ElmeMexe" });
-        shuffle.AddRange(new[] { "frames 200", "tree 002(Clone)" });
+        shuffle.AddRange(new[] { "frames 200", "tree 003(Clone)" });
         output = Start.Run(profile, shuffle.ToArray());
 
         Assert.Contains("MessageText [CanvasRenderer, Text] \"No more possible moves\"", output);
-        string[] boards = Trees(output, "002(Clone) [MatchLevel]");
+        string[] boards = Trees(output, "003(Clone) [MatchLevel]");
         var before = Board(boards[1], 5);
         var after = Board(boards[2], 5);
         Assert.Equal(25, after.Count);
@@ -201,21 +208,22 @@ public class LevelTests
         commands.Add(Swipe(0, 8, 1, 8));                          // it takes every Plum, the one on the ice too
         // Specials made along the way go off too, and what falls in may match again: up to two minutes.
         for (int i = 0; i < 240; i++) commands.AddRange(new[] { "frames 30", "tree LevelScreen/Hud/Compliments", "tree LevelScreen/Hud/MoveTimePanel" });
-        commands.AddRange(new[] { "tree GlobalMapMain/Hud/WinPanel(Clone)", "click GlobalMapMain/Hud/WinPanel(Clone)/NextButton", "frames 400", "tree 002(Clone)" });
+        // Continue opens the level's chest; its reward closed, the next level starts.
+        commands.AddRange(new[] { "tree GlobalMapMain/Hud/WinPanel(Clone)", "click GlobalMapMain/Hud/WinPanel(Clone)/ContinueButton", "frames 200",
+            "click GlobalMapMain/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree 002(Clone)" });
         string output = Start.Run(profile, commands.ToArray());
 
         Assert.Matches("\"(Juicy!|Bingo!|Unmerciful!|Way)\"", output);
         // One move was left: it turned into a special and went off.
         Assert.Matches("MovesValue .*\"1\"(.|\\n)*MovesValue .*\"0\"", output);
-        Match win = Regex.Match(output, "WinPanel\\(Clone\\).*\\n.*LevelNumber .*\"Level 001\"\\n.*ScoreText .*\"(\\d+)\"\\n\\s+Stars\\n\\s+Star1 .*\\n\\s+Star2 .*\\n\\s+NextButton");
+        Match win = Regex.Match(output, "WinPanel\\(Clone\\).*\\n.*LevelNumber .*\"Level 001\"\\n.*ScoreText .*\"(\\d+)\"\\n\\s+Stars\\n\\s+Star1 .*\\n\\s+Star2 .*\\n\\s+ContinueButton");
         Assert.True(win.Success, output);
         int score = int.Parse(win.Groups[1].Value);
         Assert.True(score >= 300);
-        Assert.Contains("002(Clone) [MatchLevel]", output);
 
         JsonObject prefs = Prefs(profile);
-        Assert.Contains("001,3,2,0," + score, prefs["LevelsStatistics"].GetValue<string>());
-        Assert.Contains("002,2,", prefs["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("001,4,2,0," + score, prefs["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("002(Clone) [MatchLevel]", output);
         Assert.Equal(5, prefs["LifeCount"].GetValue<int>());
     }
 
@@ -234,15 +242,14 @@ public class LevelTests
         Assert.Matches("BuyMovesPopUp\\(Clone\\).*\\n.*Message .*\"You are close to winning! Take more moves\\?\"\\n.*MovesText .*\"\\+5\"\\n.*BuyButton.*\\n.*PriceText .*\"9\"", output);
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"5\"", output);
         Assert.Matches("CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"1\"", output);
-        Assert.Matches("LosePanel\\(Clone\\).*\\n.*Title .*\"Out of moves!\"\\n.*Description .*\\n.*Tasks .*\"1 left to break.\"", output);
+        Assert.Matches("LosePanel\\(Clone\\).*\\n.*Title .*\"Out of moves!\"\\n.*Description .*\\n.*Tasks .*\"A monster is still alive!\\n1 left to break.\"", output);
         Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
         Assert.Contains("001,2,0,0,0", Prefs(profile)["LevelsStatistics"].GetValue<string>());
 
-        output = Start.Run(Start.NewProfile(), Play(Pump.Concat(new[]
-        {
+        // A level with a tutorial keeps its options shut: level 003 is left from them, after a move.
+        output = Start.Run(Level003Opened(), "frames 2", "click chapter1(Clone)/Level3", "frames 480", Swipe("003", 1, 3, 1, 4), "frames 500",
             "click LevelScreen/Hud/OptionsButton", "frames 40", "click LevelScreen/Hud/OptionSetPanel/ExitButton", "frames 40",
-            "tree LevelScreen/Hud/NotificationPopUp(Clone)", "click LevelScreen/Hud/NotificationPopUp(Clone)/ApproveButton", "frames 60", "tree"
-        }).ToArray()));
+            "tree LevelScreen/Hud/NotificationPopUp(Clone)", "click LevelScreen/Hud/NotificationPopUp(Clone)/ApproveButton", "frames 60", "tree");
         Assert.Contains("Message [CanvasRenderer, Text] \"Are you sure you want to leave the level?\"", output);
         Assert.DoesNotContain("LevelScreen", output.Substring(output.LastIndexOf("ApproveButton", StringComparison.Ordinal)));
         Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"4\"", output);

@@ -282,11 +282,11 @@ public class MetaTests
     [Fact]
     public void WinningTheLevelOfAChestOpensItWithItsSkill()
     {
-        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,3,3,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
+        string profile = Profile(("LevelsStatistics", "001,2,0,0,0;002,1,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
         string output = InProcess(profile, command =>
         {
-            command("frames 2"); command("tree chapter1(Clone)/Level3");
-            command("click chapter1(Clone)/Level3"); command("frames 60");
+            command("frames 2"); command("tree chapter1(Clone)/Level1");
+            command("click chapter1(Clone)/Level1"); command("frames 60");
             // The level is won as its win exit leaves it (playing the board is the level tests' part).
             GameGlobals.Instance.LevelFinishType = Match3.FinishType.Win;
             UnityEngine.SceneManagement.SceneManager.LoadScene(3);
@@ -294,7 +294,7 @@ public class MetaTests
             command("click " + Hud + "WinPanel(Clone)/ContinueButton"); command("frames 200"); command("tree " + Hud + "RewardsPopUp(Clone)");
             command("click " + Hud + "RewardsPopUp(Clone)/CloseButton"); command("frames 60");
         });
-        Assert.Matches("Level3 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
+        Assert.Matches("Level1 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
         Assert.Contains("Description [CanvasRenderer, Text] \"You found a Magic Wand! Tap any piece with it to break it.\"", output);
         Assert.Equal("0", Pref(profile, "skill_blockedPowerUpMagicWand"));
     }
@@ -302,15 +302,15 @@ public class MetaTests
     [Fact]
     public void WinningALevelAtItsGiftScoreShowsTheGiftAndGivesItsGems()
     {
-        // Level 003's one possible move, three cherries in column 1, scores 30: its gift score.
-        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,3,3,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
-        string output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level3", "frames 460",
-            "swipe 003(Clone)/Cell_1_3 003(Clone)/Cell_1_4", "frames 400", "tree LevelScreen/Hud",
+        // Level 002's one move, its tutorial skipped: three pieces in its bottom row score 30, its gift score.
+        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
+        string output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level2", "frames 460",
+            "click LevelScreen/Hud/Tutorial002_1/SkipButton", "frames 40", "swipe 002(Clone)/Cell_1_5 002(Clone)/Cell_2_5", "frames 400", "tree LevelScreen/Hud",
             "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud");
         Assert.Matches("GoldStar .*\\n\\s+Gift (.*\\n)+?\\s+RewardsPopUp\\(Clone\\)(.*\\n)+?\\s+Description .*\"You get 5 gems!\"\\n\\s+Count .*\"x5\"", output);
         Assert.Matches("WinPanel\\(Clone\\)(.*\\n)+?\\s+ContinueButton", output);
         Assert.Equal("15", Counter(output, "CurencyCounterButton"));
         Assert.Equal("15", Pref(profile, "FreeCurrencyCount"));
-        Assert.Contains("003,3,3,1,30", Pref(profile, "LevelsStatistics"));
+        Assert.Contains("002,3,3,1,30", Pref(profile, "LevelsStatistics"));
     }
 }

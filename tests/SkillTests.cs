@@ -53,17 +53,17 @@ public class SkillTests
         Assert.Contains("\"2\"", panels[2].Split('\n').First(l => l.Contains("ItemCount")));
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpMagicWand"));
 
-        // The bomb turns the tapped plum into a plum bomb.
+        // The bomb turns the tapped carrot into a carrot bomb.
         profile = Profile(new[] { "PowerUpBomb" });
         output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 2", "tree 001(Clone)"));
-        Assert.Contains("PlumBomb(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
+        Assert.Contains("CarrotBomb(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpBomb"));
 
-        // The pineapple turns it into a multicolour that goes off at once: every plum breaks.
+        // The pineapple turns it into a multicolour that goes off at once: its cell is refilled.
         profile = Profile(new[] { "PowerUpPineaple" });
         output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 1", "tree 001(Clone)", "frames 100"));
         Assert.Contains("Multicolor(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
-        Assert.Contains("FindSourcePath Cell_8_1 ", output);
+        Assert.Contains("FindSourcePath Cell_4_4 ", output);
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpPineaple"));
 
         // The swap: two taps a diagonal apart swap the carrot and the apple.
