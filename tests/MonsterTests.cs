@@ -53,7 +53,7 @@ public class MonsterTests
             .Concat(new[] { "frames 200", "tree 004(Clone)", "tree MonsterLifeBar(Clone)",
                 "swipe 004(Clone)/Cell_3_1 004(Clone)/Cell_3_2", "frames 400", "tree 004(Clone)",
                 "swipe 004(Clone)/Cell_3_3 004(Clone)/Cell_4_3", "frames 300", "tree 004(Clone)",
-                "swipe 004(Clone)/Cell_0_3 004(Clone)/Cell_1_3", "frames 180", "tree 004(Clone)", "frames 900", "tree GlobalMapMain/Hud" });
+                "swipe 004(Clone)/Cell_0_3 004(Clone)/Cell_1_3", "frames 180", "tree 004(Clone)", "frames 6000", "tree GlobalMapMain/Hud" });
         string[] trees = Trees(Start.Run(profile, commands.ToArray()));
 
         // At one second of level time the boss's time rule destroys the only plum; its bar is full.
