@@ -74,12 +74,7 @@ public class LevelTests
     /// <summary>A profile that has won 001 and 002, so that 003 (a 5x5 board like 002 was, and no tutorial) is open.</summary>
     static string Level003Opened()
     {
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        JsonObject prefs = Prefs(profile);
-        prefs["LevelsStatistics"] = "001,3,1,0,200;002,3,1,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
-        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
-        return profile;
+        return Start.Profile("001,3,1,0,200;002,3,1,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
     }
 
     static string[] Trees(string output, string root)

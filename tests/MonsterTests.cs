@@ -17,13 +17,7 @@ public class MonsterTests
     /// <summary>A profile on which chapter 1 is done and levels 004 to 006 are open.</summary>
     static string Profile()
     {
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        string file = Path.Combine(profile, "PlayerPrefs.json");
-        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-        prefs["LevelsStatistics"] = "001,3,3,0,100;002,3,3,0,100;003,3,3,0,100;004,2,0,0,0;005,2,0,0,0;006,2,0,0,0";
-        File.WriteAllText(file, prefs.ToJsonString());
-        return profile;
+        return Start.Profile("001,3,3,0,100;002,3,3,0,100;003,3,3,0,100;004,2,0,0,0;005,2,0,0,0;006,2,0,0,0");
     }
 
     /// <summary>The piece drawn in cell (x, y), in one `tree` of the level.</summary>

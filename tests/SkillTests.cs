@@ -16,15 +16,8 @@ public class SkillTests
     /// <summary>A profile with level 001 won and the given skills unlocked, plus other saved values.</summary>
     static string Profile(string[] skills, params (string key, JsonNode value)[] values)
     {
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        string file = Path.Combine(profile, "PlayerPrefs.json");
-        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-        prefs["LevelsStatistics"] = "001,3,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0";
-        foreach (string skill in skills) prefs["skill_blocked" + skill] = 0;
-        foreach (var (key, value) in values) prefs[key] = value;
-        File.WriteAllText(file, prefs.ToJsonString());
-        return profile;
+        return Start.Profile("001,3,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0",
+            skills.Select(skill => ("skill_blocked" + skill, (JsonNode)0)).Concat(values).ToArray());
     }
 
     static string Saved(string profile, string key)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
 
 /// <summary>
 /// Runs the start (play/) as the player does: a process of its own on a profile folder, with typed
@@ -14,6 +15,19 @@ public static class Start
         string dir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;
+    }
+
+    /// <summary>A profile made by a first start, then given these levels' statistics and saved values.</summary>
+    public static string Profile(string levels, params (string key, JsonNode value)[] values)
+    {
+        string profile = NewProfile();
+        Run(profile, "frames 2");
+        string file = Path.Combine(profile, "PlayerPrefs.json");
+        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+        prefs["LevelsStatistics"] = levels;
+        foreach (var (key, value) in values) prefs[key] = value;
+        File.WriteAllText(file, prefs.ToJsonString());
+        return profile;
     }
 
     public static string Run(string profile, params string[] commands)

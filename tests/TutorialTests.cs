@@ -32,13 +32,7 @@ public class TutorialTests
     /// <summary>A profile with the given levels' statistics and the magic wand (001's chest) unlocked.</summary>
     static string Profile(string levels)
     {
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        JsonObject prefs = Prefs(profile);
-        prefs["LevelsStatistics"] = levels;
-        prefs["skill_blockedPowerUpMagicWand"] = 0;
-        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
-        return profile;
+        return Start.Profile(levels, ("skill_blockedPowerUpMagicWand", 0));
     }
 
     [Fact]
