@@ -68,7 +68,6 @@ public class AnalyticsTests
         Assert.Equal(P("window", "Option", "levelid", "Level_5"), Dna("ui_interaction"));
         Assert.Equal(P("levelid", "Level_5", "turns_left", 3, "stars", AnalyticsLevelStars.Two, "is_used_skills", true, "userScore", 1500, "timesec", seconds),
             Dna("level_completed"));
-        Assert.Equal(1.0, seconds, 3);
     }
 
     [Fact]

@@ -9,8 +9,8 @@ using Xunit;
 
 /// <summary>
 /// Playing a level through the start: level 001 (a 9x9 board whose pieces and refills are fixed by
-/// its cells, with one piece of ice at the bottom right) and level 002 (a 5x5 board that runs out
-/// of moves). Cells are named Cell_x_y, x from the left and y from the top.
+/// its cells, with one piece of ice at the bottom right) and level 003 (a 5x5 board with one
+/// possible move, then shuffled). Cells are named Cell_x_y, x from the left and y from the top.
 /// </summary>
 public class LevelTests
 {
@@ -241,7 +241,7 @@ public class LevelTests
         Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
         Assert.Contains("001,2,0,0,0", Prefs(profile)["LevelsStatistics"].GetValue<string>());
 
-        // A level with a tutorial keeps its options shut: level 003 is left from them, after a move.
+        // Level 001's tutorial keeps the options shut, so they are tried on level 003, which has none, after a move.
         output = Start.Run(Level003Opened(), "frames 2", "click chapter1(Clone)/Level3", "frames 480", Swipe("003", 1, 3, 1, 4), "frames 500",
             "click LevelScreen/Hud/OptionsButton", "frames 40", "click LevelScreen/Hud/OptionSetPanel/ExitButton", "frames 40",
             "tree LevelScreen/Hud/NotificationPopUp(Clone)", "click LevelScreen/Hud/NotificationPopUp(Clone)/ApproveButton", "frames 60", "tree");

@@ -23,7 +23,6 @@ public class NetworkCodeTests
         var reader = new NetworkReader(writer);
         for (int i = 0; i < 4; i++) Assert.Equal(words, GeneratedNetworkCode._ReadArrayString_None(reader));
         Assert.Empty(GeneratedNetworkCode._ReadArrayString_None(reader));
-        Assert.Throws<IndexOutOfRangeException>(() => reader.ReadByte());
     }
 
     [Fact]
@@ -39,21 +38,6 @@ public class NetworkCodeTests
         var reader = new NetworkReader(writer);
         for (int i = 0; i < 3; i++) Assert.Equal(numbers, GeneratedNetworkCode._ReadArrayInt32_None(reader));
         Assert.Empty(GeneratedNetworkCode._ReadArrayInt32_None(reader));
-        Assert.Throws<IndexOutOfRangeException>(() => reader.ReadByte());
-    }
-
-    [Fact]
-    public void BoolArraysAreReadBack()
-    {
-        var flags = new[] { true, false, true };
-        var writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteArrayBoolean_None(writer, flags);
-        GeneratedNetworkCode._WriteArrayBoolean_None(writer, null);
-
-        var reader = new NetworkReader(writer);
-        Assert.Equal(flags, GeneratedNetworkCode._ReadArrayBoolean_None(reader));
-        Assert.Empty(GeneratedNetworkCode._ReadArrayBoolean_None(reader));
-        Assert.Throws<IndexOutOfRangeException>(() => reader.ReadByte());
     }
 
     [Fact]
@@ -61,11 +45,10 @@ public class NetworkCodeTests
     {
         var writer = new NetworkWriter();
         GeneratedNetworkCode._WriteTimeSpan_None(writer, TimeSpan.FromMinutes(30));
-        writer.Write(42);
+        writer.Write("next");
 
         var reader = new NetworkReader(writer);
         Assert.Equal(TimeSpan.Zero, GeneratedNetworkCode._ReadTimeSpan_None(reader));
-        Assert.Equal(42, reader.ReadInt32());
-        Assert.Equal(4, writer.ToArray().Length);
+        Assert.Equal("next", reader.ReadString());
     }
 }

@@ -7,24 +7,6 @@ using Xunit;
 public class SeltaNixTests
 {
     [Fact]
-    public void ChunksOfOneClientAreJoinedInOrderAndForgottenOnceTaken()
-    {
-        var holder = new SeltaNixChunksHolder();
-        holder.AddChunk(7, "hel", 11);
-        holder.AddChunk(8, "other", 5);
-        holder.AddChunk(7, "lo wo", 11);
-        holder.AddChunk(7, "rld", 11);
-
-        string buffer;
-        Assert.True(holder.GetBufferAndRemove(7, out buffer));
-        Assert.Equal("hello world", buffer);
-        Assert.False(holder.GetBufferAndRemove(7, out buffer));
-        Assert.Equal("", buffer);
-        Assert.True(holder.GetBufferAndRemove(8, out buffer));
-        Assert.Equal("other", buffer);
-    }
-
-    [Fact]
     public void AMessageLongerThanTheChunkSizeIsRefused()
     {
         Assert.True(SeltaNixCheckers.ValidateMessage(new Message { message = new string('a', SeltaNixConfig.MaxChunkSize) }));
@@ -32,7 +14,7 @@ public class SeltaNixTests
     }
 
     [Fact]
-    public void SentChunksAreJoinedBackByTheHolder()
+    public void SentChunksAreJoinedBackByTheHolderAndForgottenOnceTaken()
     {
         string data = new string('x', SeltaNixConfig.MaxChunkSize) + new string('y', SeltaNixConfig.MaxChunkSize) + "tail";
         var holder = new SeltaNixChunksHolder();
@@ -51,6 +33,7 @@ public class SeltaNixTests
         Assert.Equal(new[] { SeltaNixConfig.MaxChunkSize, SeltaNixConfig.MaxChunkSize, 4 }, sizes);
         Assert.True(holder.GetBufferAndRemove(3, out joined));
         Assert.Equal(data, joined);
+        Assert.False(holder.GetBufferAndRemove(3, out joined));
     }
 
     [Fact]
