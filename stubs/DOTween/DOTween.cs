@@ -465,12 +465,6 @@ namespace DG.Tweening
             return t;
         }
 
-        public static T Pause<T>(this T t) where T : Tween
-        {
-            if (t != null && t.active && !t.sequenced) t.playing = false;
-            return t;
-        }
-
         /// <summary>Kills the tween; with complete it first goes to its end (raising OnComplete).</summary>
         public static void Kill(this Tween t, bool complete = false)
         {

@@ -34,12 +34,6 @@ namespace DeltaDNA
             return this;
         }
 
-        public object GetParam(string key)
-        {
-            object v;
-            return values.TryGetValue(key, out v) ? v : null;
-        }
-
         public Dictionary<string, object> AsDictionary()
         {
             var copy = new Dictionary<string, object>();

@@ -51,15 +51,13 @@ namespace UnityEngine.Purchasing
 
     public class ProductDefinition
     {
-        public ProductDefinition(string id, string storeSpecificId, ProductType type)
+        public ProductDefinition(string id, string storeSpecificId)
         {
             this.id = id;
             this.storeSpecificId = storeSpecificId;
-            this.type = type;
         }
         public string id { get; private set; }
         public string storeSpecificId { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class Product
@@ -69,14 +67,12 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; internal set; }
         public string receipt { get; internal set; }
         public string transactionID { get; internal set; }
-        public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
     }
 
     public class ProductCollection
     {
         readonly List<Product> list;
         internal ProductCollection(List<Product> list) { this.list = list; }
-        public Product[] all { get { return list.ToArray(); } }
         /// <summary>The product of that id (or store-specific id), or null.</summary>
         public Product WithID(string id)
         {
@@ -123,13 +119,11 @@ namespace UnityEngine.Purchasing
         /// <summary>The products added so far; a later AddProduct with the same id replaces the earlier.</summary>
         public IList<ProductDefinition> products { get { return definitions.AsReadOnly(); } }
 
-        public ConfigurationBuilder AddProduct(string id, ProductType type) { return AddProduct(id, type, null); }
-
         // There is no real store, so the store-specific id is the product's own id.
         public ConfigurationBuilder AddProduct(string id, ProductType type, IDs storeIDs)
         {
             definitions.RemoveAll(d => d.id == id);
-            definitions.Add(new ProductDefinition(id, id, type));
+            definitions.Add(new ProductDefinition(id, id));
             return this;
         }
     }

@@ -122,8 +122,6 @@ namespace Spine
         public bool Loop { get; set; }
         /// <summary>Seconds played in the current pass.</summary>
         public float Time { get { return time; } }
-        /// <summary>True once a non-looping entry has reached its end.</summary>
-        public bool IsComplete { get { return done; } }
 
         public event AnimationState.CompleteDelegate Complete;
         public event AnimationState.EventDelegate Event;

@@ -15,18 +15,14 @@ namespace UnityEngine
         static void Write(LogType type, string text) { Application.Log(type, text); }
         public static void Log(object message) { Write(LogType.Log, Convert.ToString(message)); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, Convert.ToString(message)); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, Convert.ToString(message)); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.ToString()); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, Convert.ToString(message)); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static bool isDebugBuild { get { return true; } }
     }
 
     /// <summary>Time advances with the frames that the runtime runs, not with the wall clock.</summary>
@@ -38,11 +34,8 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime { get { return deltaTime; } }
         public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time - _levelLoadTime; } }
         public static int frameCount { get; private set; }
         public static float timeScale = 1f;
-        public static float fixedDeltaTime = 0.02f;
-        static float _levelLoadTime;
         internal static void Advance(float frame)
         {
             unscaledDeltaTime = frame;
@@ -51,8 +44,7 @@ namespace UnityEngine
             time += deltaTime;
             frameCount++;
         }
-        internal static void LevelLoaded() { _levelLoadTime = time; }
-        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; _levelLoadTime = 0; }
+        internal static void Reset() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0; frameCount = 0; timeScale = 1f; }
     }
 
     public enum KeyCode
@@ -63,13 +55,10 @@ namespace UnityEngine
         Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow, F1 = 282, Menu = 319,
         Mouse0 = 323, Mouse1, Mouse2
     }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch
     {
         public int fingerId;
-        public Vector2 position, deltaPosition;
-        public TouchPhase phase;
-        public int tapCount;
+        public Vector2 position;
     }
 
     /// <summary>Input state: the start's commands set it, and it holds for one frame.</summary>
@@ -79,11 +68,9 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> _nextDown = new HashSet<KeyCode>(), _nextUp = new HashSet<KeyCode>();
         static readonly List<Touch> _touches = new List<Touch>();
         public static Vector3 mousePosition;
-        public static bool multiTouchEnabled = true;
 
         public static void PressKey(KeyCode key) { _nextDown.Add(key); }
         public static void ReleaseKey(KeyCode key) { _nextUp.Add(key); }
-        public static void SetTouches(IEnumerable<Touch> touches) { _touches.Clear(); _touches.AddRange(touches); }
         internal static void BeginFrame()
         {
             // A key pressed and released between two frames is down in the first and up in the next.
@@ -100,21 +87,14 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool anyKeyDown { get { return _down.Count > 0; } }
         public static int touchCount { get { return _touches.Count; } }
         public static Touch GetTouch(int index) { return _touches[index]; }
-        public static Touch[] touches { get { return _touches.ToArray(); } }
     }
 
     public static class Screen
     {
         public static int width = 720;
         public static int height = 1280;
-        public static float dpi = 320;
-        public static bool fullScreen = true;
-        public static int sleepTimeout;
     }
 
     public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
@@ -128,19 +108,14 @@ namespace UnityEngine
         public static event LogCallback logMessageReceived;
         /// <summary>Set by the start; Unity reads it from the project's settings.</summary>
         public static string version = "1.0";
-        public static string productName = "Game";
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static RuntimePlatform platform
         {
             get { return OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : RuntimePlatform.LinuxPlayer; }
         }
         public static bool isMobilePlatform { get { return platform == RuntimePlatform.IPhonePlayer || platform == RuntimePlatform.Android; } }
         public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-        public static string persistentDataPath { get { return Path.GetDirectoryName(Path.GetFullPath(PlayerPrefs.FilePath)); } }
-        public static string systemLanguage { get { return "English"; } }
         public static bool isQuitting { get; private set; }
         /// <summary>Raised by Quit after every script's OnApplicationQuit: the start ends there.</summary>
         public static event Action quitting;
@@ -160,7 +135,6 @@ namespace UnityEngine
         }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
         public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
-        public static int loadedLevel { get { return SceneManagement.SceneManager.GetActiveScene().buildIndex; } }
         internal static void ResetQuit() { isQuitting = false; }
     }
 
@@ -196,7 +170,6 @@ namespace UnityEngine
         {
             JsonElement e; return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
@@ -204,7 +177,6 @@ namespace UnityEngine
         public static void Reload() { _values = null; }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public class Camera : Behaviour
     {
@@ -212,10 +184,6 @@ namespace UnityEngine
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
         public float nearClipPlane = 0.3f, farClipPlane = 1000f;
-        public float depth;
-        public int cullingMask = -1;
-        public Color backgroundColor;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 
         public static Camera main
         {
@@ -225,9 +193,6 @@ namespace UnityEngine
                     .Select(o => o.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
             }
         }
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         // Half the height of the view at a distance in front of the camera, in world units.
         float HalfHeight(float distance) { return orthographic ? orthographicSize : distance * Mathf.Sin(fieldOfView * Mathf.Deg2Rad / 2) / Mathf.Cos(fieldOfView * Mathf.Deg2Rad / 2); }
@@ -258,7 +223,6 @@ namespace UnityEngine
         Vector3 _direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
         public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
-        public Vector3 GetPoint(float distance) { return origin + _direction * distance; }
     }
 
     public static class Physics
@@ -271,7 +235,6 @@ namespace UnityEngine
         public int value;
         static readonly string[] _names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string layerName) { return Array.IndexOf(_names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < _names.Length ? _names[layer] : ""; }
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
     }

@@ -9,10 +9,8 @@ namespace UnityEngine
     public class Texture : Object
     {
         public int width = 1, height = 1;
-        public FilterMode filterMode;
         public TextureWrapMode wrapMode;
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp }
     public class Texture2D : Texture
     {
@@ -45,8 +43,6 @@ namespace UnityEngine
         public Material(Material source) { shader = source.shader; name = source.name; foreach (var p in source._properties) _properties[p.Key] = p.Value; }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public int renderQueue = 2000;
         T Get<T>(string key) { object v; return _properties.TryGetValue(key, out v) ? (T)v : default(T); }
         public void SetColor(string name, Color value) { _properties[name] = value; }
         public Color GetColor(string name) { object v; return _properties.TryGetValue(name, out v) ? (Color)v : Color.white; }
@@ -56,8 +52,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) { _properties[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name); }
         public void SetTextureOffset(string name, Vector2 value) { _properties[name + "_ST"] = value; }
-        public Vector2 GetTextureOffset(string name) { return Get<Vector2>(name + "_ST"); }
-        public bool HasProperty(string name) { return _properties.ContainsKey(name); }
     }
 
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
@@ -68,10 +62,8 @@ namespace UnityEngine
         public Vector2[] uv = new Vector2[0];
         public Color[] colors = new Color[0];
         public int[] triangles = new int[0];
-        readonly Dictionary<int, int[]> _indices = new Dictionary<int, int[]>();
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; _indices.Clear(); }
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { _indices[submesh] = indices; if (submesh == 0) triangles = indices; }
-        public int[] GetIndices(int submesh) { int[] i; return _indices.TryGetValue(submesh, out i) ? i : new int[0]; }
+        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; triangles = new int[0]; }
+        public void SetIndices(int[] indices, MeshTopology topology, int submesh) { if (submesh == 0) triangles = indices; }
         public Bounds bounds
         {
             get
@@ -82,8 +74,6 @@ namespace UnityEngine
                 return b;
             }
         }
-        public void RecalculateBounds() { }
-        public void RecalculateNormals() { }
     }
     public class MeshFilter : Component
     {
@@ -101,11 +91,8 @@ namespace UnityEngine
         bool _enabled = true;
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public int sortingOrder;
-        public int sortingLayerID;
-        public string sortingLayerName = "Default";
         public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
         public bool receiveShadows = true;
-        public bool isVisible { get { return _enabled && gameObject.activeInHierarchy; } }
         [SerializeField] Material[] m_Materials = new Material[0];
         bool _instanced;
         public Material[] sharedMaterials { get { return m_Materials; } set { m_Materials = value ?? new Material[0]; } }
@@ -139,7 +126,6 @@ namespace UnityEngine
     public class TrailRenderer : Renderer
     {
         public float time = 5f, startWidth = 1f, endWidth = 1f;
-        public Color startColor = Color.white, endColor = Color.white;
         public void Clear() { }
     }
     public class LineRenderer : Renderer { }
@@ -147,28 +133,21 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
     }
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
     public class SpriteMask : Renderer
     {
         public Sprite sprite;
-        public bool isCustomRangeActive;
-        public int frontSortingOrder, backSortingOrder;
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public class TextMesh : Component
     {
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1f;
         public Font font;
-        public TextAnchor anchor;
-        public TextAlignment alignment;
     }
 
     public struct CharacterInfo
@@ -189,13 +168,11 @@ namespace UnityEngine
         }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { return GetCharacterInfo(ch, out info, size, FontStyle.Normal); }
         public bool GetCharacterInfo(char ch, out CharacterInfo info) { return GetCharacterInfo(ch, out info, 0, FontStyle.Normal); }
-        public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
     }
 
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool isStopped { get { return !isPlaying; } }
         public float duration = 1f;
         public bool loop;
         public void Play() { Play(true); }
@@ -227,7 +204,6 @@ namespace UnityEngine
     {
         public AnimationClip clip;
         public List<AnimationClip> clips = new List<AnimationClip>();
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
         string _playing;
         float _endsAt;

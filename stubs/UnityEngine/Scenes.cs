@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
     {
         public int buildIndex { get; internal set; }
         public string name { get; internal set; }
-        public bool isLoaded { get { return buildIndex >= 0; } }
     }
     public enum LoadSceneMode { Single, Additive }
 
@@ -25,7 +24,6 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>The start registers how each scene index is built.</summary>
         public static void Register(int index, Action build) { _builders[index] = build; }
-        public static Scene GetActiveScene() { return _active; }
 
         /// <summary>As in Unity, the scene changes at the end of the current frame.</summary>
         public static void LoadScene(int index)
@@ -35,7 +33,6 @@ namespace UnityEngine.SceneManagement
             _pending = index;
         }
         public static void LoadScene(int index, LoadSceneMode mode) { LoadScene(index); }
-        public static AsyncOperation LoadSceneAsync(int index) { LoadScene(index); return new AsyncOperation { isDone = true }; }
 
         static void LoadPending()
         {
@@ -49,7 +46,6 @@ namespace UnityEngine.SceneManagement
         {
             Runtime.DestroyScene();
             _active = new Scene { buildIndex = index, name = "Scene" + index };
-            Time.LevelLoaded();
             Runtime.LoadScene(_builders[index]);
             if (sceneLoaded != null) sceneLoaded(_active, LoadSceneMode.Single);
         }
@@ -124,7 +120,6 @@ namespace UnityEngine
         {
             foreach (var k in _cache.Where(p => ReferenceEquals(p.Value, asset)).Select(p => p.Key).ToArray()) _cache.Remove(k);
         }
-        public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
         internal static void Reset() { _cache.Clear(); }
     }
 }
