@@ -2,6 +2,7 @@
 // commands from standard input, one a line (README): frames, click, press, over, release, swipe, key,
 // tree and quit.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -69,15 +70,23 @@ public static class Program
     public static GameObject Find(string path)
     {
         string[] parts = path.Split('/');
-        foreach (GameObject root in Runtime.Roots().Where(r => r.name == parts[0] && r.activeInHierarchy))
+        foreach (GameObject root in Named(Runtime.Roots(), parts[0]))
         {
-            // Of children with the same name (clones of one template), the first active one.
+            // Of children with the same name (clones of one template), the first active one, or the one #n names.
             Transform t = root.transform;
             foreach (string part in parts.Skip(1))
-                t = t == null ? null : t.Cast<Transform>().FirstOrDefault(c => c.name == part && c.gameObject.activeInHierarchy);
+                t = t == null ? null : Named(t.Cast<Transform>().Select(c => c.gameObject), part).Select(o => o.transform).FirstOrDefault();
             if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
         }
         throw new ArgumentException("no active object at " + path);
+    }
+
+    /// <summary>The active objects of a name; "Name#2" is the second of them only, as tree lists them.</summary>
+    static IEnumerable<GameObject> Named(IEnumerable<GameObject> objects, string part)
+    {
+        string[] name = part.Split('#');
+        var named = objects.Where(o => o.name == name[0] && o.activeInHierarchy);
+        return name.Length > 1 ? named.Skip(int.Parse(name[1]) - 1).Take(1) : named;
     }
 
     static string Click(GameObject target)
@@ -113,6 +122,9 @@ public static class Program
         // What is drawn in the world shows where it is, and its size when not its own (a hint pulses).
         if (go.GetComponent<Renderer>() != null) sb.Append(" @").Append(go.transform.position);
         if (go.GetComponent<Renderer>() != null && go.transform.localScale != Vector3.one) sb.Append(" x").Append(go.transform.localScale);
+        // It shows the textures its materials show, too (a level point's icon).
+        if (go.GetComponent<Renderer>() != null)
+            foreach (Material m in go.GetComponent<Renderer>().sharedMaterials) if (m != null && m.mainTexture != null) sb.Append(" texture ").Append(m.mainTexture.name);
         // A legacy animation shows the clip it plays.
         Animation animation = go.GetComponent<Animation>();
         if (animation != null) foreach (AnimationClip clip in animation.clips) if (animation.IsPlaying(clip.name)) sb.Append(" playing ").Append(clip.name);

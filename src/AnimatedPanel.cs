@@ -30,6 +30,7 @@ public class AnimatedPanel : MonoBehaviour
 
 	private bool fadeRaised;
 	private bool hiding;
+	private AnimatedPanel lockedBefore;
 	private Tweener tween;
 
 	/// <summary>
@@ -55,6 +56,7 @@ public class AnimatedPanel : MonoBehaviour
 	public void BeginShow(float time)
 	{
 		hiding = false;
+		lockedBefore = LockPanel;
 		LockPanel = this;
 		ClickExit = false;
 		gameObject.SetActive(true);
@@ -102,13 +104,15 @@ public class AnimatedPanel : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs once the panel is hidden: the lock is released if this panel holds it.
+	/// Runs once the panel is hidden: if this panel holds the lock, it goes back to the panel that
+	/// held it before, when that one is still shown, or else to nobody.
 	/// </summary>
 	protected virtual void DOHideComplete()
 	{
+		hiding = true;
 		if (LockPanel == this)
 		{
-			LockPanel = null;
+			LockPanel = lockedBefore != null && !lockedBefore.hiding ? lockedBefore : null;
 			ClickExit = false;
 		}
 		if (OnHide != null)

@@ -81,8 +81,7 @@ public class BuySkillItem : MonoBehaviour
             MarketingText.text = priceItem.MarketingText;
         }
         LevelCountText.text = skill.Level.ToString(CultureInfo.CurrentCulture);
-        // skill.Level is used directly as an index, so Levels needs at least Level + 1 entries.
-        SkillIcon.sprite = skill.Levels[skill.Level].Icon;
+        SkillIcon.sprite = skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1].Icon;
     }
 
     public void OnBuyButtonClick()

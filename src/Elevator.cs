@@ -70,29 +70,30 @@ public class Elevator : MonoBehaviour
     }
 
     /// <summary>
-    /// Moves every gameplay piece on the ring to the next node. A ring holding a piece that must
-    /// not move stays where it is this turn.
+    /// Moves the gameplay pieces on the ring that move on the elevator to the next node not held by
+    /// one that does not. A ring holding an element that blocks the elevator stays where it is this turn.
     /// </summary>
     public void FieldСalmDown()
     {
-        if (Nodes.Any(node => node.Cell.Elements.Any(elm => elm.BlockMove || (elm.Layer == FieldLayersType.Gameplay && !elm.FallDown))))
+        if (Nodes.Any(node => node.Cell.Elements.Any(elm => elm.BlockElevator)))
             return;
 
-        var pieces = Nodes.Select(node => node.Cell.Element(FieldLayersType.Gameplay)).ToList();
-        for (var i = 0; i < Nodes.Count; i++)
+        var nodes = Nodes.Where(node => node.Cell.Element(FieldLayersType.Gameplay) == null || node.Cell.Element(FieldLayersType.Gameplay).MoveOnElevator).ToList();
+        var pieces = nodes.Select(node => node.Cell.Element(FieldLayersType.Gameplay)).ToList();
+        for (var i = 0; i < nodes.Count; i++)
         {
             if (pieces[i] != null)
-                Nodes[i].Cell.RemoveElement(pieces[i]);
+                nodes[i].Cell.RemoveElement(pieces[i]);
         }
 
-        var step = CounterClockWise ? Nodes.Count - 1 : 1;
-        for (var i = 0; i < Nodes.Count; i++)
+        var step = CounterClockWise ? nodes.Count - 1 : 1;
+        for (var i = 0; i < nodes.Count; i++)
         {
             var piece = pieces[i];
             if (piece == null)
                 continue;
 
-            var target = Nodes[(i + step) % Nodes.Count].Cell;
+            var target = nodes[(i + step) % nodes.Count].Cell;
             target.ElementSet(piece);
             // The level waits for the pieces as for falling ones, and settles when they land.
             Level.FallBricks.Add(piece);

@@ -522,18 +522,11 @@ public const float BrickSwapTime = 0.2f;
 
         AndroidTimeInetUpdate = DateTime.Now;
 
-        // Refills lives for the time spent offline, one per 30 minutes, with the count truncated
-        // and capped at 5 (MaxLifes). For example, 95 minutes gives 3 lives and the leftover 5
-        // minutes are lost, because the clock is reset to now. A saved time in the future skips
-        // the refill.
+        // The clock catches up with the time spent offline; Update then pays the saved
+        // TimeToAwardLife deadlines that fell in it, one life each. A saved time in the future
+        // keeps the clock.
         if (GlobalIngameTime < DateTime.Now)
         {
-            TimeSpan offline = DateTime.Now - GlobalIngameTime;
-
-            int allTimeCount = (int)(offline.TotalMinutes / _defaultLifeWaitTime.TotalMinutes);
-
-            LifeCount = Mathf.Min(LifeCount + allTimeCount, 5);
-
             GlobalIngameTime = DateTime.Now;
         }
 
@@ -543,6 +536,8 @@ public const float BrickSwapTime = 0.2f;
         WallPassTime = Profiles.GetDateTime("WallPassTime", DateTime.MinValue);
 
         UndyendTime = Profiles.GetDateTime("UndyendTime", DateTime.Now);
+
+        ViewingVideoOffers = Profiles.GetBool("ViewingVideoOffers", false);
 
         AwakeGameDate = Profiles.GetDateTime("AwakeGameDate", DateTime.Now);
 

@@ -387,8 +387,11 @@ public class GlobalMapMain : MonoBehaviour
                     TimeBomb.Create(null, 0.5f, "Next level").OnComplete += delegate(GameObject oo)
                     {
                         // The next level starts only after the reward popup closes, plus a 0.5 s
-                        // delay.
-                        LevelPointPressed(GameGlobals.Instance.StoryLine.NextLevelName(level.Name));
+                        // delay; it is opened first if it is still locked.
+                        string next = GameGlobals.Instance.StoryLine.NextLevelName(level.Name);
+                        if (GameGlobals.Instance.LevelsStatistics[next].IsLocked())
+                            LevelPoint.SetStateNow(next, LevelPoint.LevelPointStates.Active, true);
+                        LevelPointPressed(next);
                     };
                 };
             }

@@ -756,7 +756,7 @@ public class TerrainRoll : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Walks every level in story order. A LockedLocal level after a Used one becomes Active and
+	/// Walks every level in story order. A LockedLocal level after a passed one becomes Active and
 	/// pays its reward; a locked level followed by a passed one becomes Active.
 	/// </summary>
 	private void FixLevelStates() {
@@ -765,7 +765,7 @@ public class TerrainRoll : MonoBehaviour {
 			foreach (var point in ch.Levels) {
 				LevelStatistics stat = SingletonBehaviour<GameGlobals>.Instance.LevelsStatistics [point.Name];
 				if (prev != null) {
-					if (prev.State == LevelPoint.LevelPointStates.Used && stat.State == LevelPoint.LevelPointStates.LockedLocal) {
+					if (prev.IsPassed() && stat.State == LevelPoint.LevelPointStates.LockedLocal) {
 						stat.State = LevelPoint.LevelPointStates.Active;
 						var reward = GlobalMapMain.Current.GetPassedLevelRewards();
 						if (reward == GlobalMapMain.RewardType.NewFairy) {

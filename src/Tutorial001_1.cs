@@ -41,7 +41,7 @@ public class Tutorial001_1 : Tutorial
 
         cell = GameGlobals.Instance.CurrentLevel.CellAt(3, 4);
         // The step ends when (3,4) explodes.
-        cell.OnExplode += a => Scene1Complete();
+        cell.OnExplode += Scene1Complete;
         ActiveCellList.Add(cell);
 
         cell = GameGlobals.Instance.CurrentLevel.CellAt(4, 4);
@@ -108,7 +108,7 @@ public class Tutorial001_1 : Tutorial
         }
     }
 
-    private void Scene1Complete()
+    private void Scene1Complete(MatchCell exploded)
     {
         foreach (var cell in ActiveCellList)
         {
@@ -142,7 +142,7 @@ public class Tutorial001_1 : Tutorial
 
             cell = GameGlobals.Instance.CurrentLevel.CellAt(4, 5);
 
-            cell.OnExplode += m => Scene2Complete();
+            cell.OnExplode += Scene2Complete;
             ActiveCellList.Add(cell);
 
             cell = GameGlobals.Instance.CurrentLevel.CellAt(4, 6);
@@ -201,7 +201,7 @@ public class Tutorial001_1 : Tutorial
         }
     }
 
-    private void Scene2Complete()
+    private void Scene2Complete(MatchCell exploded)
     {
         CloseAllFadeElements();
         CloseAllHands();
@@ -210,6 +210,16 @@ public class Tutorial001_1 : Tutorial
         CompleteTutorial(Bonus);
         // Ends the tutorial without DOHideComplete, so neither Next nor OnComplete runs from here.
         Destroy();
+    }
+
+    /// <summary>
+    /// A skipped or ended tutorial leaves no handler on the cells it watched.
+    /// </summary>
+    public override void Destroy()
+    {
+        GameGlobals.Instance.CurrentLevel.CellAt(3, 4).OnExplode -= Scene1Complete;
+        GameGlobals.Instance.CurrentLevel.CellAt(4, 5).OnExplode -= Scene2Complete;
+        base.Destroy();
     }
 
     /// <summary>

@@ -104,7 +104,7 @@ public class Tutorial002_1 : Tutorial
         MatchCell cell = GameGlobals.Instance.CurrentLevel.CellAt(2, 5);
         ActiveCellList.Add(cell);
 
-        cell.OnExplode += a => Scene2_Complete();
+        cell.OnExplode += Scene2_Complete;
 
         foreach (var cellt in ActiveCellList)
         {
@@ -118,12 +118,12 @@ public class Tutorial002_1 : Tutorial
         }
 
         OpenHand(1);
-        OpenFadeElement(1);
+        OpenFadeElement(0);
         // This is the only cell the wand can act on.
         ActiveCellList[0].Freeze = false;
     }
 
-    private void Scene2_Complete()
+    private void Scene2_Complete(MatchCell exploded)
     {
         CloseAllHands();
         CloseAllFadeElements();
@@ -149,7 +149,7 @@ public class Tutorial002_1 : Tutorial
             ActiveCellList.Add(cell);
 
             cell = GameGlobals.Instance.CurrentLevel.CellAt(2, 4);
-            cell.OnExplode += l => Scene3Complete();
+            cell.OnExplode += Scene3Complete;
             ActiveCellList.Add(cell);
 
             cell = GameGlobals.Instance.CurrentLevel.CellAt(2, 5);
@@ -205,7 +205,7 @@ public class Tutorial002_1 : Tutorial
         }
     }
 
-    private void Scene3Complete()
+    private void Scene3Complete(MatchCell exploded)
     {
         CloseAllFadeElements();
         CloseAllHands();
@@ -214,5 +214,15 @@ public class Tutorial002_1 : Tutorial
         CompleteTutorial(Bonus);
         // Destroy also clears the skill wait flag and the selection handler set in step one.
         Destroy();
+    }
+
+    /// <summary>
+    /// A skipped or ended tutorial leaves no handler on the cells it watched.
+    /// </summary>
+    public override void Destroy()
+    {
+        GameGlobals.Instance.CurrentLevel.CellAt(2, 5).OnExplode -= Scene2_Complete;
+        GameGlobals.Instance.CurrentLevel.CellAt(2, 4).OnExplode -= Scene3Complete;
+        base.Destroy();
     }
 }

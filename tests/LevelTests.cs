@@ -219,7 +219,13 @@ public class LevelTests
         JsonObject prefs = Prefs(profile);
         Assert.Contains("001,4,2,0," + score, prefs["LevelsStatistics"].GetValue<string>());
         Assert.Contains("002(Clone) [MatchLevel]", output);
+        Assert.Contains("002,2,", prefs["LevelsStatistics"].GetValue<string>());   // opened before it started
         Assert.Equal(5, prefs["LifeCount"].GetValue<int>());
+
+        // Quit while the chest's reward shows, 001 is saved WallPassed and 002 still locked: a restart opens 002.
+        output = Start.Run(Start.Profile("002,1,0,0,0;001,4,2,0,300;003,1,0,0,0;004,1,0,0,0;005,1,0,0,0;006,0,0,0,0"),
+            "frames 2", "click chapter1(Clone)/Level2", "frames 30", "tree 002(Clone)");
+        Assert.Contains("002(Clone) [MatchLevel]", output);
     }
 
     [Fact]

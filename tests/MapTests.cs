@@ -32,12 +32,14 @@ public class MapTests
         Assert.Contains("001,2,", Prefs(profile)["LevelsStatistics"].GetValue<string>());
         Assert.Contains("002,1,", Prefs(profile)["LevelsStatistics"].GetValue<string>());
 
-        string output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level1/levelPoint",
-            "swipe chapter1(Clone)/Level3 chapter1(Clone)/Level1", "frames 60", "tree chapter1(Clone)/Level1/levelPoint",
+        string output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level2/levelPoint", "tree chapter2(Clone)/Level6/levelPoint",
+            "tree chapter1(Clone)/Level1/levelPoint", "swipe chapter1(Clone)/Level3 chapter1(Clone)/Level1", "frames 60", "tree chapter1(Clone)/Level1/levelPoint",
             "click chapter1(Clone)/Level2", "frames 5", "tree LevelScreen",
             "click chapter1(Clone)/Level1", "frames 5", "tree LevelScreen");
+        // Each point's icon follows its state: level 2 not yet open (gray), 6 in a locked chapter, 1 open.
+        Assert.Matches("texture LevelPointGray\\n.*texture LevelLocked\\n.*texture LevelPoint\\n", output);
         MatchCollection at = Regex.Matches(output, "levelPoint \\[MeshRenderer\\] @(.*)");
-        Assert.NotEqual(at[0].Groups[1].Value, at[1].Groups[1].Value);
+        Assert.NotEqual(at[2].Groups[1].Value, at[3].Groups[1].Value);
         int locked = output.IndexOf("error: no active object at LevelScreen", StringComparison.Ordinal);
         Assert.True(locked > 0);
         Assert.Matches("\\nLevelScreen \\[.*LevelScreen", output.Substring(locked));
@@ -58,10 +60,12 @@ public class MapTests
         JsonObject prefs = Prefs(profile);
         prefs["LifeCount"] = 1;
         prefs["FreeCurrencyCount"] = 7;
-        prefs["GlobalIngameTime"] = DateTime.Now.AddMinutes(-95).ToBinary().ToString();
+        prefs["GlobalIngameTime"] = DateTime.Now.AddMinutes(-65).ToBinary().ToString();
+        prefs["TimeToAwardLife"] = DateTime.Now.AddMinutes(-55).ToBinary().ToString();
         File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
         output = Start.Run(profile, "frames 2", "tree GlobalMapMain/Hud");
-        Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"4\"", output);
+        // The lives due 55 and 25 minutes ago, counted once; the next is due in 5 minutes.
+        Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"3\"\\n\\s+Time .*\"4:[0-5]\\d\"", output);
         Assert.Matches("CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"7\"", output);
     }
 

@@ -137,25 +137,26 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheThimblerigShowsItsPrizesShufflesItsChestsAndThePickedChestGivesItsPrize()
+    public void TheVideoOfferPlaysAVideoThenTheThimblerigShowsItsPrizesShufflesItsChestsAndThePickedChestGivesItsPrize()
     {
-        string profile = Profile(("LifeCount", 3));
-        string output = InProcess(profile, command =>
-        {
-            command("frames 2");
-            // The video offer opens it once a video has been watched; the ad stand-in never has one.
-            UIManager.Instance.CreateWindowAndShow<RewardSystem.Thimblerig, INoModel>("gui/Thimblerig");
-            command("frames 40"); command("tree " + Hud + "Thimblerig(Clone)");
-            for (int i = 0; i < 8; i++) { command("frames 15"); command("tree " + Hud + "Thimblerig(Clone)/ThimblerigChest"); }
-            command("frames 60");
-            command("click " + Hud + "Thimblerig(Clone)/ThimblerigChest"); command("frames 150");
-            command("tree " + Hud + "Thimblerig(Clone)"); command("tree " + Hud + "LifeCounterButton(Clone)");
-        });
+        // Level 001 played, so the map shows the video offer; an unlimited-lives period ended 2 hours ago.
+        string profile = Start.Profile("001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0",
+            ("LifeCount", 3), ("UndyendTime", DateTime.Now.AddHours(-2).ToBinary().ToString()));
+        string game = Hud + "Thimblerig(Clone)";
+        var shuffle = Enumerable.Range(0, 8).SelectMany(i => new[] { "frames 15", "tree " + game + "/ThimblerigChest" });
+        // The prizes go to the chests in the order of their Drop, so the second chest holds UnlimitedLife.
+        string output = Start.Run(profile, new[] { "frames 2", "click " + Hud + "ADButton", "frames 60",
+            "click " + Hud + "ViewingVideoOffers(Clone)/WatchButton", "frames 60", "tree RewardedVideo", "frames 165", "tree " + game }
+            .Concat(shuffle).Concat(new[] { "frames 60", "click " + game + "/ThimblerigChest#2", "frames 150", "tree " + game,
+            "tree " + Hud + "LifeCounterButton(Clone)", "frames 300", "tree GlobalMapMain/Hud" }).ToArray());
+        Assert.Contains("RewardedVideo [RewardedVideo]", output);
         Assert.Matches("ExtraLife .*\\n\\s+UnlimitedLife .*\\n\\s+MagicWand .*\\n(.*\\n)?(\\s+ThimblerigChest .*\\n){3}", output);
         var chestsAt = Regex.Matches(output, "\\n\\s*ThimblerigChest \\[.*\\] @(\\(.*?\\))").Select(m => m.Groups[1].Value).ToList();
         Assert.True(chestsAt.Distinct().Count() > 3);
         Assert.Contains("Description [CanvasRenderer, Text] \"You win!\"", output);
-        Assert.Equal("4", Counter(output, "LifeCounterButton"));
+        // The prize's hour starts now, not at the end of the old period.
+        Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"5\"\\n\\s+Time .*\"59:[0-5]\\d\"", output);
+        Assert.DoesNotContain("ADButton", output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal)));
     }
 
     [Fact]
@@ -168,7 +169,7 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheOptionsSwitchAndSaveTheVolumesOpenHelpAndSupportAndFacebookIsRefused()
+    public void TheOptionsSwitchAndSaveTheVolumesOpenHelpAndSupportAndFacebookSignsInAndOut()
     {
         string profile = Start.NewProfile();
         string panel = Hud + "OptionSetPanel/";
@@ -176,22 +177,30 @@ public class MetaTests
             "click " + panel + "MusicButton", "click " + panel + "SoundButton",
             "click " + panel + "HelpButton", "frames 60", "tree " + Hud + "InfoPanelWin(Clone)",
             "click " + Hud + "InfoPanelWin(Clone)/CloseButton", "frames 60",
+            "key Escape", "frames 60", "tree " + Hud + "NotificationPopUpNew(Clone)", "click " + Hud + "OptionButton", "frames 60",
             "click " + panel + "SupportButton", "frames 60", "tree " + Hud + "NotificationPopUp(Clone)",
             "click " + Hud + "NotificationPopUp(Clone)/ApproveButton", "frames 60",
-            "click " + panel + "FBButton", "frames 60", "tree GlobalMapMain/Hud");
+            "click chapter1(Clone)/Level1", "frames 150", "tree " + Hud + "StartFairyWindow(Clone)",
+            "click " + panel + "FBButton", "frames 60", "tree GlobalMapMain/Hud",
+            "click " + Hud + "OptionButton", "frames 60", "click " + panel + "FBButton", "frames 60");
         Assert.Matches("OptionSetPanel \\[OptionSetPanel\\]\\n\\s+MusicButton .*\\n\\s+SoundButton .*\\n\\s+HelpButton .*\\n\\s+FBButton .*\\n\\s+SupportButton", output);
         Assert.Contains("Page1 [CanvasRenderer, Text] \"Swap two neighbouring pieces", output);
+        // Once Help or Support is closed, the options still hold the lock: Escape closes them
+        // instead of asking to quit, and a level point is not opened under them.
+        Assert.Contains("error: no active object at " + Hud + "NotificationPopUpNew(Clone)", output);
+        Assert.Contains("error: no active object at " + Hud + "StartFairyWindow(Clone)", output);
         Assert.Matches("Message .*\"Need help\\? Write to us.*\"\\n.*\\n.*\"E-mail\"\\n.*\\n.*\"F.A.Q.\"", output);
         Assert.Contains("OpenURL mailto:support@example.com?subject=Support", output);
-        Assert.Contains("Facebook: sign-in refused", output);
         string hud = output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal));
-        Assert.Contains("FBbButton", hud);
-        Assert.DoesNotContain("MailButton", hud);
+        Assert.Contains("MailButton", hud);
+        Assert.DoesNotContain("FBbButton", hud);
 
         JsonObject prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
         Assert.Equal(0, prefs["MusicVolume"].GetValue<double>());
         Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
-        output = Start.Run(profile, "frames 2", "key Menu", "frames 60", "click " + panel + "MusicButton", "key Menu", "frames 60");
+        output = Start.Run(profile, "frames 2", "key Menu", "frames 60", "click " + panel + "MusicButton", "key Menu", "frames 60", "tree " + Hud + "FBbButton");
+        // Signed out: the map shows its Facebook button again.
+        Assert.Contains("FBbButton [", output);
         prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
         Assert.Equal(0.5, prefs["MusicVolume"].GetValue<double>(), 3);
         Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
@@ -203,17 +212,15 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheGateOpensByTimeOrGemsThePoorGuyTakesOneDonationAndTheVideoOfferFindsNoAd()
+    public void TheGateOpensByTimeOrGemsAndThePoorGuyTakesOneDonation()
     {
         const string Past = "001,3,3,0,100;002,4,3,0,100;003,4,3,0,100;004,3,3,0,100;";
         string profile = Profile(("LevelsStatistics", Past + "005,3,0,0,0;006,0,0,0,0"));
         string output = Start.Run(profile, "frames 300", "tree " + Hud + "WallPassPopUp(Clone)",
             "click " + Hud + "WallPassPopUp(Clone)/WaitButton", "frames 30",
             "click chapter2(Clone)/Level4/PoorGuy(Clone)", "frames 60", "click " + Hud + "DonatePopUp(Clone)/DonateButton", "frames 60",
-            "click " + Hud + "ADButton", "frames 60", "click " + Hud + "ViewingVideoOffers(Clone)/WatchButton", "frames 5",
-            "tree " + Hud + "ViewingVideoOffers(Clone)", "tree " + Hud + "CurencyCounterButton(Clone)", "tree chapter2(Clone)/Level4");
+            "tree " + Hud + "CurencyCounterButton(Clone)", "tree chapter2(Clone)/Level4");
         Assert.Matches("Time .*\"24:00:00\"\\n(.*\\n){2}.*BuyButton.*\\n\\s+Price .*\"8\"", output);
-        Assert.Contains("NoVideo [CanvasRenderer, Text] \"No video to watch right now. Try again later.\"", output);
         Assert.Equal("5", Counter(output, "CurencyCounterButton"));
         Assert.DoesNotContain("PoorGuy", output.Substring(output.LastIndexOf("Level4 [", StringComparison.Ordinal)));
         Assert.Equal("1", Pref(profile, "PoorGuy"));
@@ -233,18 +240,32 @@ public class MetaTests
     }
 
     [Fact]
-    public void TheMailBadgeCountsTheLifeAndPassRequestsAndTheLivesInTheInbox()
+    public void TheMapSignsInAndTheMailBadgeCountsTheLivesAndTheLifeAndPassRequestsDeliveredAndKept()
     {
-        string profile = Profile(("Inbox", "ASK_LIFE,friend1\nLIFE,friend2\nPASS,friend3\nASK_PASS,friend4"));
-        Assert.DoesNotContain("MailButton", Start.Run(profile, "frames 2", "tree GlobalMapMain/Hud"));
-        string output = InProcess(profile, command =>
-        {
-            command("frames 2");
-            // The sign-in stand-in refuses every sign-in; this is what its answer would do on success.
-            GlobalMapMain.Current.MailButton.gameObject.SetActive(true);
-            command("frames 1"); command("tree " + Hud + "MailButton");
-        });
+        string profile = Start.NewProfile();
+        string output = Start.Run(profile, "frames 2", "click " + Hud + "FBbButton", "frames 2", "tree GlobalMapMain/Hud");
+        string hud = output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal));
+        Assert.Contains("MailButton", hud);
+        Assert.DoesNotContain("FBbButton", hud);
+        Assert.Equal("1", Pref(profile, "FBLogined"));
+
+        File.WriteAllLines(Path.Combine(profile, "FacebookMail.txt"), new[] { "ASK_LIFE,friend1", "LIFE,friend2", "PASS,friend3", "ASK_PASS,friend4" });
+        output = Start.Run(profile, "frames 2", "tree " + Hud + "MailButton");
+        Assert.Contains("Facebook: picture of player", output);
         Assert.Matches("MailButton .*\\n\\s+MailCounter .*\\n\\s+Count .*\"3\"", output);
+        // Delivered once, then kept with the profile.
+        output = Start.Run(profile, "frames 2", "tree " + Hud + "MailButton");
+        Assert.Matches("MailButton .*\\n\\s+MailCounter .*\\n\\s+Count .*\"3\"", output);
+    }
+
+    [Fact]
+    public void SignedInWithNoLivesTheLivesPanelAsksFriendsAndShowsTheLivesAndLifeRequestsWaiting()
+    {
+        string profile = Profile(("FBLogined", 1), ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20)),
+            ("Inbox", "ASK_LIFE,friend1\nLIFE,friend2\nASK_PASS,friend4"));
+        string output = Start.Run(profile, "frames 2", "click " + Hud + "LifeCounterButton(Clone)", "frames 60",
+            "click " + Hud + "NoMoreLifePanel(Clone)/AskButton", "frames 60", "tree " + Hud + "LifeWallFriendPanel(Clone)");
+        Assert.Matches("MessagePanel\\n.*\\n\\s+Count .*\"2\"", output);
     }
 
     [Fact]

@@ -90,17 +90,21 @@ public class MonsterTests
     {
         string[] trees = Trees(Start.Run(Profile(), "frames 2", "click chapter2(Clone)/Level5", "frames 300", "tree 005(Clone)",
             "swipe 005(Clone)/Cell_3_5 005(Clone)/Cell_4_5", "frames 150", "tree 005(Clone)",
-            "swipe 005(Clone)/Cell_2_0 005(Clone)/Cell_2_1", "frames 150", "tree 005(Clone)"));
+            "swipe 005(Clone)/Cell_2_0 005(Clone)/Cell_2_1", "frames 150", "tree 005(Clone)", "tree LevelScreen/Hud/ElmeMexe", "frames 300", "tree 005(Clone)"));
 
         // The ring (1, 4) (2, 4) (2, 5) (1, 5) with its switcher at (1, 3), drawn node by node.
         Assert.Equal(4, Regex.Matches(trees[2], "ElevatorNode \\[SpriteRenderer\\]").Count);
         Assert.True(At(trees[2], "Switcher", 1, 3));
-        Assert.True(At(trees[2], "Plum", 1, 4) && At(trees[2], "Pear", 2, 4) && At(trees[2], "Carrot", 2, 5) && At(trees[2], "BlueBoy", 1, 5));
-        // A move away from the switcher: once the field settles the ring turns one node clockwise.
-        Assert.True(At(trees[3], "BlueBoy", 1, 4) && At(trees[3], "Plum", 2, 4) && At(trees[3], "Pear", 2, 5) && At(trees[3], "Carrot", 1, 5));
+        Assert.True(At(trees[2], "Plum", 1, 4) && At(trees[2], "Pear", 2, 4) && At(trees[2], "Carrot", 2, 5) && At(trees[2], "Stone", 1, 5));
+        // A move away from the switcher: once the field settles the ring turns one node clockwise; the
+        // stone does not move on the elevator, so the carrot passes it.
+        Assert.True(At(trees[3], "Carrot", 1, 4) && At(trees[3], "Plum", 2, 4) && At(trees[3], "Pear", 2, 5) && At(trees[3], "Stone", 1, 5));
         // Carrots matched beside the switcher: it flips, and the ring turns back counterclockwise.
-        Assert.True(At(trees[4], "Plum", 1, 4) && At(trees[4], "Pear", 2, 4) && At(trees[4], "Carrot", 2, 5) && At(trees[4], "BlueBoy", 1, 5));
+        Assert.True(At(trees[4], "Plum", 1, 4) && At(trees[4], "Pear", 2, 4) && At(trees[4], "Carrot", 2, 5) && At(trees[4], "Stone", 1, 5));
         Assert.True(At(trees[4], "Switcher", 1, 3));
+        // No move is left: the board is reshuffled, but not the switcher or the stone.
+        Assert.Contains("\"No more possible moves\"", trees[4]);
+        Assert.True(At(trees[5], "Switcher", 1, 3) && At(trees[5], "Stone", 1, 5));
     }
 
     [Fact]

@@ -67,15 +67,18 @@ public class SkillTests
         Assert.Contains("Carrot(Clone) [SpriteRenderer, MatchElement] @(0.6, -1.8, 0.0)", output);
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpSwap"));
 
-        // +5 moves, chosen in the start window (shown once a fairy is free): 12 moves become 17, and
-        // the booster shows in the target panel.
+        // +5 moves and the bomb (the second booster), chosen in the start window (shown once a fairy is
+        // free): 12 moves become 17, a bomb piece is on the board, and the boosters show in the target panel.
         profile = Profile(new string[0], ("fairy_blockedApple", 0));
         output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level1", "frames 60",
             "click GlobalMapMain/Hud/LevelStartWindow(Clone)/Boosters/SkillButton(Clone)", "frames 2",
-            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/PlayButton", "frames 480", "tree LevelScreen/Hud/MoveTimePanel", "tree LevelScreen/Hud/Targets", "quit");
+            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/Boosters/SkillButton(Clone)#2", "frames 2",
+            "click GlobalMapMain/Hud/LevelStartWindow(Clone)/PlayButton", "frames 480", "tree LevelScreen/Hud/MoveTimePanel", "tree LevelScreen/Hud/Targets", "tree 001(Clone)", "quit");
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"17\"", output);
-        Assert.Contains("BusterItem(Clone) [CanvasRenderer, Image, Button, BusterItem]", output);
+        Assert.Equal(2, Regex.Matches(output, "BusterItem\\(Clone\\) \\[CanvasRenderer, Image, Button, BusterItem\\]").Count);
+        Assert.Matches("\\n  \\w+Bomb\\(Clone\\) \\[SpriteRenderer, MatchElement\\]", output);
         Assert.Equal("2", Saved(profile, "skill_count_freeBooster5Moves"));
+        Assert.Equal("2", Saved(profile, "skill_count_freeBoosterBomb"));
     }
 
     [Fact]
@@ -94,12 +97,13 @@ public class SkillTests
         Assert.Equal("5", Saved(profile, "FreeCurrencyCount"));
         Assert.Equal("3", Saved(profile, "skill_count_purchasedPowerUpBomb"));
 
-        // 4 gems: nothing is bought, and the bank opens.
-        profile = Profile(new[] { "PowerUpBomb" }, ("skill_count_freePowerUpBomb", 0), ("FreeCurrencyCount", 4));
+        // The magic wand (one level in its data) with 4 gems: its shop opens, nothing is bought, and the bank opens.
+        profile = Profile(new[] { "PowerUpMagicWand" }, ("skill_count_freePowerUpMagicWand", 0), ("FreeCurrencyCount", 4));
         output = Start.Run(profile, buy);
+        Assert.Contains("SkillName [CanvasRenderer, Text] \"Magic Wand\"", output);
         Assert.Contains("CurrencyBuyPanelPopUp(Clone)", output);
         Assert.Equal("4", Saved(profile, "FreeCurrencyCount"));
-        Assert.Equal("0", Saved(profile, "skill_count_purchasedPowerUpBomb"));
+        Assert.Equal("0", Saved(profile, "skill_count_purchasedPowerUpMagicWand"));
     }
 
     [Fact]

@@ -41,8 +41,8 @@ public class TutorialTests
         string profile = Start.NewProfile();
         string output = Start.Run(profile, Enter001.Concat(new[]
         {
-            "tree " + Tutorial1, Swipe("001", 0, 2, 1, 2), "frames 60", "tree LevelScreen/Hud/MoveTimePanel",
-            Swipe("001", 3, 4, 3, 5), "frames 360", "tree " + Tutorial1,
+            "tree " + Tutorial1, "tree 001(Clone)/Minion", Swipe("001", 0, 2, 1, 2), "frames 60", "tree LevelScreen/Hud/MoveTimePanel",
+            Swipe("001", 3, 4, 3, 5), "frames 360", "tree 001(Clone)/Minion", "tree " + Tutorial1,
             Swipe("001", 3, 5, 4, 5), "frames 200", "tree LevelScreen/Hud", "tree 001(Clone)"
         }).ToArray());
 
@@ -51,6 +51,8 @@ public class TutorialTests
         Assert.Contains("Message [CanvasRenderer, Text] \"Swap these two pieces to make a line of three and hit the monster!\"", output);
         // A swap outside the masks does nothing: still 12 moves.
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"12\"", output);
+        // The guided row of three hits the monster, as its message says.
+        Assert.Matches("Health .*\"4\"(.|\\n)+Health .*\"1\"", output);
         // The guided row of three, then the guided four: a line piece; the tutorial is gone.
         Assert.Matches("Hand1 (.*\\n)+?.*Message .*\"Now line up four: they make a striped piece!\"", output);
         Assert.Matches("MovesValue .*\"10\"", output);
@@ -70,8 +72,8 @@ public class TutorialTests
             Swipe("002", 2, 4, 2, 5), "frames 300", "tree LevelScreen/Hud");
 
         Assert.Matches("Tutorial002_1 .*\\n\\s+Fade .*\\n\\s+RingMask\\(Clone\\) .*\\n\\s+Hand0 (.*\\n)+?.*Message .*\"This is the magic wand. Tap it!\"", output);
-        // The wand picked: its ring and hand give way to the hand on its cell.
-        Assert.Matches("Tutorial002_1 .*\\n\\s+Fade .*\\n\\s+Hand1 ", output);
+        // The wand picked: its ring and hand give way to the mask and hand on its cell.
+        Assert.Matches("Tutorial002_1 .*\\n\\s+Fade .*\\n\\s+QuadMask\\(Clone\\) .*\\n\\s+Hand1 ", output);
         // The wand used (one of three spent), the five shown.
         Assert.Contains("Message [CanvasRenderer, Text] \"Line up five to make a multicolour piece!\"", output);
         Assert.Contains("ItemCount [CanvasRenderer, Text] \"2\"", output);
@@ -87,15 +89,26 @@ public class TutorialTests
         string profile = Start.NewProfile();
         string output = Start.Run(profile, Enter001.Concat(new[]
         {
-            "click " + Tutorial1 + "/SkipButton", "frames 40", "tree LevelScreen/Hud", Swipe("001", 0, 2, 1, 2), "frames 60", "tree LevelScreen/Hud/MoveTimePanel"
+            "click " + Tutorial1 + "/SkipButton", "frames 40", "tree LevelScreen/Hud", Swipe("001", 3, 4, 3, 5), "frames 300",
+            "tree LevelScreen/Hud/MoveTimePanel", "tree 001(Clone)"
         }).ToArray());
         Assert.DoesNotContain("Tutorial001_1", output.Substring(output.LastIndexOf("Hud [")));
+        // The swap it pointed at still counts, and its row of three goes (its Carrot no longer at (3,4)).
+        Assert.DoesNotContain("NullReferenceException", output);
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"11\"", output);
+        Assert.DoesNotContain("Carrot(Clone) [SpriteRenderer, MatchElement] @(-0.6, -0.5,", output);
         Assert.Equal(10, Prefs(profile)["FreeCurrencyCount"].GetValue<int>());
 
         output = Start.Run(Profile("001,4,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"),
             "frames 2", "click chapter1(Clone)/Level1", "frames 480", "tree LevelScreen/Hud");
         Assert.Contains("OptionSetPanel [OptionSetPanel]", output);
         Assert.DoesNotContain("Tutorial001_1", output);
+
+        // Level 002's tutorial skipped with the wand picked: the wand still strikes its cell.
+        output = Start.Run(Profile("001,4,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"),
+            "frames 2", "click chapter1(Clone)/Level2", "frames 480", "click LevelScreen/Hud/DownSkillPanel/SkillButton(Clone)", "frames 10",
+            "click " + Tutorial2 + "/SkipButton", "frames 40", "click 002(Clone)/Cell_2_5", "frames 300", "tree LevelScreen/Hud/DownSkillPanel");
+        Assert.DoesNotContain("NullReferenceException", output);
+        Assert.Contains("ItemCount [CanvasRenderer, Text] \"2\"", output);
     }
 }

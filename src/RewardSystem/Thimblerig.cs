@@ -318,8 +318,8 @@ namespace RewardSystem
                 globals.LifeCount += 1;
                 OnApplyLife(r); } },
                 {"unlimlife", r => {
-                // Adds Count hours of unlimited lives.
-                globals.UndyendTime = globals.UndyendTime.AddHours(r.Count);
+                // Adds Count hours of unlimited lives, from now when no period is running.
+                globals.UndyendTime = (globals.UndyendTime > globals.GlobalIngameTime ? globals.UndyendTime : globals.GlobalIngameTime).AddHours(r.Count);
                 OnApplyLife(r); }},
                 {"MagicWand", r => {OnApplySkill(r);}},
                 {"matchelement", r => { OnApplyElement(r); }}

@@ -1,7 +1,11 @@
 // Stand-in for the sign-in service (Facebook) behind Integration.Instance.Facebook, written for this
-// project; it is not the service's SDK. Sign-in is always refused: the player is never logged in, so
-// no friend ever sends lives or passes and Player stays null.
+// project; it is not the service's SDK. Connect signs in a stand-in player (id "player"), kept signed in
+// at the next start while the profile says so ("FBLogined"); LogOut signs out. Friends' mail comes only
+// from the file named by FACEBOOK_MAIL_PATH (by default FacebookMail.txt in the working folder), one
+// "type,friend" a line (LIFE, PASS, ASK_LIFE, ASK_PASS): Update, while signed in, delivers each line
+// through its event and removes the file, so each is delivered once. No file, no mail.
 using System;
+using System.IO;
 using UnityEngine;
 
 public class IntegrationFacebook
@@ -18,6 +22,7 @@ public class IntegrationFacebook
         /// </summary>
         public void LoadIcon(Action<Texture> done)
         {
+            Debug.Log("Facebook: picture of " + Id);
             done(new Texture2D(1, 1) { name = Id });
         }
     }
@@ -38,6 +43,12 @@ public class IntegrationFacebook
 
     public FacebookPlayer Player { get; private set; }
 
+    public IntegrationFacebook()
+    {
+        if (PlayerPrefs.GetInt("FBLogined", 0) != 0)
+            Connect(null);
+    }
+
     public bool isConnected()
     {
         return IsLoggedIn;
@@ -50,16 +61,32 @@ public class IntegrationFacebook
     {
         if (!IsLoggedIn)
             return;
+        string path = Environment.GetEnvironmentVariable("FACEBOOK_MAIL_PATH") ?? "FacebookMail.txt";
+        if (File.Exists(path))
+        {
+            string[] lines = File.ReadAllLines(path);
+            File.Delete(path);
+            foreach (string line in lines)
+            {
+                string[] mail = line.Split(',');
+                Action<string> received = mail[0] == "LIFE" ? OnLife : mail[0] == "PASS" ? OnPass : mail[0] == "ASK_LIFE" ? OnAskLife : OnAskPass;
+                if (received != null)
+                    received(mail[1]);
+            }
+        }
         if (OnUpdateSocial != null)
             OnUpdateSocial();
     }
 
     /// <summary>
-    /// Asks to sign in. The service refuses, so onConnected is never called.
+    /// Signs in the stand-in player, then calls onConnected.
     /// </summary>
     public void Connect(Action onConnected)
     {
-        Debug.Log("Facebook: sign-in refused");
+        IsLoggedIn = true;
+        Player = new FacebookPlayer { Id = "player" };
+        if (onConnected != null)
+            onConnected();
     }
 
     public void LogOut(Action done = null)

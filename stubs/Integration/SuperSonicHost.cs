@@ -1,5 +1,6 @@
 // Stand-in for the ad service's host (Supersonic) behind ADS.SuperSonicHost, written for this
-// project; it is not the ad SDK. It registers, but never has an ad to show.
+// project; it is not the ad SDK. It registers, and a rewarded video is always there: a blank one
+// (the RewardedVideo object) plays for three seconds of frames and is then reported watched.
 using System;
 using UnityEngine;
 
@@ -24,16 +25,40 @@ namespace ADS
         public void Register()
         {
             Registered = true;
-            Debug.Log("SuperSonicHost registered: no ads available");
+            Debug.Log("SuperSonicHost registered");
         }
 
         /// <summary>
         /// Shows a rewarded video and calls onWatched once it has been watched; false when there is
-        /// no video to show, which here is always.
+        /// no video to show, which here never happens.
         /// </summary>
         public bool ShowRewardedVideo(Action onWatched)
         {
-            return false;
+            Debug.Log("SuperSonicHost: rewarded video playing");
+            new GameObject("RewardedVideo").AddComponent<RewardedVideo>().OnWatched = onWatched;
+            return true;
+        }
+
+        /// <summary>
+        /// The blank video: it plays for Length seconds, then goes and reports it watched.
+        /// </summary>
+        private class RewardedVideo : MonoBehaviour
+        {
+            private const float Length = 3f;
+
+            public Action OnWatched;
+
+            private float played;
+
+            private void Update()
+            {
+                played += Time.unscaledDeltaTime;
+                if (played < Length)
+                    return;
+                Destroy(gameObject);
+                Debug.Log("SuperSonicHost: rewarded video watched");
+                OnWatched();
+            }
         }
     }
 }

@@ -211,7 +211,7 @@ namespace UnityEngine
                 IEnumerator top = r.Stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); more = false; r.Stack.Clear(); }
+                catch (Exception e) { Debug.LogException(e); r.Stack.Clear(); break; }
                 if (!more) { r.Stack.Pop(); continue; }
                 object y = top.Current;
                 if (y is IEnumerator && !(y is CustomYieldInstruction)) { r.Stack.Push((IEnumerator)y); continue; }

@@ -184,8 +184,16 @@ namespace UnityEngine.UI
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
-        /// <summary>What a click does: onClick's listeners run when the button can be pressed.</summary>
-        public void Press() { if (IsInteractable()) onClick.Invoke(); }
+        /// <summary>
+        /// What a click does: onClick's listeners run when the button can be pressed. As Unity's event
+        /// system does, an exception in a listener is logged and the game goes on.
+        /// </summary>
+        public void Press()
+        {
+            if (!IsInteractable()) return;
+            try { onClick.Invoke(); }
+            catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }
+        }
     }
     public class Toggle : Selectable
     {
