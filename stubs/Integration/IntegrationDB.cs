@@ -1,7 +1,7 @@
 // Stand-in for the game's own server database behind Integration.Instance.DB, written for this
 // project; it is not the server. Its answers come from local data: the purchase catalogue from the
 // "PurchaseCatalogue" data asset (none there means an empty catalogue), and the player's data, which
-// the game syncs to it, kept here in memory.
+// the game syncs to it, kept here in memory (DropDBProfile logs what it drops).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +66,7 @@ public class IntegrationDB
 
     public void DropDBProfile()
     {
+        Debug.Log("DB: dropped the player's data: " + PlayerData.Count + " values, " + LevelScores.Count + " level scores, " + SkillsData.Count + " skills");
         PlayerData.Clear();
         LevelScores.Clear();
         SkillsData.Clear();
