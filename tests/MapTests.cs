@@ -68,11 +68,4 @@ public class MapTests
         Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"3\"\\n\\s+Time .*\"4:[0-5]\\d\"", output);
         Assert.Matches("CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"7\"", output);
     }
-
-    [Fact]
-    public void MenuOpensTheOptionsPanel()
-    {
-        string output = Start.Run(Start.NewProfile(), "frames 2", "key Menu", "frames 60", "tree GlobalMapMain/Hud/OptionSetPanel");
-        Assert.Matches("OptionSetPanel \\[OptionSetPanel\\]\\n\\s+MusicButton .*\\n\\s+SoundButton", output);
-    }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using UnityEngine.Purchasing;
@@ -15,24 +14,6 @@ public class MetaTests
 {
     const string Hud = "GlobalMapMain/Hud/";
 
-    /// <summary>A profile that has been through one session, with some of its values changed.</summary>
-    static string Profile(params (string key, object value)[] values)
-    {
-        string profile = Start.NewProfile();
-        Start.Run(profile, "frames 2");
-        Change(profile, values);
-        return profile;
-    }
-
-    static void Change(string profile, params (string key, object value)[] values)
-    {
-        string file = Path.Combine(profile, "PlayerPrefs.json");
-        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
-        foreach (var (key, value) in values)
-            prefs[key] = value is DateTime ? ((DateTime)value).ToBinary().ToString() : JsonValue.Create(value);
-        File.WriteAllText(file, prefs.ToJsonString());
-    }
-
     static string Counter(string output, string button)
     {
         return Regex.Match(output, button + "\\(Clone\\).*\\n\\s+Count .*\"(.*)\"").Groups[1].Value;
@@ -41,26 +22,27 @@ public class MetaTests
     [Fact]
     public void LivesShowTheirCountAndTimeOpenTheRightWindowAndComeBackEveryHalfHour()
     {
-        string profile = Profile(("LifeCount", 2), ("TimeToAwardLife", DateTime.Now.AddMinutes(-45)));
+        const string Levels = "001,2,0,0,0;002,1,0,0,0";
+        string profile = Start.Profile(Levels, ("LifeCount", 2), ("TimeToAwardLife", DateTime.Now.AddMinutes(-45).ToBinary().ToString()));
         string output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
             "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUp(Clone)");
         Assert.Matches("Count .*\"4\"\\n.*Time .*\"14:[0-5]\\d\"", output);
         Assert.Matches("Message .*\"Need more lives\\?\"\\n.*ApproveButton.*\\n.*\"Bank\"", output);
 
-        Change(profile, ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20)));
+        profile = Start.Profile(Levels, ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20).ToBinary().ToString()));
         output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level1", "frames 60", "tree " + Hud + "NoMoreLifePanel(Clone)",
             "click " + Hud + "NoMoreLifePanel(Clone)/CloseButton", "frames 60",
             "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NoMoreLifePanel(Clone)", "tree LevelScreen");
         Assert.Equal(2, Regex.Matches(output, "NoMoreLifePanel\\(Clone\\) .*OnMoreLifs.*\\n.*\\n\\s+Time .*\"19:[0-5]\\d\"").Count);
         Assert.Contains("error: no active object at LevelScreen", output);
 
-        Change(profile, ("LifeCount", 1), ("UndyendTime", DateTime.Now.AddHours(2)));
+        profile = Start.Profile(Levels, ("LifeCount", 1), ("UndyendTime", DateTime.Now.AddHours(2).ToBinary().ToString()));
         output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
             "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUpNew(Clone)");
         Assert.Matches("Count .*\"5\"\\n.*Time .*\"1:59:[0-5]\\d\"", output);
         Assert.Contains("Your lives are full!", output);
 
-        Change(profile, ("UndyendTime", DateTime.Now), ("LifeCount", 3), ("TimeToAwardLife", DateTime.Now.AddMinutes(-75)));
+        profile = Start.Profile(Levels, ("LifeCount", 3), ("TimeToAwardLife", DateTime.Now.AddMinutes(-75).ToBinary().ToString()));
         output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)",
             "click " + Hud + "LifeCounterButton(Clone)", "frames 60", "tree " + Hud + "NotificationPopUpNew(Clone)");
         Assert.Matches("Count .*\"5\"\\n.*Time .*\"Full\"", output);
@@ -68,14 +50,14 @@ public class MetaTests
     }
 
     /// <summary>
-    /// Runs the start in this process (Program.Start and Program.Command), so that a test can set the
-    /// stand-ins' switches by its own call between commands.
+    /// Runs the start in this process (Program.Start and Program.Command), so that a test can make its
+    /// own calls between commands: the stand-ins' switches, or a level's win.
     /// </summary>
     static string InProcess(string profile, Action<Func<string, string>> play)
     {
         string prefs = Environment.GetEnvironmentVariable("PLAYERPREFS_PATH"), resources = Environment.GetEnvironmentVariable("RESOURCES_PATH");
         Environment.SetEnvironmentVariable("PLAYERPREFS_PATH", Path.Combine(profile, "PlayerPrefs.json"));
-        Environment.SetEnvironmentVariable("RESOURCES_PATH", Path.Combine(Repository(), "src", "Assets", "Resources"));
+        Environment.SetEnvironmentVariable("RESOURCES_PATH", Path.Combine(Start.Repository(), "src", "Assets", "Resources"));
         UnityEngine.Runtime.Reset();
         var log = new StringWriter();
         Program.Start(log);
@@ -92,11 +74,6 @@ public class MetaTests
             Environment.SetEnvironmentVariable("RESOURCES_PATH", resources);
         }
         return log.ToString();
-    }
-
-    static string Repository([CallerFilePath] string here = "")
-    {
-        return Path.GetDirectoryName(Path.GetDirectoryName(here));
     }
 
     [Fact]
@@ -215,17 +192,16 @@ public class MetaTests
     public void TheGateOpensByTimeOrGemsAndThePoorGuyTakesOneDonation()
     {
         const string Past = "001,3,3,0,100;002,4,3,0,100;003,4,3,0,100;004,3,3,0,100;";
-        string profile = Profile(("LevelsStatistics", Past + "005,3,0,0,0;006,0,0,0,0"));
+        string profile = Start.Profile(Past + "005,3,0,0,0;006,0,0,0,0", ("FreeCurrencyCount", 20));
         string output = Start.Run(profile, "frames 300", "tree " + Hud + "WallPassPopUp(Clone)",
             "click " + Hud + "WallPassPopUp(Clone)/WaitButton", "frames 30",
             "click chapter2(Clone)/Level4/PoorGuy(Clone)", "frames 60", "click " + Hud + "DonatePopUp(Clone)/DonateButton", "frames 60",
             "tree " + Hud + "CurencyCounterButton(Clone)", "tree chapter2(Clone)/Level4");
         Assert.Matches("Time .*\"24:00:00\"\\n(.*\\n){2}.*BuyButton.*\\n\\s+Price .*\"8\"", output);
-        Assert.Equal("5", Counter(output, "CurencyCounterButton"));
+        Assert.Equal("15", Counter(output, "CurencyCounterButton"));
         Assert.DoesNotContain("PoorGuy", output.Substring(output.LastIndexOf("Level4 [", StringComparison.Ordinal)));
         Assert.Equal("1", Pref(profile, "PoorGuy"));
 
-        Change(profile, ("FreeCurrencyCount", 20));
         output = Start.Run(profile, "frames 30", "tree chapter2(Clone)/Level4", "click chapter2(Clone)/Level5/WallPass(Clone)", "frames 60",
             "tree " + Hud + "WallPassPopUp(Clone)", "click " + Hud + "WallPassPopUp(Clone)/BuyButton", "frames 120");
         Assert.DoesNotContain("PoorGuy", output);
@@ -233,7 +209,7 @@ public class MetaTests
         Assert.Contains("EventTollBothsPassed", output);
         Assert.Matches("005,4,.*006,2,", Pref(profile, "LevelsStatistics"));
 
-        Change(profile, ("LevelsStatistics", Past + "005,3,0,0,0;006,0,0,0,0"), ("WallPassTime", DateTime.Now.AddMinutes(-1)));
+        profile = Start.Profile(Past + "005,3,0,0,0;006,0,0,0,0", ("WallPassTime", DateTime.Now.AddMinutes(-1).ToBinary().ToString()));
         output = Start.Run(profile, "frames 300");
         Assert.Contains("EventTollBothsPassed", output);
         Assert.Matches("005,4,.*006,2,", Pref(profile, "LevelsStatistics"));
@@ -261,7 +237,7 @@ public class MetaTests
     [Fact]
     public void SignedInWithNoLivesTheLivesPanelAsksFriendsAndShowsTheLivesAndLifeRequestsWaiting()
     {
-        string profile = Profile(("FBLogined", 1), ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20)),
+        string profile = Start.Profile("001,2,0,0,0;002,1,0,0,0", ("FBLogined", 1), ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20).ToBinary().ToString()),
             ("Inbox", "ASK_LIFE,friend1\nLIFE,friend2\nASK_PASS,friend4"));
         string output = Start.Run(profile, "frames 2", "click " + Hud + "LifeCounterButton(Clone)", "frames 60",
             "click " + Hud + "NoMoreLifePanel(Clone)/AskButton", "frames 60", "tree " + Hud + "LifeWallFriendPanel(Clone)");
@@ -269,27 +245,25 @@ public class MetaTests
     }
 
     [Fact]
-    public void WinningTheLevelOfAFairyFreesItFromItsBoxShowsItAndRevealsItsSkill()
+    public void WinningLevel002AtItsGiftScoreGivesItsGemsAndFreesItsFairyFromItsBoxShowsItAndRevealsItsSkill()
     {
-        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
-        string output = InProcess(profile, command =>
-        {
-            command("frames 2"); command("tree chapter1(Clone)/Level2");
-            command("click chapter1(Clone)/Level2"); command("frames 60");
-            // The level is won as its win exit leaves it (playing the board is the level tests' part).
-            GameGlobals.Instance.LevelFinishType = Match3.FinishType.Win;
-            UnityEngine.SceneManagement.SceneManager.LoadScene(3);
-            command("frames 2"); command("tree " + Hud + "WinPanel(Clone)");
-            command("click " + Hud + "WinPanel(Clone)/ContinueButton"); command("frames 30"); command("tree chapter1(Clone)/Level2");
-            command("frames 150"); command("tree " + Hud + "RewardsPopUp(Clone)");
-            command("click " + Hud + "RewardsPopUp(Clone)/CloseButton"); command("frames 60");
-        });
+        // Level 002's one move, its tutorial skipped: three pieces in its bottom row score 30, its gift score.
+        string profile = Start.Profile("001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
+        string output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level2", "click chapter1(Clone)/Level2", "frames 460",
+            "click LevelScreen/Hud/Tutorial002_1/SkipButton", "frames 40", "swipe 002(Clone)/Cell_1_5 002(Clone)/Cell_2_5", "frames 400", "tree LevelScreen/Hud",
+            "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud",
+            "click " + Hud + "WinPanel(Clone)/ContinueButton", "frames 30", "tree chapter1(Clone)/Level2",
+            "frames 150", "tree " + Hud + "RewardsPopUp(Clone)", "click " + Hud + "RewardsPopUp(Clone)/CloseButton", "frames 60");
         Assert.Matches("FairyBox\\(Clone\\) .*\\n.*\\n\\s+FApple\\(Clone\\)", output);
-        Assert.Matches("WinPanel\\(Clone\\)(.*\\n)*\\s+ContinueButton", output);
+        Assert.Matches("GoldStar .*\\n\\s+Gift (.*\\n)+?\\s+RewardsPopUp\\(Clone\\)(.*\\n)+?\\s+Description .*\"You get 5 gems!\"\\n\\s+Count .*\"x5\"", output);
+        Assert.Matches("WinPanel\\(Clone\\)(.*\\n)+?\\s+ContinueButton", output);
+        Assert.Equal("15", Counter(output, "CurencyCounterButton"));
         Assert.Matches("FApple\\(Clone\\) .*\\n\\s+FairyIceEffect\\(Clone\\)", output);
         Assert.Matches("RewardsPopUp\\(Clone\\) .*\\n\\s+AnimationPlace\\n\\s+FApple\\(Clone\\) .*\\n\\s+Description .*\"Apple's magic wand breaks any piece you tap.\"", output);
+        Assert.Equal("15", Pref(profile, "FreeCurrencyCount"));
         Assert.Equal("0", Pref(profile, "fairy_blockedApple"));
-        Assert.Contains("002,4,", Pref(profile, "LevelsStatistics"));
+        // The gift flag and score are saved; the fairy's reward leaves the level WallPassed (4).
+        Assert.Contains("002,4,3,1,30", Pref(profile, "LevelsStatistics"));
 
         output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level2", "click " + Hud + "FaryButton", "frames 60", "tree " + Hud + "FairysScreen(Clone)",
             "click " + Hud + "FairysScreen(Clone)/Fairies/Fairy(Clone)/CharacterButton", "frames 60", "tree " + Hud + "FairysOptionScreen(Clone)/Scroll");
@@ -303,7 +277,7 @@ public class MetaTests
     [Fact]
     public void WinningTheLevelOfAChestOpensItWithItsSkill()
     {
-        string profile = Profile(("LevelsStatistics", "001,2,0,0,0;002,1,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
+        string profile = Start.Profile("001,2,0,0,0;002,1,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
         string output = InProcess(profile, command =>
         {
             command("frames 2"); command("tree chapter1(Clone)/Level1");
@@ -318,20 +292,5 @@ public class MetaTests
         Assert.Matches("Level1 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
         Assert.Contains("Description [CanvasRenderer, Text] \"You found a Magic Wand! Tap any piece with it to break it.\"", output);
         Assert.Equal("0", Pref(profile, "skill_blockedPowerUpMagicWand"));
-    }
-
-    [Fact]
-    public void WinningALevelAtItsGiftScoreShowsTheGiftAndGivesItsGems()
-    {
-        // Level 002's one move, its tutorial skipped: three pieces in its bottom row score 30, its gift score.
-        string profile = Profile(("LevelsStatistics", "001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"));
-        string output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level2", "frames 460",
-            "click LevelScreen/Hud/Tutorial002_1/SkipButton", "frames 40", "swipe 002(Clone)/Cell_1_5 002(Clone)/Cell_2_5", "frames 400", "tree LevelScreen/Hud",
-            "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud");
-        Assert.Matches("GoldStar .*\\n\\s+Gift (.*\\n)+?\\s+RewardsPopUp\\(Clone\\)(.*\\n)+?\\s+Description .*\"You get 5 gems!\"\\n\\s+Count .*\"x5\"", output);
-        Assert.Matches("WinPanel\\(Clone\\)(.*\\n)+?\\s+ContinueButton", output);
-        Assert.Equal("15", Counter(output, "CurencyCounterButton"));
-        Assert.Equal("15", Pref(profile, "FreeCurrencyCount"));
-        Assert.Contains("002,3,3,1,30", Pref(profile, "LevelsStatistics"));
     }
 }

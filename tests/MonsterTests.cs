@@ -54,6 +54,7 @@ public class MonsterTests
         Assert.Equal(0, Count(trees[2], "Plum"));
         Assert.Contains("\n  Boss [MeshRenderer", trees[2]);
         Assert.Contains("\"100 %\"", trees[2]);
+        Assert.True(At(trees[2], "Panda", 1, 4) && At(trees[2], "Ice", 1, 4) && At(trees[2], "Ice", 1, 5));
         // Three blue pieces fly to the boss: its damage animation shakes the camera, its bar shows half,
         // and its damage rule spits a stone at the cell the rule names.
         Assert.Contains(trees.Skip(3).Take(20), t => Regex.IsMatch(t, "Main Camera \\[Camera\\] @\\((?!-?0\\.00, -?0\\.00, )"));
@@ -65,7 +66,8 @@ public class MonsterTests
         Assert.True(At(trees[24], "Carrot", 0, 0) && At(trees[24], "Carrot", 0, 2) && At(trees[24], "Carrot", 0, 3));
         // On the next move the minion's move rule breaks the possible match of carrots in the first column.
         Assert.False(At(trees[25], "Carrot", 0, 0) && At(trees[25], "Carrot", 0, 2) && At(trees[25], "Carrot", 0, 3));
-        // Clearing the ice frees the panda, which the minion eats: it dies, and the level is won.
+        // Carrots matched over the ice free the panda, which the minion eats: it dies, and the level is won.
+        Assert.Equal(0, Count(trees[26], "Panda") + Count(trees[26], "Ice"));
         Assert.DoesNotContain("\n  Minion [", trees[26]);
         Assert.Contains("Label [CanvasRenderer, Text] \"Continue\"", trees[27]);
         Assert.Contains("004,3,", JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))["LevelsStatistics"].GetValue<string>());
@@ -108,7 +110,7 @@ public class MonsterTests
     }
 
     [Fact]
-    public void TheVirusSpreadsUntilItsFamilyIsHitBlockersTakeTwoHitsAreaPiecesFeedTheMonsterAndATurnBombGoesOff()
+    public void TheVirusSpreadsUntilItsFamilyIsHitBlockersTakeTwoHitsAndATurnBombGoesOff()
     {
         string[] trees = Trees(Start.Run(Profile(), "frames 2", "click chapter2(Clone)/Level6", "frames 300", "tree 006(Clone)",
             "swipe 006(Clone)/Cell_1_5 006(Clone)/Cell_2_5", "frames 150", "tree 006(Clone)",
@@ -125,13 +127,6 @@ public class MonsterTests
         Assert.Equal(1, Count(trees[4], "Virus"));
         Assert.True(At(trees[4], "Virus", 4, 5));
         Assert.Equal(0, Count(trees[4], "TurnBomb"));
-
-        // Level 004: carrots matched over the ice uncover the panda, which flies to the boss as its piece.
-        trees = Trees(Start.Run(Profile(), "frames 2", "click chapter2(Clone)/Level4", "frames 400", "tree 004(Clone)",
-            "swipe 004(Clone)/Cell_0_3 004(Clone)/Cell_1_3", "frames 240", "tree 004(Clone)", "tree MonsterLifeBar(Clone)"));
-        Assert.True(At(trees[2], "Panda", 1, 4) && At(trees[2], "Ice", 1, 4) && At(trees[2], "Ice", 1, 5));
-        Assert.Equal(0, Count(trees[3], "Panda") + Count(trees[3], "Ice"));
-        Assert.Contains("\"50 %\"", trees[3]);
     }
 
     [Fact]

@@ -20,11 +20,8 @@ namespace ADS
             }
         }
 
-        public bool Registered { get; private set; }
-
         public void Register()
         {
-            Registered = true;
             Debug.Log("SuperSonicHost registered");
         }
 

@@ -183,7 +183,7 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5f;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public float nearClipPlane = 0.3f;
 
         public static Camera main
         {
@@ -245,7 +245,7 @@ namespace UnityEngine
         public static bool fog;
         public static Color fogColor;
         public static FogMode fogMode = FogMode.ExponentialSquared;
-        public static float fogStartDistance, fogEndDistance = 300f, fogDensity = 0.01f;
+        public static float fogStartDistance, fogEndDistance = 300f;
     }
 
     /// <summary>Immediate-mode GUI: nothing is drawn, so no button is ever pressed.</summary>

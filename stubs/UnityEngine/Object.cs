@@ -266,7 +266,7 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) { Runtime.StopCoroutine(this, methodName); }
         public void StopAllCoroutines() { Runtime.StopAllCoroutines(this); }
 
-        public void Invoke(string methodName, float time) { Runtime.Invoke(this, methodName, time, -1f); }
+        public void Invoke(string methodName, float time) { Runtime.Invoke(this, methodName, time); }
         public void CancelInvoke() { Runtime.CancelInvoke(this, null); }
         public void CancelInvoke(string methodName) { Runtime.CancelInvoke(this, methodName); }
         public bool IsInvoking(string methodName) { return Runtime.IsInvoking(this, methodName); }

@@ -125,7 +125,7 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
     public class TrailRenderer : Renderer
     {
-        public float time = 5f, startWidth = 1f, endWidth = 1f;
+        public float time = 5f;
         public void Clear() { }
     }
     public class LineRenderer : Renderer { }
@@ -141,7 +141,6 @@ namespace UnityEngine
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public class TextMesh : Component
     {
         public string text = "";
@@ -152,22 +151,18 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index, advance, glyphWidth, glyphHeight, size;
-        public FontStyle style;
+        public int advance;
     }
     public class Font : Object
     {
         public int fontSize = 16;
         public Material material;
         // Without glyph data every character has the same width: an em of half the size.
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
+        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
         {
-            int s = size > 0 ? size : fontSize;
-            info = new CharacterInfo { index = ch, size = s, style = style, advance = (s + 1) / 2, glyphWidth = (s + 1) / 2, glyphHeight = s };
+            info = new CharacterInfo { advance = ((size > 0 ? size : fontSize) + 1) / 2 };
             return true;
         }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size) { return GetCharacterInfo(ch, out info, size, FontStyle.Normal); }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info) { return GetCharacterInfo(ch, out info, 0, FontStyle.Normal); }
     }
 
     public class ParticleSystem : Component
@@ -261,7 +256,7 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
-        public bool loop, mute, playOnAwake = true;
+        public bool loop, playOnAwake = true;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }

@@ -12,7 +12,7 @@ namespace UnityEngine
     public static class Runtime
     {
         class Routine { public MonoBehaviour Owner; public Stack<IEnumerator> Stack = new Stack<IEnumerator>(); public object Wait; public float WaitUntil; public Coroutine Handle; public IEnumerator Root; }
-        class Timer { public MonoBehaviour Owner; public string Method; public float At, Repeat; }
+        class Timer { public MonoBehaviour Owner; public string Method; public float At; }
         class Lifecycle { public bool Awoken, Started, Enabled; }
 
         static readonly List<GameObject> _objects = new List<GameObject>();
@@ -229,9 +229,9 @@ namespace UnityEngine
         }
 
         // Invoke
-        internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
+        internal static void Invoke(MonoBehaviour owner, string method, float delay)
         {
-            _timers.Add(new Timer { Owner = owner, Method = method, At = Time.time + delay, Repeat = repeat });
+            _timers.Add(new Timer { Owner = owner, Method = method, At = Time.time + delay });
         }
         internal static void CancelInvoke(MonoBehaviour owner, string method)
         {
@@ -272,7 +272,7 @@ namespace UnityEngine
             foreach (Timer t in _timers.ToArray())
                 if (Time.time >= t.At && _timers.Contains(t))
                 {
-                    if (t.Repeat < 0) _timers.Remove(t); else t.At += Math.Max(t.Repeat, FrameTime);
+                    _timers.Remove(t);
                     if (!t.Owner.destroyed) Send(t.Owner, t.Method);
                 }
             DG.Tweening.DOTween.ManualUpdate(Time.deltaTime, Time.unscaledDeltaTime);
@@ -422,7 +422,5 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation = true;
     }
 }

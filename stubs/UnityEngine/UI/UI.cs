@@ -47,7 +47,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { _listeners.Add(call); }
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
         public void RemoveAllListeners() { _listeners.Clear(); }
-        public int GetPersistentEventCount() { return calls.Count; }
         public void Invoke()
         {
             foreach (PersistentCall c in calls.ToArray()) c.Invoke();
@@ -77,33 +76,27 @@ namespace UnityEngine.EventSystems
     public class EventSystem : UIBehaviour
     {
         public static EventSystem current { get; set; }
-        /// <summary>Set by the start's input while the pointer is over a UI object.</summary>
+        /// <summary>The selected object: none, as nothing selects one here.</summary>
         public GameObject currentSelectedGameObject { get; private set; }
         public static GameObject PointerOverGameObject;
         void OnEnable() { if (current == null) current = this; }
         void OnDisable() { if (current == this) current = null; }
         public bool IsPointerOverGameObject() { return PointerOverGameObject != null; }
         public bool IsPointerOverGameObject(int pointerId) { return PointerOverGameObject != null; }
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
     }
 }
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode;
         public int sortingOrder;
-        public bool overrideSorting;
-        public string sortingLayerName = "Default";
-        public float planeDistance = 100f;
     }
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+        public bool interactable = true;
     }
     public class CanvasRenderer : Component
     {
@@ -112,8 +105,6 @@ namespace UnityEngine
         public void SetAlpha(float alpha) { _alpha = alpha; }
         public float GetAlpha() { return _alpha; }
         public void SetColor(Color color) { _color = color; }
-        public Color GetColor() { return _color; }
-        public bool cull;
     }
 }
 
@@ -127,12 +118,6 @@ namespace UnityEngine.UI
     {
         public Color color = Color.white;
         public Material material;
-        public bool raycastTarget = true;
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
-        public virtual void SetNativeSize() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
-        public void SetAllDirty() { }
     }
     public class MaskableGraphic : Graphic { public bool maskable = true; }
 
@@ -144,31 +129,20 @@ namespace UnityEngine.UI
         public enum OriginVertical { Bottom, Top }
         public enum Origin360 { Bottom, Right, Top, Left }
         public Sprite sprite;
-        public Sprite overrideSprite;
         public Type type;
         public FillMethod fillMethod = FillMethod.Radial360;
         public float fillAmount = 1f;
         public int fillOrigin;
-        public bool fillClockwise = true, fillCenter = true, preserveAspect;
     }
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
     }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
     public class Text : MaskableGraphic
     {
         public string text = "";
         public Font font;
         public int fontSize = 14;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public bool supportRichText = true, resizeTextForBestFit;
-        public float lineSpacing = 1f;
-        public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
         public float preferredWidth { get { return text.Length * fontSize / 2f; } }
         public float preferredHeight { get { return fontSize; } }
     }
@@ -176,8 +150,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
-        public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
         public bool IsInteractable() { return interactable && isActiveAndEnabled; }
     }
     public class Button : Selectable
@@ -195,45 +167,25 @@ namespace UnityEngine.UI
             catch (Exception e) { Debug.LogException(e is System.Reflection.TargetInvocationException ? e.InnerException : e); }
         }
     }
-    public class Toggle : Selectable
-    {
-        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
-        public ToggleEvent onValueChanged = new ToggleEvent();
-        bool _isOn;
-        public bool isOn { get { return _isOn; } set { if (_isOn != value) { _isOn = value; onValueChanged.Invoke(value); } } }
-    }
     public class Scrollbar : Selectable
     {
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float size = 0.2f;
-        public int numberOfSteps;
         float _value;
         public float value { get { return _value; } set { float v = Mathf.Clamp01(value); if (v != _value) { _value = v; onValueChanged.Invoke(v); } } }
-    }
-    public class Slider : Selectable
-    {
-        public float minValue, maxValue = 1f, value;
     }
     public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
+        public RectTransform content;
+        public bool horizontal = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        public Vector2 velocity;
-        public Vector2 normalizedPosition;
-        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
-        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
-        public void StopMovement() { velocity = Vector2.zero; }
     }
     public class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); public TextAnchor childAlignment; }
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        public Vector2 cellSize = new Vector2(100, 100), spacing;
-        public Constraint constraint;
-        public int constraintCount = 2;
+        public Vector2 spacing;
     }
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
