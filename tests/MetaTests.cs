@@ -134,6 +134,8 @@ public class MetaTests
         // The prize's hour starts now, not at the end of the old period.
         Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"5\"\\n\\s+Time .*\"59:[0-5]\\d\"", output);
         Assert.DoesNotContain("ADButton", output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal)));
+        // The offer stays used after a restart.
+        Assert.DoesNotContain("ADButton", Start.Run(profile, "frames 2", "tree GlobalMapMain/Hud"));
     }
 
     [Fact]
