@@ -71,7 +71,7 @@ public class LevelTests
         return false;
     }
 
-    /// <summary>A profile that has won 001 and 002, so that 003 (a 5x5 board like 002 was, and no tutorial) is open.</summary>
+    /// <summary>A profile that has won 001 and 002, so that 003 (a 5x5 board with no tutorial) is open.</summary>
     static string Level003Opened()
     {
         return Start.Profile("001,3,1,0,200;002,3,1,0,100;003,2,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
@@ -197,17 +197,18 @@ public class LevelTests
     public void ReachingTheGoalsWinsTheMovesLeftGoOffAndTheMapShowsTheWinAndOpensTheNextLevel()
     {
         string profile = Start.NewProfile();
-        var commands = new List<string>(Play());
+        var commands = new List<string> { "frames 2", "tree chapter1(Clone)/Level1" }.Concat(Play()).ToList();
         for (int i = 0; i < 9; i++) commands.AddRange(Pump);
         commands.AddRange(new[] { Swipe(0, 6, 1, 6), "frames 300" });   // five in column 0: a multicolour
         commands.Add(Swipe(0, 8, 1, 8));                          // it takes every Plum, the one on the ice too
         // Specials made along the way go off too, and what falls in may match again: up to two minutes.
         for (int i = 0; i < 240; i++) commands.AddRange(new[] { "frames 30", "tree LevelScreen/Hud/Compliments", "tree LevelScreen/Hud/MoveTimePanel" });
-        // Continue opens the level's chest; its reward closed, the next level starts.
+        // Continue opens the level's chest with its skill; its reward closed, the next level starts.
         commands.AddRange(new[] { "tree GlobalMapMain/Hud/WinPanel(Clone)", "click GlobalMapMain/Hud/WinPanel(Clone)/ContinueButton", "frames 200",
-            "click GlobalMapMain/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree 002(Clone)" });
+            "tree GlobalMapMain/Hud/RewardsPopUp(Clone)", "click GlobalMapMain/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree 002(Clone)" });
         string output = Start.Run(profile, commands.ToArray());
 
+        Assert.Matches("Level1 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
         Assert.Matches("\"(Juicy!|Bingo!|Unmerciful!|Way)\"", output);
         // One move was left: it turned into a special and went off.
         Assert.Matches("MovesValue .*\"1\"(.|\\n)*MovesValue .*\"0\"", output);
@@ -221,6 +222,8 @@ public class LevelTests
         Assert.Contains("002(Clone) [MatchLevel]", output);
         Assert.Contains("002,2,", prefs["LevelsStatistics"].GetValue<string>());   // opened before it started
         Assert.Equal(5, prefs["LifeCount"].GetValue<int>());
+        Assert.Contains("Description [CanvasRenderer, Text] \"You found a Magic Wand! Tap any piece with it to break it.\"", output);
+        Assert.Equal("0", prefs["skill_blockedPowerUpMagicWand"].ToString());
 
         // Quit while the chest's reward shows, 001 is saved WallPassed and 002 still locked: a restart opens 002.
         output = Start.Run(Start.Profile("002,1,0,0,0;001,4,2,0,300;003,1,0,0,0;004,1,0,0,0;005,1,0,0,0;006,0,0,0,0"),

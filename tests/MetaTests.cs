@@ -275,24 +275,4 @@ public class MetaTests
         Assert.Equal(6, Regex.Matches(output, "FairyPage\\(Clone\\) \\[SkillPanel\\]").Count);
         Assert.Matches("Name .*\"Apple\"\\n.*\\n\\s+SkillButton\\(Clone\\)(.*\\n)+?\\s+ItemCount .*\"3\"(.*\\n)+?\\s+NameSkill .*\"Magic Wand\"", output);
     }
-
-    [Fact]
-    public void WinningTheLevelOfAChestOpensItWithItsSkill()
-    {
-        string profile = Start.Profile("001,2,0,0,0;002,1,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
-        string output = InProcess(profile, command =>
-        {
-            command("frames 2"); command("tree chapter1(Clone)/Level1");
-            command("click chapter1(Clone)/Level1"); command("frames 60");
-            // The level is won as its win exit leaves it (playing the board is the level tests' part).
-            GameGlobals.Instance.LevelFinishType = Match3.FinishType.Win;
-            UnityEngine.SceneManagement.SceneManager.LoadScene(3);
-            command("frames 2"); command("tree " + Hud + "WinPanel(Clone)");
-            command("click " + Hud + "WinPanel(Clone)/ContinueButton"); command("frames 200"); command("tree " + Hud + "RewardsPopUp(Clone)");
-            command("click " + Hud + "RewardsPopUp(Clone)/CloseButton"); command("frames 60");
-        });
-        Assert.Matches("Level1 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
-        Assert.Contains("Description [CanvasRenderer, Text] \"You found a Magic Wand! Tap any piece with it to break it.\"", output);
-        Assert.Equal("0", Pref(profile, "skill_blockedPowerUpMagicWand"));
-    }
 }
