@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
     }
-    public class RenderTexture : Texture { }
 
     public class Sprite : Object
     {
@@ -128,19 +127,16 @@ namespace UnityEngine
         public float time = 5f;
         public void Clear() { }
     }
-    public class LineRenderer : Renderer { }
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite;
         public Color color = Color.white;
     }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
     public class SpriteMask : Renderer
     {
         public Sprite sprite;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public class TextMesh : Component
     {
         public string text = "";
@@ -249,7 +245,6 @@ namespace UnityEngine
     public class BoxCollider : Collider { public Vector3 size = Vector3.one, center; }
     public class Collider2D : Behaviour { public bool isTrigger; public Vector2 offset; }
     public class BoxCollider2D : Collider2D { public Vector2 size = Vector2.one; }
-    public class CircleCollider2D : Collider2D { public float radius = 0.5f; }
 
     public class AudioClip : Object { public float length; }
     public class AudioSource : Behaviour

@@ -125,9 +125,6 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin360 { Bottom, Right, Top, Left }
         public Sprite sprite;
         public Type type;
         public FillMethod fillMethod = FillMethod.Radial360;
@@ -143,8 +140,6 @@ namespace UnityEngine.UI
         public string text = "";
         public Font font;
         public int fontSize = 14;
-        public float preferredWidth { get { return text.Length * fontSize / 2f; } }
-        public float preferredHeight { get { return fontSize; } }
     }
 
     public class Selectable : UIBehaviour
@@ -182,23 +177,5 @@ namespace UnityEngine.UI
         public bool horizontal = true;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
     }
-    public class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); public TextAnchor childAlignment; }
-    public class GridLayoutGroup : LayoutGroup
-    {
-        public Vector2 spacing;
-    }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class ContentSizeFitter : UIBehaviour { }
-    public class LayoutElement : UIBehaviour { public float minWidth, minHeight, preferredWidth, preferredHeight; }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public class Shadow : UIBehaviour { public Color effectColor = new Color(0, 0, 0, 0.5f); public Vector2 effectDistance = new Vector2(1, -1); }
-    public class Outline : Shadow { }
-}
-
-namespace UnityEngine
-{
-    [Serializable]
-    public class RectOffset { public int left, right, top, bottom; }
+    public class GridLayoutGroup : UIBehaviour { }
 }
