@@ -28,7 +28,6 @@ namespace UnityEngine
         public static event Action OnEndOfFrame;
 
         internal static void Register(GameObject go) { _objects.Add(go); }
-        internal static void Unregister(GameObject go) { _objects.Remove(go); }
         internal static IEnumerable<GameObject> SceneObjects() { return _objects.Where(o => !o.destroyed && !o.isAsset).ToArray(); }
         public static IEnumerable<GameObject> Roots() { return SceneObjects().Where(o => o.transform.parent == null); }
 
