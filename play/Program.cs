@@ -121,6 +121,8 @@ public static class Program
         if (mesh != null) sb.Append(" \"").Append(mesh.text).Append('"');
         // What is drawn in the world shows where it is, and its size when not its own (a hint pulses).
         if (go.GetComponent<Renderer>() != null) sb.Append(" @").Append(go.transform.position);
+        // So does an image in a board's overlay (a tutorial's hand or mask).
+        if (go.GetComponent<Image>() != null && go.GetComponentInParent<Tutorial>() != null) sb.Append(" @").Append(go.transform.position);
         if (go.GetComponent<Renderer>() != null && go.transform.localScale != Vector3.one) sb.Append(" x").Append(go.transform.localScale);
         // It shows the textures its materials show, too (a level point's icon).
         if (go.GetComponent<Renderer>() != null)

@@ -919,9 +919,7 @@ public class GlobalMapMain : MonoBehaviour
 
     private void OnGetNewTestFairy()
     {
-        // Reads LeftFairy, set by the real fairy reward, rather than the test pick in
-        // ActivationFairy.
-        Fairy fairy = GameGlobals.Instance.Fairys.GetFairyByName(GameGlobals.Instance.Fairys.LeftFairy);
+        Fairy fairy = GameGlobals.Instance.Fairys.GetFairyByName(ActivationFairy);
         if (fairy)
         {
             // Activate Fairy

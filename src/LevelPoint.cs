@@ -57,8 +57,8 @@ public class LevelPoint : TerrainElement
 		if (!terRoll.CanClick())
 			return;
 
-		// With UnlockLevels, every earlier active or locked level becomes Used; this point stays
-		// locked, so the check below still returns.
+		// With UnlockLevels, every earlier active or locked level becomes Used and the pointer
+		// travels here, as after a win, to open this point; this tap still returns.
 		if (IsLocked() && GameGlobals.Instance.UnlockLevels)
 		{
 			foreach (var lvl in FindObjectsOfType<LevelPoint>())
@@ -69,7 +69,7 @@ public class LevelPoint : TerrainElement
 						lvl.SetStateNow(LevelPointStates.Used);
 			}
 			TerrainRoll roll = FindObjectOfType<TerrainRoll>();
-			roll.MoveToLastLevel(0f, true, false);
+			roll.MoveToLastLevel(0f, true, true);
 		}
 
 		if (IsLocked() || Info == null)

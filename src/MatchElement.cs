@@ -15,6 +15,7 @@ public class MatchElement : MonoBehaviour
 {
     private bool _isSleep;
     private float _sleepTime;
+    private int _lastCheckedTurn;
 
     [SerializeField, HideInInspector]
     public MatchCell Cell;
@@ -458,6 +459,7 @@ public class MatchElement : MonoBehaviour
 
     private void Start()
     {
+        _lastCheckedTurn = GameGlobals.Instance.LevelMoves;
         Renderer.material.shader = Shader.Find("Zenrevik/SpriteStencil");
         if (AwakeParticle != null)
         {
@@ -613,16 +615,15 @@ public class MatchElement : MonoBehaviour
         }
 
         var tick = false;
-        // LastCheckedTurn is level-wide. The first element whose Update runs after LevelMoves
-        // grows claims the tick; every other element sees tick false for that turn.
-        if (GameGlobals.Instance.CurrentLevel.LastCheckedTurn < GameGlobals.Instance.LevelMoves)
+        // Each piece counts the moves itself, from the move it started on.
+        if (_lastCheckedTurn < GameGlobals.Instance.LevelMoves)
         {
-            GameGlobals.Instance.CurrentLevel.LastCheckedTurn = GameGlobals.Instance.LevelMoves;
+            _lastCheckedTurn = GameGlobals.Instance.LevelMoves;
             tick = true;
         }
 
         // Pieces that are both Unbreak and Ghost skip both countdowns. Any turn tick has already
-        // been claimed above.
+        // been counted above.
         if (Unbreak && Ghost) return;
         if (AutoDestroy)
         {

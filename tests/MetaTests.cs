@@ -136,6 +136,12 @@ public class MetaTests
         Assert.DoesNotContain("ADButton", output.Substring(output.LastIndexOf("\nHud [", StringComparison.Ordinal)));
         // The offer stays used after a restart.
         Assert.DoesNotContain("ADButton", Start.Run(profile, "frames 2", "tree GlobalMapMain/Hud"));
+
+        // At full lives no life is dealt: the next prize takes its chest.
+        output = Start.Run(Start.Profile("001,3,3,0,100;002,2,0,0,0", ("LifeCount", 5)), "frames 2", "click " + Hud + "ADButton", "frames 60",
+            "click " + Hud + "ViewingVideoOffers(Clone)/WatchButton", "frames 240", "tree " + game);
+        Assert.Matches("UnlimitedLife .*\\n\\s+MagicWand .*\\n\\s+Multicolor .*\\n(\\s+ThimblerigChest .*\\n){3}", output);
+        Assert.DoesNotContain("ExtraLife", output);
     }
 
     [Fact]

@@ -112,14 +112,18 @@ public class MonsterTests
     [Fact]
     public void TheVirusSpreadsUntilItsFamilyIsHitBlockersTakeTwoHitsAndATurnBombGoesOff()
     {
-        string[] trees = Trees(Start.Run(Profile(), "frames 2", "click chapter2(Clone)/Level6", "frames 300", "tree 006(Clone)",
+        // The turn bomb moved from the first cell, whose piece updates first, to the last of the top row.
+        string profile = Profile();
+        Start.ChangeData(profile, "levels/006.json", ("\"_indx\": 0, \"_indy\": 0, \"DefaultElements\": [85]", "\"_indx\": 0, \"_indy\": 0, \"DefaultElements\": [3]"),
+            ("\"_indx\": 4, \"_indy\": 0, \"DefaultElements\": [3]", "\"_indx\": 4, \"_indy\": 0, \"DefaultElements\": [85]"));
+        string[] trees = Trees(Start.Run(profile, "frames 2", "click chapter2(Clone)/Level6", "frames 300", "tree 006(Clone)",
             "swipe 006(Clone)/Cell_1_5 006(Clone)/Cell_2_5", "frames 150", "tree 006(Clone)",
             "swipe 006(Clone)/Cell_3_2 006(Clone)/Cell_3_3", "frames 150", "tree 006(Clone)"));
 
-        Assert.True(At(trees[2], "TurnBomb", 0, 0) && At(trees[2], "Stone", 2, 4) && At(trees[2], "Virus", 4, 5));
+        Assert.True(At(trees[2], "TurnBomb", 4, 0) && At(trees[2], "Stone", 2, 4) && At(trees[2], "Virus", 4, 5));
         Assert.Equal(1, Count(trees[2], "Virus"));
         // Pears matched beside the stone: it takes a hit and stays; the virus spreads up; the bomb has a turn left.
-        Assert.True(At(trees[3], "Stone", 2, 4) && At(trees[3], "TurnBomb", 0, 0));
+        Assert.True(At(trees[3], "Stone", 2, 4) && At(trees[3], "TurnBomb", 4, 0));
         Assert.True(At(trees[3], "Virus", 4, 5) && At(trees[3], "Virus", 4, 4));
         // Cherries matched beside the stone and the new virus: the stone breaks, the virus hit dies and its
         // family spreads no more this move; the bomb's second turn sets it off.

@@ -41,7 +41,8 @@ public static class Start
             UseShellExecute = false
         };
         info.Environment["PLAYERPREFS_PATH"] = Path.Combine(profile, "PlayerPrefs.json");
-        info.Environment["RESOURCES_PATH"] = Path.Combine(Repository(), "src", "Assets", "Resources");
+        string data = Path.Combine(profile, "Resources");
+        info.Environment["RESOURCES_PATH"] = Directory.Exists(data) ? data : Path.Combine(Repository(), "src", "Assets", "Resources");
         using (Process p = Process.Start(info))
         {
             var error = p.StandardError.ReadToEndAsync();
@@ -51,6 +52,22 @@ public static class Start
             p.WaitForExit();
             return output + error.Result;
         }
+    }
+
+    /// <summary>Gives the profile its own copy of the game's data, which Run then reads, with one file changed.</summary>
+    public static void ChangeData(string profile, string file, params (string from, string to)[] changes)
+    {
+        string source = Path.Combine(Repository(), "src", "Assets", "Resources");
+        foreach (string path in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            string copy = Path.Combine(profile, "Resources", Path.GetRelativePath(source, path));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(path, copy);
+        }
+        string changed = Path.Combine(profile, "Resources", file);
+        string text = File.ReadAllText(changed);
+        foreach (var (from, to) in changes) text = text.Replace(from, to);
+        File.WriteAllText(changed, text);
     }
 
     public static string Repository([CallerFilePath] string here = "")

@@ -27,17 +27,15 @@ public class TestButtonTests
     [Fact]
     public void UnlockingOpensALockedLevelAndStartsItWithNoLivesDropDbDropsThePlayersDataAndResetDeletesTheProfile()
     {
-        // With no lives, unlocking and a tap on the locked level 2 pass level 1; the server's data is dropped.
+        // With no lives, unlocking and a tap on the locked level 2 pass level 1, and the pointer travels on to
+        // open level 2; the server's data is dropped. The next tap starts level 2 with zero lives.
         string profile = Start.Profile("001,2,0,0,0;002,1,0,0,0", ("LifeCount", 0), ("TimeToAwardLife", DateTime.Now.AddMinutes(20).ToBinary().ToString()));
-        string output = Start.Run(profile, "frames 2", "click " + Panel + "UnlockLevelsButton", "click chapter1(Clone)/Level2", "frames 60",
-            "click " + Panel + "DropDBProfileButton", "click " + Panel + "DropDBProfileButton", "quit");
+        string output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)", "click " + Panel + "UnlockLevelsButton",
+            "click chapter1(Clone)/Level2", "click " + Panel + "DropDBProfileButton", "click " + Panel + "DropDBProfileButton", "frames 300",
+            "click chapter1(Clone)/Level2", "frames 300", "tree LevelScreen/Hud/MoveTimePanel", "quit");
         Assert.Contains("DB: dropped the player's data: 6 values, 0 level scores, 8 skills", output);
         Assert.Contains("DB: dropped the player's data: 0 values, 0 level scores, 0 skills", output);
-        Assert.StartsWith("001,3,0,0,0;002,1,", Saved(profile)["LevelsStatistics"].ToString());
-
-        // At the next start level 2 is open: with unlocking on, it starts with zero lives.
-        output = Start.Run(profile, "frames 2", "tree " + Hud + "LifeCounterButton(Clone)", "click " + Panel + "UnlockLevelsButton",
-            "click chapter1(Clone)/Level2", "frames 300", "tree LevelScreen/Hud/MoveTimePanel", "quit");
+        Assert.StartsWith("001,3,0,0,0;002,2,", Saved(profile)["LevelsStatistics"].ToString());
         Assert.Matches("LifeCounterButton.*\\n\\s+Count .*\"0\"", output);
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"1\"", output);
 
@@ -51,19 +49,21 @@ public class TestButtonTests
     {
         string profile = Start.NewProfile();
         string output = Start.Run(profile, "frames 2", "click " + Panel + "AddFairyButton", "frames 30",
-            "click " + Hud + "FakeChoiceFairy(Clone)/Items/ItemButton(Clone)", "frames 60", "tree " + Hud + "WinPanel(Clone)",
-            "click " + Hud + "WinPanel(Clone)/ContinueButton", "frames 30", "click " + Panel + "AddFairyButton", "frames 30",
+            "click " + Hud + "FakeChoiceFairy(Clone)/Items/ItemButton(Clone)#4", "frames 60", "tree " + Hud + "WinPanel(Clone)",
+            "click " + Hud + "WinPanel(Clone)/ContinueButton", "frames 60", "tree " + Hud + "RewardsPopUp(Clone)",
+            "click " + Hud + "RewardsPopUp(Clone)/CloseButton", "frames 60", "click " + Panel + "AddFairyButton", "frames 30",
             "tree " + Hud + "FakeChoiceFairy(Clone)", "click " + Hud + "FakeChoiceFairy(Clone)/CloseButton", "frames 30",
             "click " + Panel + "AddSkillButton", "frames 30", "click " + Hud + "FakeLevelButtonScreen(Clone)/Items/ItemButton(Clone)#5", "frames 60",
             "click " + Hud + "WinPanel(Clone)/ContinueButton", "frames 60", "tree " + Hud + "RewardsPopUp(Clone)", "quit");
-        // Apple, the first row, is freed, and the win window offers its reward (Continue, not Next).
+        // Cherry, the fourth row, is freed, and the win window offers its reward (Continue, not Next): Cherry.
         Assert.Contains("  ContinueButton", Window(output, "WinPanel"));
         Assert.DoesNotContain("NextButton", Window(output, "WinPanel"));
-        Assert.Equal(0, (int)Saved(profile)["fairy_blockedApple"]);
+        Assert.Matches("FCherry\\(Clone\\) .*\\n\\s+Description .*\"Cherry looks after the cherry pieces.\"", output);
+        Assert.Equal(0, (int)Saved(profile)["fairy_blockedCherry"]);
         // Reopened, the fairy picker lists only the five still blocked.
         string fairies = Window(output, "FakeChoiceFairy");
         Assert.Equal(5, Regex.Matches(fairies, "ItemButton").Count);
-        Assert.DoesNotContain("Apple", fairies);
+        Assert.DoesNotContain("Cherry", fairies);
         // The magic wand, the fifth skill row, is activated, and Continue shows its reward.
         Assert.Contains("Description [CanvasRenderer, Text] \"PowerUpMagicWand\"", output);
         Assert.Equal(0, (int)Saved(profile)["skill_blockedPowerUpMagicWand"]);
