@@ -39,10 +39,6 @@ public class LevelTests
     /// <summary>The pump: top left, two columns of three at once, refilled as they were.</summary>
     static readonly string[] Pump = { Swipe(0, 2, 1, 2), "frames 80" };
 
-    static JsonObject Prefs(string profile)
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
-    }
 
     /// <summary>The pieces a tree of the level shows, by cell: their names without "(Clone)".</summary>
     static Dictionary<(int, int), string> Board(string tree, int size)
@@ -118,7 +114,7 @@ public class LevelTests
         string[] boards = Trees(output, "001(Clone) [MatchLevel]").Skip(12).ToArray();
         Assert.Equal(81, Board(boards[0], 9).Count);
         Assert.False(ReadyMatch(Board(boards[0], 9)));
-        Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
+        Assert.Equal(4, Start.Saved(profile)["LifeCount"].GetValue<int>());
 
         // The wrong swap goes back: same board, same moves.
         Assert.Equal(Board(boards[0], 9), Board(boards[1], 9));
@@ -217,7 +213,7 @@ public class LevelTests
         int score = int.Parse(win.Groups[1].Value);
         Assert.True(score >= 300);
 
-        JsonObject prefs = Prefs(profile);
+        JsonObject prefs = Start.Saved(profile);
         Assert.Contains("001,4,2,0," + score, prefs["LevelsStatistics"].GetValue<string>());
         Assert.Contains("002(Clone) [MatchLevel]", output);
         Assert.Contains("002,2,", prefs["LevelsStatistics"].GetValue<string>());   // opened before it started
@@ -247,8 +243,8 @@ public class LevelTests
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"5\"", output);
         Assert.Matches("CurencyCounterButton\\(Clone\\).*\\n\\s+Count .*\"1\"", output);
         Assert.Matches("LosePanel\\(Clone\\).*\\n.*Title .*\"Out of moves!\"\\n.*Description .*\\n.*Tasks .*\"A monster is still alive!\\n1 left to break.\"", output);
-        Assert.Equal(4, Prefs(profile)["LifeCount"].GetValue<int>());
-        Assert.Contains("001,2,0,0,0", Prefs(profile)["LevelsStatistics"].GetValue<string>());
+        Assert.Equal(4, Start.Saved(profile)["LifeCount"].GetValue<int>());
+        Assert.Contains("001,2,0,0,0", Start.Saved(profile)["LevelsStatistics"].GetValue<string>());
 
         // Level 001's tutorial keeps the options shut, so they are tried on level 003, which has none, after a move.
         output = Start.Run(Level003Opened(), "frames 2", "click chapter1(Clone)/Level3", "frames 480", Swipe("003", 1, 3, 1, 4), "frames 500",

@@ -7,11 +7,6 @@ using Xunit;
 
 public class MapTests
 {
-    static JsonObject Prefs(string profile)
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
-    }
-
     [Fact]
     public void ANewProfileOpensTheMapWithFiveLivesTenGemsAndTheChapterPoints()
     {
@@ -29,8 +24,8 @@ public class MapTests
     {
         string profile = Start.NewProfile();
         Start.Run(profile, "frames 2");
-        Assert.Contains("001,2,", Prefs(profile)["LevelsStatistics"].GetValue<string>());
-        Assert.Contains("002,1,", Prefs(profile)["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("001,2,", Start.Saved(profile)["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("002,1,", Start.Saved(profile)["LevelsStatistics"].GetValue<string>());
 
         string output = Start.Run(profile, "frames 2", "tree chapter1(Clone)/Level2/levelPoint", "tree chapter2(Clone)/Level6/levelPoint",
             "tree chapter1(Clone)/Level1/levelPoint", "swipe chapter1(Clone)/Level3 chapter1(Clone)/Level1", "frames 60", "tree chapter1(Clone)/Level1/levelPoint",
@@ -57,7 +52,7 @@ public class MapTests
         Assert.DoesNotContain("NotificationPopUpNew", output.Substring(no));
         Assert.DoesNotContain("Main Camera", output.Substring(no));
 
-        JsonObject prefs = Prefs(profile);
+        JsonObject prefs = Start.Saved(profile);
         prefs["LifeCount"] = 1;
         prefs["FreeCurrencyCount"] = 7;
         prefs["GlobalIngameTime"] = DateTime.Now.AddMinutes(-65).ToBinary().ToString();

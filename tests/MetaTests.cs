@@ -180,20 +180,20 @@ public class MetaTests
         Assert.Contains("MailButton", hud);
         Assert.DoesNotContain("FBbButton", hud);
 
-        JsonObject prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
+        JsonObject prefs = Start.Saved(profile);
         Assert.Equal(0, prefs["MusicVolume"].GetValue<double>());
         Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
         output = Start.Run(profile, "frames 2", "key Menu", "frames 60", "click " + panel + "MusicButton", "key Menu", "frames 60", "tree " + Hud + "FBbButton");
         // Signed out: the map shows its Facebook button again.
         Assert.Contains("FBbButton [", output);
-        prefs = JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
+        prefs = Start.Saved(profile);
         Assert.Equal(0.5, prefs["MusicVolume"].GetValue<double>(), 3);
         Assert.Equal(0, prefs["SFXVolume"].GetValue<double>());
     }
 
     static string Pref(string profile, string key)
     {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))[key].ToString();
+        return Start.Saved(profile)[key].ToString();
     }
 
     [Fact]

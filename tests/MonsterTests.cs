@@ -70,7 +70,7 @@ public class MonsterTests
         Assert.Equal(0, Count(trees[26], "Panda") + Count(trees[26], "Ice"));
         Assert.DoesNotContain("\n  Minion [", trees[26]);
         Assert.Contains("Label [CanvasRenderer, Text] \"Continue\"", trees[27]);
-        Assert.Contains("004,3,", JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))["LevelsStatistics"].GetValue<string>());
+        Assert.Contains("004,3,", Start.Saved(profile)["LevelsStatistics"].GetValue<string>());
     }
 
     [Fact]

@@ -22,7 +22,7 @@ public class SkillTests
 
     static string Saved(string profile, string key)
     {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json")))[key]?.ToString();
+        return Start.Saved(profile)[key]?.ToString();
     }
 
     /// <summary>Level 001 entered from the map, its goal banner gone.</summary>

@@ -22,12 +22,17 @@ public static class Start
     {
         string profile = NewProfile();
         Run(profile, "frames 2");
-        string file = Path.Combine(profile, "PlayerPrefs.json");
-        JsonObject prefs = JsonNode.Parse(File.ReadAllText(file)).AsObject();
+        JsonObject prefs = Saved(profile);
         prefs["LevelsStatistics"] = levels;
         foreach (var (key, value) in values) prefs[key] = value;
-        File.WriteAllText(file, prefs.ToJsonString());
+        File.WriteAllText(Path.Combine(profile, "PlayerPrefs.json"), prefs.ToJsonString());
         return profile;
+    }
+
+    /// <summary>What the profile's PlayerPrefs.json holds.</summary>
+    public static JsonObject Saved(string profile)
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
     }
 
     public static string Run(string profile, params string[] commands)

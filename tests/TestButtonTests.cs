@@ -13,10 +13,6 @@ public class TestButtonTests
     const string Hud = "GlobalMapMain/Hud/";
     const string Panel = Hud + "TestPanel/";
 
-    static JsonObject Saved(string profile)
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
-    }
 
     /// <summary>The tree of a window, down to its close button.</summary>
     static string Window(string output, string name)
@@ -35,13 +31,13 @@ public class TestButtonTests
             "click chapter1(Clone)/Level2", "frames 300", "tree LevelScreen/Hud/MoveTimePanel", "quit");
         Assert.Contains("DB: dropped the player's data: 6 values, 0 level scores, 8 skills", output);
         Assert.Contains("DB: dropped the player's data: 0 values, 0 level scores, 0 skills", output);
-        Assert.StartsWith("001,3,0,0,0;002,2,", Saved(profile)["LevelsStatistics"].ToString());
+        Assert.StartsWith("001,3,0,0,0;002,2,", Start.Saved(profile)["LevelsStatistics"].ToString());
         Assert.Matches("LifeCounterButton.*\\n\\s+Count .*\"0\"", output);
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"1\"", output);
 
         // Reset deletes the profile, and nothing is saved after it, a second press included.
         output = Start.Run(profile, "frames 2", "click " + Panel + "ResetProfileButton", "frames 2", "click " + Panel + "ResetProfileButton", "quit");
-        Assert.Empty(Saved(profile));
+        Assert.Empty(Start.Saved(profile));
     }
 
     [Fact]
@@ -59,14 +55,14 @@ public class TestButtonTests
         Assert.Contains("  ContinueButton", Window(output, "WinPanel"));
         Assert.DoesNotContain("NextButton", Window(output, "WinPanel"));
         Assert.Matches("FCherry\\(Clone\\) .*\\n\\s+Description .*\"Cherry looks after the cherry pieces.\"", output);
-        Assert.Equal(0, (int)Saved(profile)["fairy_blockedCherry"]);
+        Assert.Equal(0, (int)Start.Saved(profile)["fairy_blockedCherry"]);
         // Reopened, the fairy picker lists only the five still blocked.
         string fairies = Window(output, "FakeChoiceFairy");
         Assert.Equal(5, Regex.Matches(fairies, "ItemButton").Count);
         Assert.DoesNotContain("Cherry", fairies);
         // The magic wand, the fifth skill row, is activated, and Continue shows its reward.
         Assert.Contains("Description [CanvasRenderer, Text] \"PowerUpMagicWand\"", output);
-        Assert.Equal(0, (int)Saved(profile)["skill_blockedPowerUpMagicWand"]);
+        Assert.Equal(0, (int)Start.Saved(profile)["skill_blockedPowerUpMagicWand"]);
     }
 
     [Fact]

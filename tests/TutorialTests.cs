@@ -24,10 +24,6 @@ public class TutorialTests
         return "swipe " + level + "(Clone)/Cell_" + x1 + "_" + y1 + " " + level + "(Clone)/Cell_" + x2 + "_" + y2;
     }
 
-    static JsonObject Prefs(string profile)
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(profile, "PlayerPrefs.json"))).AsObject();
-    }
 
     /// <summary>A profile with the given levels' statistics and the magic wand (001's chest) unlocked.</summary>
     static string Profile(string levels)
@@ -58,7 +54,7 @@ public class TutorialTests
         Assert.Matches("MovesValue .*\"10\"", output);
         Assert.DoesNotContain("Tutorial001_1", output.Substring(output.LastIndexOf("MovesValue")));
         Assert.Matches("Cherry(Vertical|Horizontal)\\(Clone\\)", output);
-        Assert.Equal(15, Prefs(profile)["FreeCurrencyCount"].GetValue<int>());
+        Assert.Equal(15, Start.Saved(profile)["FreeCurrencyCount"].GetValue<int>());
     }
 
     [Fact]
@@ -80,7 +76,7 @@ public class TutorialTests
         // The five made: the level's one move is spent and the tutorial is over, its bonus given.
         Assert.Matches("MovesValue .*\"0\"", output);
         Assert.DoesNotContain("Tutorial002_1", output.Substring(output.LastIndexOf("MovesValue")));
-        Assert.Equal(15, Prefs(profile)["FreeCurrencyCount"].GetValue<int>());
+        Assert.Equal(15, Start.Saved(profile)["FreeCurrencyCount"].GetValue<int>());
     }
 
     [Fact]
@@ -97,7 +93,7 @@ public class TutorialTests
         Assert.DoesNotContain("NullReferenceException", output);
         Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"11\"", output);
         Assert.DoesNotContain("Carrot(Clone) [SpriteRenderer, MatchElement] @(-0.6, -0.5,", output);
-        Assert.Equal(10, Prefs(profile)["FreeCurrencyCount"].GetValue<int>());
+        Assert.Equal(10, Start.Saved(profile)["FreeCurrencyCount"].GetValue<int>());
 
         output = Start.Run(Profile("001,4,1,0,200;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0"),
             "frames 2", "click chapter1(Clone)/Level1", "frames 480", "tree LevelScreen/Hud");
