@@ -355,9 +355,9 @@ public class BotAI : Addon
         GetUnderFishValue(cell, out underFish, out fishStatupTime);
         float vf = GetVirusValue(cell, t3);
         float of = GetObjectValue(cell);
-        // Example: LevelHeight 9 gives 4.5, so IndX 0 to 4 take the Top value and larger IndX the
+        // Example: LevelHeight 9 gives 4.5, so rows IndY 0 to 4 take the Top value and lower rows the
         // Bottom value.
-        if (cell.IndX <= Level.LevelHeight * 0.5f)
+        if (cell.IndY <= Level.LevelHeight * 0.5f)
         {
             // fishStatupTime scales the whole sum. It stays 1 outside the Destination strategy.
             cell.BotWeight = ((of * t1) + (cv * t2) + dv + uv + underFish + (vf * t3)) * fishStatupTime;

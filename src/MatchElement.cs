@@ -507,7 +507,7 @@ public class MatchElement : MonoBehaviour
     public void PlayUnbreak()
     {
         var sequence = DOTween.Sequence();
-        sequence.Append(transform.DOScale(new Vector3(1.4f, 1.2f, 1f), 0.25f).SetEase(Ease.InElastic).SetLoops(1, LoopType.Yoyo));
+        sequence.Append(transform.DOScale(new Vector3(1.4f, 1.2f, 1f), 0.25f).SetEase(Ease.InElastic).SetLoops(2, LoopType.Yoyo));
         sequence.Insert(0, gameObject.GetComponent<SpriteRenderer>().DOColor(new Color(2, 2, 2), 0.25f).SetEase(Ease.InElastic).SetLoops(2, LoopType.Yoyo));
         sequence.Play();
     }

@@ -95,7 +95,6 @@ public class MatchElementCleaned : MatchElement
                     }
                     while (h > 0 && found && row != null);
 
-                    GameGlobals.Instance.CurrentLevel.Addons.OnDestroyElement(GeneratedElement, row, true, false);
                     Cell.ElementDestroyImmediate(this);
                 }
                 else

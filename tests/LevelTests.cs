@@ -165,6 +165,52 @@ public class LevelTests
     }
 
     [Fact]
+    public void PiecesScoreTheirBonusOnceBlastsReachTheirNeighboursAndOddBoardsStillPlay()
+    {
+        // A BlueBoy's bonus (12 here) shows once for each of the three matched.
+        string profile = Start.NewProfile();
+        Start.ChangeData(profile, "elements/BlueBoy.json", ("\"_scoreBonus\": 0", "\"_scoreBonus\": 12"));
+        string output = Start.Run(profile, Play(Swipe(6, 5, 6, 6), "frames 20", "tree"));
+        Assert.Equal(3, Regex.Matches(output, "TextMesh\\] \"12\"").Count);
+
+        // An L of Apples with no Apple bomb to make: the Apples go all the same.
+        profile = Start.NewProfile();
+        Start.ChangeData(profile, "elements/AppleBomb.json", ("\"_createdForm\": \"Angle\",", ""));
+        output = Start.Run(profile, Play(Swipe(5, 6, 4, 6), "frames 300", Swipe(2, 2, 3, 2), "frames 300", Swipe(2, 1, 3, 1), "frames 300",
+            Swipe(3, 2, 4, 2), "frames 300", "tree 001(Clone)"));
+        Assert.DoesNotContain("Exception", output);
+        Assert.NotEqual("Apple", Board(Trees(output, "001(Clone) [MatchLevel]").Last(), 9)[(5, 2)]);
+
+        // Two bombs side by side with a virus beside the second's area: the first's blast sets off the second,
+        // whose blast reaches the virus (and the one it spread to).
+        profile = Start.NewProfile();
+        Start.ChangeData(profile, "levels/001.json", ("\"_indx\": 2, \"_indy\": 1, \"DefaultElements\": [6]", "\"_indx\": 2, \"_indy\": 1, \"DefaultElements\": [31]"),
+            ("\"_indx\": 2, \"_indy\": 2, \"DefaultElements\": [1]", "\"_indx\": 2, \"_indy\": 2, \"DefaultElements\": [31]"),
+            ("\"_indx\": 0, \"_indy\": 3, \"PriorityList\"", "\"_indx\": 0, \"_indy\": 3, \"DefaultElements\": [70], \"PriorityList\""));
+        output = Start.Run(profile, Play("tree 001(Clone)", Swipe(1, 1, 1, 2), "frames 300", "tree 001(Clone)"));
+        string[] trees = Trees(output, "001(Clone) [MatchLevel]");
+        Assert.Contains("Virus(Clone)", trees[0]);
+        Assert.DoesNotContain("Virus(Clone)", trees[1]);
+
+        // Level 003 of stones but for a BlueBoy and a Carrot has no possible move: its silent shuffles swap the
+        // two (25 times) and draw each on its new cell.
+        profile = Level003Opened();
+        Start.ChangeData(profile, "levels/003.json", ("\"_indx\": 0, \"_indy\": 0, \"PriorityList\": [2]", "\"_indx\": 0, \"_indy\": 0, \"PriorityList\":[2]"),
+            ("\"_indx\": 2, \"_indy\": 0, \"PriorityList\": [3]", "\"_indx\": 2, \"_indy\": 0, \"PriorityList\":[3]"),
+            ("\"PriorityList\": [1]", "\"PriorityList\": [60]"), ("\"PriorityList\": [2]", "\"PriorityList\": [60]"),
+            ("\"PriorityList\": [3]", "\"PriorityList\": [60]"), ("\"PriorityList\": [4]", "\"PriorityList\": [60]"));
+        output = Start.Run(profile, "frames 2", "click chapter1(Clone)/Level3", "frames 60", "tree 003(Clone)");
+        Assert.Contains("BlueBoy(Clone) [SpriteRenderer, MatchElement] @(0.0, 0.8, 0.0)", output);
+        Assert.Contains("Carrot(Clone) [SpriteRenderer, MatchElement] @(-1.3, 0.8, 0.0)", output);
+
+        // Level 004's panda made one cell that hurts every monster once (3 of the boss's 6): freed, it hurts once.
+        profile = Start.Profile("001,3,3,0,100;002,3,3,0,100;003,3,3,0,100;004,2,0,0,0;005,2,0,0,0;006,2,0,0,0");
+        Start.ChangeData(profile, "elements/Panda.json", ("\"Height\": 2,", "\"Height\": 1, \"MultiDamage\": true,"));
+        output = Start.Run(profile, "frames 2", "click chapter2(Clone)/Level4", "frames 400", Swipe("004", 0, 3, 1, 3), "frames 200", "tree MonsterLifeBar(Clone)");
+        Assert.Contains("Health [MeshRenderer, TextMesh] \"50 %\"", output);
+    }
+
+    [Fact]
     public void AnIdleBoardShowsAPossibleMoveAndABoardWithNoneIsShuffled()
     {
         var hint = new List<string>(Play());

@@ -147,7 +147,7 @@ namespace Match3
 
         public void ResetAutoExplode()
         {
-            var brick = Elements.FirstOrDefault(elm => elm.Layer == FieldLayersType.Gameplay && !elm.NeedDestination && !elm.AutoDestroy);
+            var brick = Elements.FirstOrDefault(elm => elm.Layer == FieldLayersType.Gameplay && !elm.NeedDestination && elm.AutoDestroy);
             if (brick == null) return;
             brick.AutoDestroy = false;
         }
@@ -447,8 +447,8 @@ namespace Match3
                 if (!GameGlobals.Instance.CurrentLevel.FallBricks.Contains(element))
                     GameGlobals.Instance.CurrentLevel.FallBricks.Add(element);
             }
-            // Removes every FallDown element from this cell once all the tweens are started.
-            Elements.RemoveAll(elm => elm.FallDown);
+            // Removes every element that moved from this cell once all the tweens are started.
+            Elements.RemoveAll(elm => elm.FallDown && !elm.Ghost);
         }
 
 
@@ -484,7 +484,7 @@ namespace Match3
                 if (tw == null) tw = inPath;
                
             }
-            Elements.RemoveAll(elm => elm.FallDown);
+            Elements.RemoveAll(elm => elm.FallDown && !elm.Ghost);
             return tw;
         }
 
@@ -770,14 +770,17 @@ namespace Match3
                 OnExplode = null;
             }
 
-            ExplodeSimple(element, moreThanThree, noevents, rollSpawn);
+            ExplodeSimple(element, moreThanThree, noevents, rollSpawn, cloneid);
             // A gameplay element also takes down a breakable element on the UnbreakGhost layer of
             // the same cell, unless NotDestroyUnder is set.
             if (element.Layer == FieldLayersType.Gameplay && !element.NotDestroyUnder)
             {
                 var brickUnder = Elements.FirstOrDefault(elm => elm.Layer == FieldLayersType.UnbreakGhost && !elm.Unbreak);
                 if (brickUnder != null)
+                {
+                    GameGlobals.Instance.CurrentLevel.AddScore(this, brickUnder.ScoreBonus);
                     ExplodeSimple(brickUnder, false, noevents, rollSpawn);
+                }
             }
             return true;
         }
@@ -793,10 +796,6 @@ namespace Match3
             // Marked at once rather than in the delayed callback, so the guard in Explode rejects
             // this cell during the delay.
             element.IsDestroyed = true;
-            if (element.ScoreBonus > 0)
-            {
-                GameGlobals.Instance.CurrentLevel.AddScore(element.Cell, element.ScoreBonus);
-            }
 
             // A clone id forces a spawn. A chance of 100 passes the roll in ExplodeSimpleInternal
             // for any roll up to 100.

@@ -377,7 +377,7 @@ namespace Match3 {
                     matchCellList = builderX;
                 }
             } else {
-                matchCellList = builderY;
+                matchCellList = builderY != null && builderY.Count > 1 ? builderY : null;
             }
             // Addons.CombinationIsPossible is consulted only for a non-null result.
             if(matchCellList != null && !this.Addons.CombinationIsPossible(matchCellList)) {

@@ -203,7 +203,7 @@ namespace Match3
             {
               gpObject1.DestroyEffect = SelfDestroyEffects.Simple;
               gpObject2.DestroyEffect = SelfDestroyEffects.Simple;
-              EffectTwoPass(gpObject2.Cell, gpObject1.Cell, gpObject2.ClassicRelation[0]);
+              EffectTwoPass(gpObject1.Cell, gpObject2.Cell, gpObject2.ClassicRelation[0]);
               return true;
             }
 
@@ -561,11 +561,15 @@ namespace Match3
         }
       }
 
-      // An Angle can be added next to a Five, so the list may hold two forms. Entries from
+      // An Angle can be added next to a Five, so the list may hold two forms. The Five entry from
       // FirstOrDefault may be null.
       if (cx > 2 && cy > 2)
       {
-        res.Add(SingletonBehaviour<GameGlobals>.Instance.Elements.GameplayPool.FirstOrDefault(elm => elm.CreatedForm == ElementSpecials.Angle && elm.ClassicRelation.Contains(gpObject.InternalId)));
+        var gpObject4 = SingletonBehaviour<GameGlobals>.Instance.Elements.GameplayPool.FirstOrDefault(elm => elm.CreatedForm == ElementSpecials.Angle && elm.ClassicRelation.Contains(gpObject.InternalId));
+        if (gpObject4 != null)
+        {
+          res.Add(gpObject4);
+        }
       }
 
       return res;

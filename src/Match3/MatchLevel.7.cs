@@ -728,12 +728,9 @@ namespace Match3
                 tryForPosibleCombination--;
             }
 
-            if (negative != null && negative.Count > 2)
+            foreach (var s in swapedCells)
             {
-                foreach (var s in swapedCells)
-                {
-                    s.transform.position = s.Cell.BrickPosition;
-                }
+                s.transform.position = s.Cell.BrickPosition;
             }
         }
 #endregion

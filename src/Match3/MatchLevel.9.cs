@@ -544,7 +544,7 @@ namespace Match3
 							SkillLevel skillLevel = skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1];
 							bonus = skillLevel.Icon;
 							str = skillLevel.Description;
-							SingletonBehaviour<GameGlobals>.Instance.Skills.IncreaceCount(skill.Id, 1, true);
+							SingletonBehaviour<GameGlobals>.Instance.Skills.IncreaceCount(skill.Id, giftDesc.OnGiftCount, true);
 						}
 						else
 						{

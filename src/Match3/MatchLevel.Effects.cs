@@ -574,6 +574,7 @@ namespace Match3
               Utils.SpawnParticle(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.ParticleAroundEffect,
                 new Vector3(cell.BrickPosition.x, cell.BrickPosition.y, 8f));
 
+            ActiveBesides();
             SingletonBehaviour<SoundManager>.Instance.PlaySoundByID(SoundsPool.StandartSounds.SoundM3);
           }
           );
@@ -593,12 +594,9 @@ namespace Match3
           Utils.SpawnParticle(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.ParticleAroundEffect,
             new Vector3(cell.BrickPosition.x, cell.BrickPosition.y, 8f));
 
+        ActiveBesides();
         SingletonBehaviour<SoundManager>.Instance.PlaySoundByID(SoundsPool.StandartSounds.SoundM3);
       }
-
-      // This runs right away in both branches, before the delayed blast of the tremor branch has
-      // happened.
-      ActiveBesides();
     }
 
     /// <summary>
