@@ -112,6 +112,7 @@ public class MonsterRule
                     if (res != null)
                         generated.Add(res);
                 }
+                SingletonBehaviour<GameGlobals>.Instance.Skills.MonsterAtak(generated);
             }
             else
             {

@@ -95,20 +95,20 @@ public class Monsters : Addon
     {
         base.Initialize(manager, level);
 
-        Active.ForEach(DestroyImmediate);
+        Active.ForEach(mst => DestroyImmediate(mst.gameObject));
         Active.Clear();
 
         while(MonstersQueue.Count > 0)
         {
             var mst = MonstersQueue.Dequeue();
-            Destroy(mst);
+            Destroy(mst.gameObject);
 
             Resources.UnloadAsset(mst);
         }
 
         if(Boss != null)
         {
-            Destroy(Boss);
+            Destroy(Boss.gameObject);
 
             Resources.UnloadAsset(Boss);
         }
@@ -162,7 +162,7 @@ public class Monsters : Addon
                         }
                     }
                 };
-                return;
+                break;
 
             case Monster.MonsterRangeType.Minion:
                 MonstersQueue.Enqueue(monster);
@@ -200,6 +200,7 @@ public class Monsters : Addon
                     if(monster.ReadyForBurial)
                     {
                         var lmonster = monster;
+                        lmonster.ReadyForBurial = false;
                         // The monster shrinks for 0.3 s before it is removed, and only then is a
                         // waiting monster brought in.
                         lmonster.transform.DOScale(Vector3.zero, 0.3f).OnComplete(() =>
@@ -299,7 +300,7 @@ public class Monsters : Addon
 
         if(element.AfterDestroySpawn < 0)
         {
-            OnDestroyElement(elementId, cell, withPause, nofidback = false);
+            OnDestroyElement(elementId, cell, withPause, nofidback);
             return;
         }
 
@@ -426,7 +427,7 @@ public class Monsters : Addon
                 skill.SkillLockMove = false;
         }
 
-        monster2.OnDestroyElement(this, elementId, cell, withPause, false);
+        monster2.OnDestroyElement(this, elementId, cell, withPause, nofidback);
         // Stamping the time makes this monster the target for the next shared element.
         monster2.LastDamageTime = Time.time;
     }

@@ -154,7 +154,6 @@ public class Penguin : MonoBehaviour
         if (fatality)
             return;
         fatality = true;
-        sparckles1.SetActive(true);
 
         _currentAnimation.PlayQueued("hit_03", QueueMode.PlayNow);
         _currentAnimation.PlayQueued("drop");

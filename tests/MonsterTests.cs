@@ -44,8 +44,9 @@ public class MonsterTests
         var commands = new[] { "frames 2", "click chapter2(Clone)/Level4", "frames 400", "tree 004(Clone)", "tree MonsterLifeBar(Clone)",
             "swipe 004(Clone)/Cell_4_0 004(Clone)/Cell_4_1" }
             .Concat(Enumerable.Range(0, 20).SelectMany(i => new[] { "frames 5", "tree" }))
-            .Concat(new[] { "frames 200", "tree 004(Clone)", "tree MonsterLifeBar(Clone)",
-                "swipe 004(Clone)/Cell_3_1 004(Clone)/Cell_3_2", "frames 400", "tree 004(Clone)",
+            .Concat(new[] { "frames 200", "tree 004(Clone)", "tree MonsterLifeBar(Clone)", "swipe 004(Clone)/Cell_3_1 004(Clone)/Cell_3_2" })
+            .Concat(Enumerable.Range(0, 60).SelectMany(i => new[] { "frames 1", "tree 004(Clone)/Boss" }))
+            .Concat(new[] { "frames 340", "tree 004(Clone)",
                 "swipe 004(Clone)/Cell_3_3 004(Clone)/Cell_4_3", "frames 300", "tree 004(Clone)",
                 "swipe 004(Clone)/Cell_0_3 004(Clone)/Cell_1_3", "frames 180", "tree 004(Clone)", "frames 6000", "tree GlobalMapMain/Hud" });
         string[] trees = Trees(Start.Run(profile, commands.ToArray()));
@@ -55,21 +56,26 @@ public class MonsterTests
         Assert.Contains("\n  Boss [MeshRenderer", trees[2]);
         Assert.Contains("\"100 %\"", trees[2]);
         Assert.True(At(trees[2], "Panda", 1, 4) && At(trees[2], "Ice", 1, 4) && At(trees[2], "Ice", 1, 5));
+        // The minion waits in the queue unseen: its first peek in comes at 15 s.
+        Assert.DoesNotContain("\n  Minion [", trees[2]);
         // Three blue pieces fly to the boss: its damage animation shakes the camera, its bar shows half,
         // and its damage rule spits a stone at the cell the rule names.
         Assert.Contains(trees.Skip(3).Take(20), t => Regex.IsMatch(t, "Main Camera \\[Camera\\] @\\((?!-?0\\.00, -?0\\.00, )"));
         Assert.Contains("\"50 %\"", trees[23]);
         Assert.True(At(trees[23], "Stone", 0, 5));
-        // Three more kill the boss: it leaves, and the minion waiting in the queue comes in with its bar.
-        Assert.DoesNotContain("\n  Boss [", trees[24]);
-        Assert.Matches("\\n  Minion \\[.*\\] @\\(0\\.0, 2\\.3, .*\\n.*MonsterMind.*\\n.*\\n\\s+Health \\[MeshRenderer, TextMesh\\] \"3\"", trees[24]);
-        Assert.True(At(trees[24], "Carrot", 0, 0) && At(trees[24], "Carrot", 0, 2) && At(trees[24], "Carrot", 0, 3));
+        // Three more kill the boss: it shrinks away in one 0.3 s tween, through every tenth of its size,
+        // and the minion waiting in the queue comes in with its bar.
+        Assert.All(new[] { "0.9", "0.8", "0.7", "0.6", "0.5", "0.4", "0.3", "0.2", "0.1" },
+            scale => Assert.Contains(trees.Skip(24).Take(60), t => Regex.IsMatch(t, "^Boss \\[.* x\\(" + Regex.Escape(scale) + ", ", RegexOptions.Multiline)));
+        Assert.DoesNotContain("\n  Boss [", trees[84]);
+        Assert.Matches("\\n  Minion \\[.*\\] @\\(0\\.0, 2\\.3, .*\\n.*MonsterMind.*\\n.*\\n\\s+Health \\[MeshRenderer, TextMesh\\] \"3\"", trees[84]);
+        Assert.True(At(trees[84], "Carrot", 0, 0) && At(trees[84], "Carrot", 0, 2) && At(trees[84], "Carrot", 0, 3));
         // On the next move the minion's move rule breaks the possible match of carrots in the first column.
-        Assert.False(At(trees[25], "Carrot", 0, 0) && At(trees[25], "Carrot", 0, 2) && At(trees[25], "Carrot", 0, 3));
+        Assert.False(At(trees[85], "Carrot", 0, 0) && At(trees[85], "Carrot", 0, 2) && At(trees[85], "Carrot", 0, 3));
         // Carrots matched over the ice free the panda, which the minion eats: it dies, and the level is won.
-        Assert.Equal(0, Count(trees[26], "Panda") + Count(trees[26], "Ice"));
-        Assert.DoesNotContain("\n  Minion [", trees[26]);
-        Assert.Contains("Label [CanvasRenderer, Text] \"Continue\"", trees[27]);
+        Assert.Equal(0, Count(trees[86], "Panda") + Count(trees[86], "Ice"));
+        Assert.DoesNotContain("\n  Minion [", trees[86]);
+        Assert.Contains("Label [CanvasRenderer, Text] \"Continue\"", trees[87]);
         Assert.Contains("004,3,", Start.Saved(profile)["LevelsStatistics"].GetValue<string>());
     }
 

@@ -115,7 +115,9 @@ public class SkillTests
             ("LevelsStatistics", "001,3,3,0,100;002,3,3,0,100;003,3,3,0,100;004,2,0,0,0;005,2,0,0,0;006,2,0,0,0"));
         string output = Start.Run(profile, "frames 2", "click chapter2(Clone)/Level4", "frames 400",
             "swipe 004(Clone)/Cell_4_0 004(Clone)/Cell_4_1", "frames 400", "tree 004(Clone)", "tree " + Down, "quit");
-        Assert.Contains("[Passive skill SkillIceCreamProtector] SkillIceProtector", output);
+        // The protector is told of both of the boss's attacks: its time rule's plum destroyed at 1 s (not an
+        // element it guards) and the stone.
+        Assert.Equal(2, Regex.Matches(output, "\\[Passive skill SkillIceCreamProtector\\] SkillIceProtector").Count);
         Assert.DoesNotContain("Stone(Clone)", output);
         Assert.Matches("SkilPowerPassiveParticle \\[ParticleSystem\\](.*\\n)+?\\s+skillPassiveAttack\\(Clone\\)", output);
     }
