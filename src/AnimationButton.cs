@@ -22,6 +22,7 @@ public class AnimationButton: MonoBehaviour
 		_originalScale = gameObject.transform.localScale;
 		// For example, a scale of 1 gives 0.96 on X and Y, with Z set to 0.
 		_minimalScale = new Vector3(_originalScale.x - 0.04f, _originalScale.y - 0.04f, 0);
+		DefaultStatButton();
 		OpenButton();
 	}
 

@@ -8,7 +8,7 @@ public class AnimationLogo: MonoBehaviour
 	/// </summary>
 	public void Destroy()
 	{
-		DOTween.Kill(sequence);
+		sequence.Kill();
 	}
 
 	private Vector3 _originalScale;

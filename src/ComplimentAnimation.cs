@@ -89,14 +89,14 @@ public class ComplimentAnimation : MonoBehaviour
         float OffsetTime = 0.05f;
         float offset = 0.1f;
 
-        for (int i = 0; i < WordList.Count; i++)
+        for (int i = 0; i < WordList.Count - 1; i++)
         {
             StartDefaultAnimation(i, offset);
             offset += OffsetTime;
         }
 
-        // This sequence is built after the loop with the largest delay (0.25 s for three words).
-        // It is the last to finish, so the caller's OnKill runs after every word has moved.
+        // The last word's sequence is built after the loop with the largest delay (0.2 s for three
+        // words). It is the last to finish, so the caller's OnKill runs after every word has moved.
         return StartDefaultAnimation(WordList.Count - 1, offset);
     }
     /// <summary>
@@ -115,7 +115,7 @@ public class ComplimentAnimation : MonoBehaviour
         // up-right turning +180; 1 to 5 send it down-left turning -180.
         int firstRandom = UnityEngine.Random.Range(1, 10);
 
-        return wordSeeq.Append(WordList[i].transform.DORotate(new Vector3(DefaultRotation[i].x * 100f, DefaultRotation[i].y * 100f, DefaultRotation[i].z * 100f), beginDiration).SetEase(Ease.Unset))
+        return wordSeeq.Append(WordList[i].transform.DORotate(DefaultRotation[i].eulerAngles, beginDiration).SetEase(Ease.Unset))
             .Insert(0f, WordList[i].transform.DOScale(DefaultScaleWords[i], beginDiration).SetEase(Ease.OutBounce))
             .Insert(0f, WordList[i].transform.DOMove(DefaultPositionWords[i], beginDiration).SetEase(Ease.OutBounce))
 
@@ -146,7 +146,7 @@ public class ComplimentAnimation : MonoBehaviour
         float OffsetTime = 0.05f;
         float offset = 0.1f;
 
-        for (int i = 0; i < WordList.Count; i++)
+        for (int i = 0; i < WordList.Count - 1; i++)
         {
             StartAnimation1(i, offset);
             offset += OffsetTime;
@@ -167,7 +167,7 @@ public class ComplimentAnimation : MonoBehaviour
         DOTween.Kill(WordList[i]);
         Sequence wordSeeq = DOTween.Sequence();
        
-        return wordSeeq.Append(WordList[i].transform.DORotate(new Vector3(DefaultRotation[i].x * 100f, DefaultRotation[i].y * 100f, DefaultRotation[i].z * 100f), beginDiration).SetEase(Ease.Unset))
+        return wordSeeq.Append(WordList[i].transform.DORotate(DefaultRotation[i].eulerAngles, beginDiration).SetEase(Ease.Unset))
             .Insert(0f, WordList[i].transform.DOScale(DefaultScaleWords[i], beginDiration).SetEase(Ease.OutBounce))
             .Insert(0f, WordList[i].transform.DOMove(DefaultPositionWords[i], beginDiration).SetEase(Ease.OutBounce))
 
@@ -197,7 +197,7 @@ public class ComplimentAnimation : MonoBehaviour
         float OffsetTime = 0.05f;
         float offset = 0.1f;
 
-        for (int i = 0; i < WordList.Count; i++)
+        for (int i = 0; i < WordList.Count - 1; i++)
         {
             StartAnimation2(i, offset);
             offset += OffsetTime;
@@ -220,7 +220,7 @@ public class ComplimentAnimation : MonoBehaviour
         return wordSeeq.Append(WordList[i].transform.DORotate(new Vector3(0f, 0f, 180f), diration).SetEase(Ease.InSine))
             .Insert(0f, WordList[i].transform.DOMove(new Vector3(2f, 0f, 0f), diration).SetEase(Ease.InSine))
 
-            .Insert(0.5f, WordList[i].transform.DORotate(new Vector3(DefaultRotation[i].x * 100f, DefaultRotation[i].y * 100f, DefaultRotation[i].z * 100f), beginDiration).SetEase(Ease.Unset))
+            .Insert(0.5f, WordList[i].transform.DORotate(DefaultRotation[i].eulerAngles, beginDiration).SetEase(Ease.Unset))
             .Insert(0.5f, WordList[i].transform.DOScale(DefaultScaleWords[i], beginDiration).SetEase(Ease.OutBounce))
             .Insert(0.5f, WordList[i].transform.DOMove(DefaultPositionWords[i], beginDiration).SetEase(Ease.OutBounce))
 

@@ -288,8 +288,7 @@ public class ElmeMexe : MonoBehaviour
             PancakeImage.gameObject.SetActive(true);
         }
 
-        // The exit starts at 1 + 1.5 = 2.5 s whatever pause is passed.
-        return ShowMessageLine(null, message, 1.5f);
+        return ShowMessageLine(null, message, pause);
     }
 
     /// <summary>

@@ -282,11 +282,14 @@ public class LevelScreen : MonoBehaviour
 					data.CoreElmemex.WDescription = message;
 					instrocs.Add(data.CoreElmemex);
 				}
-				foreach (var item in data.StoryElmemex)
+				if (data.StoryElmemex != null)
 				{
-					if (item.Win)
+					foreach (var item in data.StoryElmemex)
 					{
-						instrocs.Add(item);
+						if (item.Win)
+						{
+							instrocs.Add(item);
+						}
 					}
 				}
 				if (instrocs.Count > 0)
@@ -303,11 +306,14 @@ public class LevelScreen : MonoBehaviour
 					data.CoreElmemex.LDescription = message;
 					instrocs.Add(data.CoreElmemex);
 				}
-				foreach (var item in data.StoryElmemex)
+				if (data.StoryElmemex != null)
 				{
-					if (item.Lose)
+					foreach (var item in data.StoryElmemex)
 					{
-						instrocs.Add(item);
+						if (item.Lose)
+						{
+							instrocs.Add(item);
+						}
 					}
 				}
 				if (instrocs.Count > 0)
@@ -824,11 +830,11 @@ public class LevelScreen : MonoBehaviour
             var foundedId = new List<IntPairS>();
             if (boss != null)
             {
+                var sourceName = string.Empty;
                 foreach (IntPairS damages in boss.DamageElements)
                 {
                     var element = SingletonBehaviour<GameGlobals>
 						.Instance.Elements.Pool.FirstOrDefault(wp => wp.InternalId == damages.Key);
-                    var sourceName = string.Empty;
                     if (element.Family != null)
                     {
                         if (element.BlockerLevel < 2)
@@ -989,12 +995,12 @@ public class LevelScreen : MonoBehaviour
             }
         }
 
-        // && binds before ||. So this branch runs for a time-limited level only while
-        // AnimatedPanel.LockPanel is null, and for any level while the fade status is FadeIn.
+        // A time-limited level shows its time while AnimatedPanel.LockPanel is null or the fade
+        // status is FadeIn.
         if (GameGlobals
-				.Instance.CurrentLevel.UseTimeLimit && AnimatedPanel
+				.Instance.CurrentLevel.UseTimeLimit && (AnimatedPanel
 				.LockPanel == null || GameGlobals
-					.Instance.Fade.FadeStatus == FadeStatus.FadeIn)
+					.Instance.Fade.FadeStatus == FadeStatus.FadeIn))
 		{
 			var num = GameGlobals
 				.Instance.CurrentLevel.TimeLimit - GameGlobals

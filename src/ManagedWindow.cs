@@ -245,8 +245,8 @@ public class ManagedWindow<TMEvents> : MonoBehaviour, IManagedWindow
     }
 
     /// <summary>
-    /// UIManager.Update calls this every frame for each window in its list, including windows that
-    /// are inactive.
+    /// Runs once every frame for each window in UIManager's list: the engine calls it while the
+    /// window is active and enabled, UIManager.Update while it is not.
     /// </summary>
     public virtual void Update()
     {

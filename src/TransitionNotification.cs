@@ -25,7 +25,7 @@ public class TransitionNotification : TransitionFocus
         }
 
         // The floatValue of the first param sets the starting local y.
-        gameObject.transform.localPosition = new Vector3(gameObject.transform.position.x, ((WinTransitionBase.Param) prms[0]).floatValue, gameObject.transform.position.z);
+        gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x, ((WinTransitionBase.Param) prms[0]).floatValue, gameObject.transform.localPosition.z);
 
         gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
     }

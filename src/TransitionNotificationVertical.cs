@@ -25,7 +25,7 @@ public class TransitionNotificationVertical : TransitionFocus
         }
 
         // The floatValue of the first param sets the starting local x.
-        gameObject.transform.localPosition = new Vector3(((WinTransitionBase.Param) prms[0]).floatValue, gameObject.transform.position.y, gameObject.transform.position.z);
+        gameObject.transform.localPosition = new Vector3(((WinTransitionBase.Param) prms[0]).floatValue, gameObject.transform.localPosition.y, gameObject.transform.localPosition.z);
 
         gameObject.transform.localScale = new Vector3(1f, 1f, 1f);
     }

@@ -501,6 +501,10 @@ public class UIManager: MonoBehaviour
 	{	
 		// The first prototype that carries a W component wins, in load order.
 		var proto = PopUpsPrototypes.FirstOrDefault(pu => pu.GetComponent<W>() != null);
+		if (proto == null) {
+			Debug.LogError ("UIManager: CreatePopupAndShow: Error: no popup carries " + typeof(W).Name);
+			return null;
+		}
 		return CreateWindowByProtAndShow<W, M>(proto, modalEventsObject, prms);
 	}
 
@@ -550,6 +554,7 @@ public class UIManager: MonoBehaviour
 		IManagedWindow script = obj.GetComponent<W>();
 		if (script == null) {
 			Debug.LogError ("UIManager: CreateWindowAndShow: Error: Assigned script must implement IManagedWindow. Res: " + lastResourceName);
+			Destroy (obj);
 			return null;
 		}
 
@@ -703,6 +708,8 @@ public class UIManager: MonoBehaviour
 							WindowsSubScript.SetTargetAlpha(0f);
 						}
 
+					// A deferred window that was never shown is still inactive and holds no lock.
+					bool shown = winObject.activeSelf;
 					// Deactivate window, hey, its not visible yet. Just component will not be updated.
 					winObject.SetActive (false);
 					// And update focus now
@@ -724,7 +731,7 @@ public class UIManager: MonoBehaviour
 					UpdateSiblingIndexes();
 
 					// Pairs with RefreshLockPanel(true) in ShowWindow.
-					RefreshLockPanel(false);
+					if (shown) RefreshLockPanel(false);
 				}catch (Exception e){
 					Debug.LogErrorFormat("Error in UIManager TransitionHide: {0}; {1}", e.Message, "Please look your callbacks: OnHideComplete(), OnFocus(), OnOutOfFocus()");
 				}
@@ -783,11 +790,12 @@ public class UIManager: MonoBehaviour
 
 	void Update()
 	{
-		// This loop runs over the live list. Creating a window from inside a window's Update adds
-		// to it during the loop, and the enumerator then throws.
-		foreach (var wd in Windows)
+		// This loop runs over a copy, so a window's Update may create or close windows. The engine
+		// itself calls Update on a window that is active and enabled, so only the others get it here.
+		foreach (var wd in Windows.ToList())
 		{
-			wd.windowScript.Update();
+			if (!((MonoBehaviour)wd.windowScript).isActiveAndEnabled)
+				wd.windowScript.Update();
 		}
 	}
 

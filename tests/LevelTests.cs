@@ -254,4 +254,19 @@ public class LevelTests
         Assert.DoesNotContain("LevelScreen", output.Substring(output.LastIndexOf("ApproveButton", StringComparison.Ordinal)));
         Assert.Matches("LifeCounterButton\\(Clone\\).*\\n\\s+Count .*\"4\"", output);
     }
+
+    [Fact]
+    public void ALevelWithNoStoryMessagesInItsChapterDataStillEndsInALossOrAWin()
+    {
+        string profile = Start.Profile("001,3,3,0,100;002,2,0,0,0;003,1,0,0,0;004,1,0,0,0;005,0,0,0,0;006,0,0,0,0");
+        Start.ChangeData(profile, "StoryLine.json", ("\"Fairy\": \"Apple\",", "\"Fairy\": \"Apple\", \"StoryElmemex\": null,"));
+        string[] enter = { "frames 2", "click chapter1(Clone)/Level2", "frames 460", "click LevelScreen/Hud/Tutorial002_1/SkipButton", "frames 40" };
+        // Level 002's one move spent on a line that leaves its monster: out of moves, no more bought.
+        string output = Start.Run(profile, enter.Concat(new[] { Swipe("002", 0, 2, 1, 2), "frames 400",
+            "click LevelScreen/Hud/BuyMovesPopUp(Clone)/CloseButton", "frames 400", "tree GlobalMapMain/Hud" }).ToArray());
+        Assert.Contains("LosePanel(Clone)", output);
+        output = Start.Run(profile, enter.Concat(new[] { Swipe("002", 1, 5, 2, 5), "frames 400",
+            "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud" }).ToArray());
+        Assert.Contains("WinPanel(Clone)", output);
+    }
 }
