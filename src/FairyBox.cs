@@ -64,7 +64,7 @@ public class FairyBox : MonoBehaviour
 			if (dist < 1)
 				transform.position = dir * dist + transform.position;
 			else
-				Destroy(this);
+				Destroy(gameObject);
 		}
 	}
 

@@ -195,7 +195,7 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
         }
 
         // first is true so the initial position is applied even in the locked modes.
-        OnClickCharacterChange(TargetCharacter.ScreenOrder, true);
+        OnClickCharacterChange(TargetCharacter != null ? TargetCharacter.ScreenOrder : 0, true);
 
         SingletonBehaviour<GameGlobals>.Instance.SetLayerPositionTopPanel(gameObject);
 

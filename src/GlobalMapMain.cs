@@ -213,7 +213,7 @@ public class GlobalMapMain : MonoBehaviour
 
     public void OnMouseDown()
     {
-        if (IsPointerOverGameObject(Input.GetTouch(0).fingerId) == true)
+        if (IsPointerOverGameObject(Input.touchCount > 0 ? Input.GetTouch(0).fingerId : -1) == true)
         {
             Debug.Log("Hit UI button, Ignore Touch");
             return;
@@ -235,7 +235,7 @@ public class GlobalMapMain : MonoBehaviour
         Debug.Log("Finger ID" + fingerId);
 
         EventSystem eventSystem = EventSystem.current;
-        return eventSystem.IsPointerOverGameObject(fingerId) && eventSystem.currentSelectedGameObject.tag != null;
+        return eventSystem.IsPointerOverGameObject(fingerId) && eventSystem.currentSelectedGameObject != null && eventSystem.currentSelectedGameObject.tag != null;
     }
 
     #endregion
@@ -400,7 +400,7 @@ public class GlobalMapMain : MonoBehaviour
                 Action actionGem = () =>
                 {
                     List<InAppProduct> purchaseCurrencyData = Integration.Instance.DB.GetPurchaseData("Gift");
-                    string descriptionGem = string.Format(Localization.GetLocalizedString("key_yougain"), alterGems) + (purchaseCurrencyData[0].Value >= 2 ? Localization.GetLocalizedString("key_gems") : Localization.GetLocalizedString("key_gem"));
+                    string descriptionGem = string.Format(Localization.GetLocalizedString("key_yougain"), alterGems) + (alterGems >= 2 ? Localization.GetLocalizedString("key_gems") : Localization.GetLocalizedString("key_gem"));
                     Sprite gemSprite = Resources.Load<Image>("rewards/PremiumCurrency").sprite;
 
                     // The reason must be set before Add, so this grant is recorded as a gift.

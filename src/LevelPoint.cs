@@ -26,6 +26,7 @@ public class LevelPoint : TerrainElement
 	public Vector3 BaseRot;
 
 	GameObject Stars;
+	GameObject activeEffect;
 	FairyBox fairyBox;
 
 	protected override void Awake()
@@ -59,7 +60,7 @@ public class LevelPoint : TerrainElement
 
 		// With UnlockLevels, every earlier active or locked level becomes Used and the pointer
 		// travels here, as after a win, to open this point; this tap still returns.
-		if (IsLocked() && GameGlobals.Instance.UnlockLevels)
+		if (IsLocked() && GameGlobals.Instance.UnlockLevels && Info != null)
 		{
 			foreach (var lvl in FindObjectsOfType<LevelPoint>())
 			{
@@ -165,12 +166,14 @@ public class LevelPoint : TerrainElement
 	{
 		TerrainRoll roll = FindObjectOfType<TerrainRoll>();
 
-		// Stars are rebuilt on every redraw, so old ones go first.
+		// Stars and the active effect are rebuilt on every redraw, so old ones go first.
 		if (Stars != null)
 		{
 			Destroy(Stars);
 			Stars = null;
 		}
+		if (activeEffect != null)
+			Destroy(activeEffect);
 
 		// The icon sits on the second material of the "levelPoint" child.
 		var mat = gameObject.transform.FindChild("levelPoint").GetComponent<MeshRenderer>().materials[1];
@@ -198,7 +201,7 @@ public class LevelPoint : TerrainElement
 				break;
 			case LevelPointStates.Active:
 				mat.mainTexture = Info.Icon != null ? Info.Icon : roll.LevelPointTexture;
-				GameObject activeEffect = Instantiate(TerrainRoll.IsFirstScroll ? roll.FirstLevelEffect : roll.ActiveLevelEffect);
+				activeEffect = Instantiate(TerrainRoll.IsFirstScroll ? roll.FirstLevelEffect : roll.ActiveLevelEffect);
 				activeEffect.transform.SetParent(transform);
 				activeEffect.transform.localPosition = new Vector3(0, 0, 0);
 				activeEffect.layer = LayerMask.NameToLayer("GlobalMap");

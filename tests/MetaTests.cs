@@ -261,12 +261,15 @@ public class MetaTests
             "click LevelScreen/Hud/Tutorial002_1/SkipButton", "frames 40", "swipe 002(Clone)/Cell_1_5 002(Clone)/Cell_2_5", "frames 400", "tree LevelScreen/Hud",
             "click LevelScreen/Hud/RewardsPopUp(Clone)/CloseButton", "frames 200", "tree GlobalMapMain/Hud",
             "click " + Hud + "WinPanel(Clone)/ContinueButton", "frames 30", "tree chapter1(Clone)/Level2",
-            "frames 150", "tree " + Hud + "RewardsPopUp(Clone)", "click " + Hud + "RewardsPopUp(Clone)/CloseButton", "frames 60");
+            "frames 150", "tree " + Hud + "RewardsPopUp(Clone)", "click " + Hud + "RewardsPopUp(Clone)/CloseButton", "frames 60",
+            "tree chapter1(Clone)/Level2");
         Assert.Matches("FairyBox\\(Clone\\) .*\\n.*\\n\\s+FApple\\(Clone\\)", output);
         Assert.Matches("GoldStar .*\\n\\s+Gift (.*\\n)+?\\s+RewardsPopUp\\(Clone\\)(.*\\n)+?\\s+Description .*\"You get 5 gems!\"\\n\\s+Count .*\"x5\"", output);
         Assert.Matches("WinPanel\\(Clone\\)(.*\\n)+?\\s+ContinueButton", output);
         Assert.Equal("15", Counter(output, "CurencyCounterButton"));
         Assert.Matches("FApple\\(Clone\\) .*\\n\\s+FairyIceEffect\\(Clone\\)", output);
+        // The freed fairy's box flies to the camera and is gone.
+        Assert.DoesNotContain("FairyBox", output.Substring(output.LastIndexOf("\nLevel2 [", StringComparison.Ordinal)));
         Assert.Matches("RewardsPopUp\\(Clone\\) .*\\n\\s+AnimationPlace\\n\\s+FApple\\(Clone\\) .*\\n\\s+Description .*\"Apple's magic wand breaks any piece you tap.\"", output);
         Assert.Equal("15", Pref(profile, "FreeCurrencyCount"));
         Assert.Equal("0", Pref(profile, "fairy_blockedApple"));
@@ -280,5 +283,14 @@ public class MetaTests
         Assert.Equal(5, Regex.Matches(output, "BlockedButton").Count);
         Assert.Equal(6, Regex.Matches(output, "FairyPage\\(Clone\\) \\[SkillPanel\\]").Count);
         Assert.Matches("Name .*\"Apple\"\\n.*\\n\\s+SkillButton\\(Clone\\)(.*\\n)+?\\s+ItemCount .*\"3\"(.*\\n)+?\\s+NameSkill .*\"Magic Wand\"", output);
+
+        // Shown with no parameters, the fairies' screen still opens, on its first page.
+        output = InProcess(profile, command =>
+        {
+            command("frames 2");
+            UIManager.Instance.CreateWindowAndShow<FairysScrollPanel, INoModel>("gui/character/FairysOptionScreen");
+            command("frames 60"); command("tree " + Hud + "FairysOptionScreen(Clone)/Scroll");
+        });
+        Assert.Equal(6, Regex.Matches(output, "FairyPage\\(Clone\\) \\[SkillPanel\\]").Count);
     }
 }
