@@ -82,11 +82,10 @@ public class AnalyticsController {
 
         foreach (var w in analyticsWrappers)
         {
-            // The && short-circuits: once one wrapper fails, Initialize is not called on any later
-            // wrapper, and each of those is logged as an error too.
-            result = result && w.Initialize(integration);
-            if (!result)
+            // Every wrapper is initialized; each one that fails is logged and makes the result false.
+            if (!w.Initialize(integration))
             {
+                result = false;
                 Debug.Log("Error initializing wrapper: \"" + w.GetWrapperName() + "\" !");
             }
         }

@@ -163,6 +163,11 @@ public class AnalyticsWrapperDeltaDNA : IAnalyticsWrapper
 
     public override void EventSkillUsed(string skillName, bool active, int currentLevelIndex)
     {
+        if (!ValidateState())
+        {
+            return;
+        }
+
         string nameByIndex = AnalyticsController.Instance.GetCurrentLevelNameByIndex(currentLevelIndex);
         GameEvent gameEventLevel
                                = new GameEvent(AnalyticsSettings.EVENT_SKILLUSED)

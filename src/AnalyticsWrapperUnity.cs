@@ -34,11 +34,11 @@ public class AnalyticsWrapperUnity : IAnalyticsWrapper
                                             {
                                                 { AnalyticsSettings.PARAM_APPVER, Application.version }
                                             });
-        UpdateUserInfo();
-
         // There is no failure path, so after the first call Initialize always reports success and
         // guarded events are sent.
         isValidState = true;
+        UpdateUserInfo();
+
         return true;
     }
 
@@ -241,6 +241,9 @@ public class AnalyticsWrapperUnity : IAnalyticsWrapper
 
     public override void EventSkillUsed(string skillName, bool active, int currentLevelIndex)
     {
+        if (!isValidState)
+        { return; }
+
         var nameByIndex = AnalyticsController.Instance.GetCurrentLevelNameByIndex(currentLevelIndex);
         Analytics.CustomEvent(AnalyticsSettings.EVENT_SKILLUSED,
                                             new Dictionary<string, object>

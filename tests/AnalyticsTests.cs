@@ -55,6 +55,8 @@ public class AnalyticsTests
         double seconds = Time.realtimeSinceStartup - started;
         analytics.EventLevelEnd(4, AnalyticsLevelResult.Win, AnalyticsLevelStars.Two, AnalyticsUsedSkills.Yes, 3, 1500);
 
+        // A new player's age (0) and gender go to Unity at Initialize.
+        Assert.Equal((Gender.Unknown, DateTime.Now.Year), (Analytics.UserGender, Analytics.UserBirthYear));
         Assert.Equal(Vector3.one, Unity("session_start").Position);
         Assert.Equal(P("levelid", "Level_5"), Unity("level_start").Parameters);
         Assert.Equal(P("skill_name", "MagicWand", "skill_is_active", true, "levelid", "Level_5"), Unity("skill_used").Parameters);

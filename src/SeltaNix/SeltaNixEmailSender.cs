@@ -36,7 +36,7 @@ namespace SeltaNix
 				SeltaNixEmailSender.mail.To.Add(receiver);
 				SeltaNixEmailSender.mail.Subject = subject;
 				SeltaNixEmailSender.mail.Body = body;
-				SmtpClient smtpClient = new SmtpClient(SeltaNixEmailSender.smtpServer)
+				using SmtpClient smtpClient = new SmtpClient(SeltaNixEmailSender.smtpServer)
 				{
 					Port = 587,
 					Credentials = new NetworkCredential(SeltaNixEmailSender.senderEmail, SeltaNixEmailSender.senderPassword),

@@ -33,7 +33,7 @@ namespace SeltaNix
 				{
 					stringBuilder.Insert(1, part);
 				}
-				if (part.Contains(transactionId))
+				if (transactionId.Length > 0 && part.Contains(transactionId))
 				{
 					stringBuilder.Append(", \"transaction_id\":");
 					stringBuilder.Append(transactionId);
