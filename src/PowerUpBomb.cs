@@ -130,6 +130,13 @@ public class PowerUpBomb : Skill
             SingletonBehaviour<GameGlobals>.Instance.Skills.ActiveSkill = null;
 
         }
+        else if (Levels[Level-1].SpecificParameters.CountMToBoard > 0)
+        {
+            // No candidate ids, but the neighbours were converted above: that spends the charge
+            // and ends the skill.
+            SingletonBehaviour<GameGlobals>.Instance.Skills.DecreaceCount(Id, 1);
+            SingletonBehaviour<GameGlobals>.Instance.Skills.ActiveSkill = null;
+        }
         else
         {
             // No candidate ids: error effect and no charge spent, but the skill stays active.

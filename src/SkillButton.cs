@@ -317,6 +317,11 @@ using Button = UnityEngine.UI.Button;
 
             if (currentIdScreen == TypeScreen.DOWN_VIEWER)
             {
+                // Dropped first, so a button updated again is not subscribed twice.
+                Model.OnCharging -= OnCkillCharging;
+                Model.OnChargingComplete -= OnSkillCharged;
+                Model.OnAction -= OnSkillAction;
+                Model.OnExecute -= ActivateSkill;
                 Model.OnCharging += OnCkillCharging;
                 Model.OnChargingComplete += OnSkillCharged;
                 Model.OnAction += OnSkillAction;
@@ -441,9 +446,30 @@ using Button = UnityEngine.UI.Button;
             bSkilPowerPassiveParticle = false;
             bSkillPowerPassiveAtack = false;
 
-            // Clearing the events stops listeners from hearing a destroyed button.
+            // Clearing the events stops listeners from hearing a destroyed button, and dropping its
+            // handlers from the skill and the shared skill events stops a destroyed button hearing them.
             OnClickSkill = null;
             OnPoweredComplete = null;
+            if (Model != null)
+            {
+                Model.OnCharging -= OnCkillCharging;
+                Model.OnChargingComplete -= OnSkillCharged;
+                Model.OnAction -= OnSkillAction;
+                Model.OnExecute -= ActivateSkill;
+            }
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillActivate -= ParticleOn;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillDeactive -= ParticleOff;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUpdateSkill -= UpdateSkill;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUserMove -= ChangeMovie;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnGameStepCount -= ChangeGameStep;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnSetPicture -= ChangeIcon;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnActivateBooster -= ActivateBooster;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnClearBooster -= ClrarActiveBooster;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnOpenedSkill -= PlayUnlockSkillEffect;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnErrorEffect -= ErrorEffect;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnMagicWandEffect -= ShowMagicWandEffect;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnPowerBoostEffect -= ShowFadeEffect;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnPowerBoostComplete -= Diactivate;
             if (Model != null) Model.OnScene = false;
             Model = null;
         }
@@ -607,11 +633,11 @@ using Button = UnityEngine.UI.Button;
                 ItemImage.gameObject.SetActive(true);
                 if (ItemImage != null)
                 {
-                    // Levels is indexed one below Level, and Level 0 also reads the first entry:
-                    // Level 3 reads Levels[2], while Level 1 and Level 0 both read Levels[0].
-                    if (Model.Levels.Count > 0 && Model.Levels[Model.Level <= 0 ? Model.Level : Model.Level - 1]
+                    // Levels is indexed one below Level, and Level 0 or below also reads the first
+                    // entry: Level 3 reads Levels[2], while Level 1, 0 and -1 all read Levels[0].
+                    if (Model.Levels.Count > 0 && Model.Levels[Model.Level <= 0 ? 0 : Model.Level - 1]
                         .Icon != null)
-                        ItemImage.sprite = Model.Levels[Model.Level <= 0 ? Model.Level : Model.Level - 1].Icon;
+                        ItemImage.sprite = Model.Levels[Model.Level <= 0 ? 0 : Model.Level - 1].Icon;
                     else ItemImage.gameObject.SetActive(false);
                 }
 
@@ -688,12 +714,12 @@ using Button = UnityEngine.UI.Button;
         {
             if (Model != null && name == Model.Id && StepCounter != null && skill != null)
             {
-                if (!skill.Levels[skill.Level!=0? skill.Level-1 : skill.Level].MoveUnlimit)
+                if (!skill.Levels[skill.Level>0? skill.Level-1 : 0].MoveUnlimit)
                 {
-                    if (skill.Levels[skill.Level!=0? skill.Level-1 : skill.Level].MoveLimitCount > 0)
+                    if (skill.Levels[skill.Level>0? skill.Level-1 : 0].MoveLimitCount > 0)
                     {
                         StepCounter.gameObject.SetActive(true);
-                        StepCounter.text = skill.Levels[skill.Level!=0? skill.Level-1 : skill.Level].MoveLimitCount.ToString();
+                        StepCounter.text = skill.Levels[skill.Level>0? skill.Level-1 : 0].MoveLimitCount.ToString();
                     }
                     else StepCounter.gameObject.SetActive(false);
                 }

@@ -193,7 +193,7 @@ public class SkillPanel : BaseSkills
             fairyAnimation.transform.SetParent(CharacterButton.transform);
             fairyAnimation.transform.localScale = new Vector3(1.4f, 1.4f, 1.4f);
             // On 16:9 the offset is in world units from the panel (0.7 left, 0.1 down). Otherwise,
-            // local coordinates are built from the button's world position plus 40 and minus 90.
+            // it is placed at the button's world position plus 40 and minus 90.
             fairyAnimation.transform.position = new Vector3(transform.position.x - (0.7f),
                 transform.position.y - (0.1f), 0);
         }
@@ -201,7 +201,7 @@ public class SkillPanel : BaseSkills
         {
             fairyAnimation.transform.SetParent(CharacterButton.transform);
             fairyAnimation.transform.localScale = new Vector3(1.2f,1.2f,1.2f);
-            fairyAnimation.transform.localPosition = new Vector3(CharacterButton.transform.position.x+40,
+            fairyAnimation.transform.position = new Vector3(CharacterButton.transform.position.x+40,
                 CharacterButton.transform.position.y-90, 0);
         }
         // Sets z to 100 after the branch above, whichever branch placed it.
@@ -316,7 +316,7 @@ public class SkillPanel : BaseSkills
         {
             CharacterName.text = Model.FairyName == null ? Localization.GetLocalizedString("key_fairyname") : Utils.ConvertKey(Model.FairyName);
         }
-        else
+        else if (CharacterName != null)
         {
             CharacterName.gameObject.SetActive(false);
         }
@@ -557,7 +557,7 @@ public class SkillPanel : BaseSkills
 
         if (fairyLAnimation != null)
         {
-            fairyLAnimation.startingAnimation = "happy";
+            fairyLAnimation.AnimationState.SetAnimation(0, "happy", true);
         }
     }
 

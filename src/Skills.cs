@@ -60,7 +60,8 @@ public class Skills
         {
             var skill = skillPrefab.GetComponent<Skill>();
 
-            Pool.Add(skill);
+            if (skill != null)
+                Pool.Add(skill);
             if (skill != null && skill.SkillType != SkillsType.None)
             {
                 // -1 means no stored value. Free then falls back to DefaultAmount, Purchased to 0,
@@ -112,13 +113,13 @@ public class Skills
     {
         var result = Pool.Where(skl => skl.SkillType == SkillsType.Booster).ToList();
         // Boosters are returned in ascending Index order.
-        result.Sort((sk1, sk2) => sk1.Index < sk2.Index ? -1 : 1);
+        result.Sort((sk1, sk2) => sk1.Index.CompareTo(sk2.Index));
         return result;
     }
     public List<Skill> GetAllPowerup()
     {
         var result = Pool.Where(skl => skl.SkillType == SkillsType.Powerup).ToList();
-        result.Sort((sk1, sk2) => sk1.Index < sk2.Index ? -1 : 1);
+        result.Sort((sk1, sk2) => sk1.Index.CompareTo(sk2.Index));
         return result;
     }
 
@@ -422,15 +423,15 @@ public class Skills
             // applies to the owning skill.
             if (skill.CopySkill != null)
             {
-                if (!skill.CopySkill.Levels[skill.Level == 0 ? skill.CopySkill.Level : skill.CopySkill.Level - 1].MoveUnlimit)
+                if (!skill.CopySkill.Levels[skill.CopySkill.Level <= 0 ? 0 : skill.CopySkill.Level - 1].MoveUnlimit)
                 {
-                    if (skill.CopySkill.Levels[skill.CopySkill.Level == 0 ? skill.CopySkill.CopySkill.Level : skill.CopySkill.Level - 1].MoveLimitCount > -1)
+                    if (skill.CopySkill.Levels[skill.CopySkill.Level <= 0 ? 0 : skill.CopySkill.Level - 1].MoveLimitCount > -1)
                     {
                         if (!skill.CopySkill.SkillLockMove)
                         {
-                            skill.CopySkill.Levels[skill.CopySkill.Level == 0 ? skill.CopySkill.CopySkill.Level : skill.CopySkill.Level - 1].MoveLimitCount--;
+                            skill.CopySkill.Levels[skill.CopySkill.Level <= 0 ? 0 : skill.CopySkill.Level - 1].MoveLimitCount--;
                             OnUserMove(skill.Id, skill.CopySkill);
-                            if (skill.CopySkill.Levels[skill.CopySkill.Level == 0 ? skill.CopySkill.Level : skill.CopySkill.Level - 1].MoveLimitCount < 1)
+                            if (skill.CopySkill.Levels[skill.CopySkill.Level <= 0 ? 0 : skill.CopySkill.Level - 1].MoveLimitCount < 1)
                             {
                                 skill.Reset();
                             }
@@ -441,17 +442,17 @@ public class Skills
             }
             else
             {
-                if (!skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1].MoveUnlimit)
+                if (!skill.Levels[skill.Level <= 0 ? 0 : skill.Level - 1].MoveUnlimit)
                 {
-                    if (skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1].MoveLimitCount > -1)
+                    if (skill.Levels[skill.Level <= 0 ? 0 : skill.Level - 1].MoveLimitCount > -1)
                     {
                         if (!skill.SkillLockMove)
                         {
                             // This decrements the stored level entry itself, so the count carries
                             // over until Reset restores it.
-                            skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1].MoveLimitCount--;
+                            skill.Levels[skill.Level <= 0 ? 0 : skill.Level - 1].MoveLimitCount--;
                             OnUserMove(skill.Id, skill);
-                            if (skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1].MoveLimitCount < 1)
+                            if (skill.Levels[skill.Level <= 0 ? 0 : skill.Level - 1].MoveLimitCount < 1)
                             {
                                 skill.Reset();
                             }
@@ -484,11 +485,8 @@ public class Skills
     {
         var skill = Pool.FirstOrDefault(skl => skl.Id == id);
 
-        if (skill == null || !skill.OnScene)
-        {
-            if (skill.CopySkill != null)
-                return;
-        }
+        if (skill == null || !skill.OnScene || skill.CopySkill == null)
+            return;
 
         OnPolimorfSkill(skill.CopySkill);
         skill.CopySkill = null;

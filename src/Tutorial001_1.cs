@@ -135,8 +135,6 @@ public class Tutorial001_1 : Tutorial
             var cell = GameGlobals.Instance.CurrentLevel.CellAt(3, 5);
             ActiveCellList.Add(cell);
 
-            CloseAllFadeElements();
-
             cell = GameGlobals.Instance.CurrentLevel.CellAt(4, 4);
             ActiveCellList.Add(cell);
 
@@ -168,6 +166,8 @@ public class Tutorial001_1 : Tutorial
                 quadMask.transform.position = cellt.transform.position;
                 FadeElements.Add(quadMask);
             }
+            // The masks and the ring stay hidden until the popup has finished showing.
+            CloseAllFadeElements();
             var openFadeTw = OpenFade(true);
             if (openFadeTw != null)
             {
@@ -208,7 +208,8 @@ public class Tutorial001_1 : Tutorial
         Fade.SetActive(false);
         CurrentPopUp.Hide();
         CompleteTutorial(Bonus);
-        // Ends the tutorial without DOHideComplete, so neither Next nor OnComplete runs from here.
+        // As on skip, the chained tutorial or OnComplete is started before this object is destroyed.
+        DOHideComplete();
         Destroy();
     }
 

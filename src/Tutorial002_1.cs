@@ -128,8 +128,16 @@ public class Tutorial002_1 : Tutorial
         CloseAllHands();
         CloseAllFadeElements();
         Fade.SetActive(false);
-        CurrentPopUp.OnHide += Scene3_Initialize;
-        CurrentPopUp.Hide();
+        // With no popup (step one allows for that) step three starts at once.
+        if (CurrentPopUp != null)
+        {
+            CurrentPopUp.OnHide += Scene3_Initialize;
+            CurrentPopUp.Hide();
+        }
+        else
+        {
+            Scene3_Initialize();
+        }
     }
 
     private void Scene3_Initialize()
@@ -212,7 +220,9 @@ public class Tutorial002_1 : Tutorial
         Fade.SetActive(false);
         CurrentPopUp.Hide();
         CompleteTutorial(Bonus);
+        // As on skip, the chained tutorial or OnComplete is started before this object is destroyed.
         // Destroy also clears the skill wait flag and the selection handler set in step one.
+        DOHideComplete();
         Destroy();
     }
 

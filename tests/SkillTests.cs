@@ -52,6 +52,16 @@ public class SkillTests
         Assert.Contains("CarrotBomb(Clone) [SpriteRenderer, MatchElement] @(0.0, -0.5, 0.0)", output);
         Assert.Equal("2", Saved(profile, "skill_count_freePowerUpBomb"));
 
+        // Set to convert two neighbours too, with the apple bomb alone listed: on the carrot, whose own bomb
+        // isn't listed, its left and upper neighbours become apple bombs and that spends a charge and ends
+        // the skill, so a second tap converts nothing.
+        profile = Profile(new[] { "PowerUpBomb" });
+        Start.ChangeData(profile, "skills/PowerUpBomb.json", ("\"PowerBusterMList\": [31, 32, 33, 34, 35, 36]", "\"CountMToBoard\": 2, \"PowerBusterMList\": [31]"));
+        output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 30",
+            "click 001(Clone)/Cell_6_6", "frames 30", "tree 001(Clone)"));
+        Assert.Equal(2, Regex.Matches(output, "AppleBomb\\(Clone\\)").Count);
+        Assert.Equal("2", Saved(profile, "skill_count_freePowerUpBomb"));
+
         // The pineapple turns it into a multicolour that goes off at once: its cell is refilled.
         profile = Profile(new[] { "PowerUpPineaple" });
         output = Start.Run(profile, InLevel("click " + Down + "/SkillButton(Clone)", "frames 2", "click 001(Clone)/Cell_4_4", "frames 1", "tree 001(Clone)", "frames 100"));
@@ -104,6 +114,32 @@ public class SkillTests
         Assert.Contains("CurrencyBuyPanelPopUp(Clone)", output);
         Assert.Equal("4", Saved(profile, "FreeCurrencyCount"));
         Assert.Equal("0", Saved(profile, "skill_count_purchasedPowerUpMagicWand"));
+    }
+
+    [Fact]
+    public void SkillDataLackingAPartStillShowsItsButtonsAndPages()
+    {
+        // A prefab in the skills folder that is no skill: the game starts and level 001 shows the bomb.
+        string profile = Profile(new[] { "PowerUpBomb" });
+        Start.ChangeData(profile, "skills/PowerUpBomb.json");
+        File.WriteAllText(Path.Combine(profile, "Resources", "skills", "Note.json"), "{\"name\": \"Note\", \"components\": {\"UnityEngine.RectTransform\": {}}}");
+        string output = Start.Run(profile, InLevel("tree " + Down));
+        Assert.Contains("ItemCount [CanvasRenderer, Text] \"3\"", output);
+
+        // The bomb below level 0 (a level of -1 is saved as none) shows locked, and the level plays on: a swap is counted.
+        profile = Profile(new[] { "PowerUpBomb" }, ("skill_levelPowerUpBomb", -1));
+        Start.ChangeData(profile, "skills/PowerUpBomb.json", ("\"Level\": 1,", "\"Level\": -1,"));
+        output = Start.Run(profile, InLevel("tree " + Down, "swipe 001(Clone)/Cell_3_4 001(Clone)/Cell_3_5", "frames 200", "tree LevelScreen/Hud/MoveTimePanel"));
+        Assert.Matches("SkillButton\\(Clone\\) (.*\\n)+?\\s+Locker\\n", output);
+        Assert.Contains("MovesValue [CanvasRenderer, Text, AnimatedCounter] \"11\"", output);
+        Assert.DoesNotContain("Exception", output);
+
+        // A fairy page with no name text: the fairies' pages still open.
+        profile = Profile(new string[0], ("fairy_blockedApple", 0));
+        Start.ChangeData(profile, "gui/character/FairyPage.json", ("\"CharacterName\": \"Name\"", "\"CharacterName\": null"));
+        output = Start.Run(profile, "frames 2", "click GlobalMapMain/Hud/FaryButton", "frames 60",
+            "click GlobalMapMain/Hud/FairysScreen(Clone)/Fairies/Fairy(Clone)/CharacterButton", "frames 60", "tree GlobalMapMain/Hud/FairysOptionScreen(Clone)/Scroll", "quit");
+        Assert.Equal(6, Regex.Matches(output, "FairyPage\\(Clone\\) \\[SkillPanel\\]").Count);
     }
 
     [Fact]

@@ -55,6 +55,15 @@ public class TutorialTests
         Assert.DoesNotContain("Tutorial001_1", output.Substring(output.LastIndexOf("MovesValue")));
         Assert.Matches("Cherry(Vertical|Horizontal)\\(Clone\\)", output);
         Assert.Equal(15, Start.Saved(profile)["FreeCurrencyCount"].GetValue<int>());
+
+        // Given a tutorial to follow (its Next), the tutorial played to its end starts it, as a skip does.
+        profile = Start.NewProfile();
+        Start.ChangeData(profile, "tutorials/Tutorial001_1.json", ("\"Next\": null", "\"Next\": \"tutorials/Tutorial002_1\""));
+        output = Start.Run(profile, Enter001.Concat(new[]
+        {
+            Swipe("001", 3, 4, 3, 5), "frames 360", Swipe("001", 3, 5, 4, 5), "frames 200", "tree LevelScreen/Hud"
+        }).ToArray());
+        Assert.Contains("Tutorial002_1(Clone) [Tutorial002_1]", output);
     }
 
     [Fact]
