@@ -135,6 +135,8 @@ public class Tutorial001_1 : Tutorial
             var cell = GameGlobals.Instance.CurrentLevel.CellAt(3, 5);
             ActiveCellList.Add(cell);
 
+            CloseAllFadeElements();
+
             cell = GameGlobals.Instance.CurrentLevel.CellAt(4, 4);
             ActiveCellList.Add(cell);
 
@@ -166,8 +168,6 @@ public class Tutorial001_1 : Tutorial
                 quadMask.transform.position = cellt.transform.position;
                 FadeElements.Add(quadMask);
             }
-            // The masks and the ring stay hidden until the popup has finished showing.
-            CloseAllFadeElements();
             var openFadeTw = OpenFade(true);
             if (openFadeTw != null)
             {
