@@ -208,7 +208,8 @@ public class Tutorial001_1 : Tutorial
         Fade.SetActive(false);
         CurrentPopUp.Hide();
         CompleteTutorial(Bonus);
-        // Ends the tutorial without DOHideComplete, so neither Next nor OnComplete runs from here.
+        // As on skip, the chained tutorial or OnComplete is started before this object is destroyed.
+        DOHideComplete();
         Destroy();
     }
 
