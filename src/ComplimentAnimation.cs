@@ -121,9 +121,9 @@ public class ComplimentAnimation : MonoBehaviour
 
             .Insert(1.4f, WordList[i].transform.DORotate(new Vector3(0f, 0f, firstRandom > 5 ? 180f : -180f), diration).SetEase(Ease.InSine))
             .Insert(1.4f, WordList[i].transform.DOMove(new Vector3(firstRandom > 5 ? 4f : -4f, firstRandom > 5 ? 4f : -4f, 0f), diration).SetEase(Ease.InSine))
-            .OnKill(() =>
+            .OnComplete(() =>
             {
-                // Only the last word's kill ends the message. It clears the busy flag and hides
+                // Only the last word's completion ends the message. It clears the busy flag and hides
                 // the object so the next ShowCompliment is accepted.
                 if (i == WordList.Count - 1)
                 {
@@ -173,7 +173,7 @@ public class ComplimentAnimation : MonoBehaviour
 
             .Insert(1.3f, WordList[i].transform.DORotate(new Vector3(0f, 0f, 180f), diration).SetEase(Ease.InSine))
             .Insert(1.3f, WordList[i].transform.DOMove(new Vector3(0f, 6f, 0f), diration).SetEase(Ease.InSine))
-            .OnKill(() =>
+            .OnComplete(() =>
             {
                 if (i == WordList.Count - 1)
                 {
@@ -226,7 +226,7 @@ public class ComplimentAnimation : MonoBehaviour
 
             .Insert(1.8f, WordList[i].transform.DORotate(new Vector3(0f, 0f, 180f), diration).SetEase(Ease.InSine))
             .Insert(1.8f, WordList[i].transform.DOMove(new Vector3(6f, 0f, 0f), diration).SetEase(Ease.InSine))
-            .OnKill(() =>
+            .OnComplete(() =>
             {
                 if (i == WordList.Count - 1)
                 {

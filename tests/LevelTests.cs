@@ -252,6 +252,8 @@ public class LevelTests
 
         Assert.Matches("Level1 .*\\n(.*\\n)+?\\s+Chest\\(Clone\\) \\[BoxCollider, Chest\\]", output);
         Assert.Matches("\"(Juicy!|Bingo!|Unmerciful!|Way)\"", output);
+        // A compliment shown goes again once its words have moved.
+        Assert.Matches("Compliments \\[Compliments\\]\\n  \\w+ \\[ComplimentAnimation\\](.|\\n)*?Compliments \\[Compliments\\]\\nMoveTimePanel", output);
         // One move was left: it turned into a special and went off.
         Assert.Matches("MovesValue .*\"1\"(.|\\n)*MovesValue .*\"0\"", output);
         Match win = Regex.Match(output, "WinPanel\\(Clone\\).*\\n.*LevelNumber .*\"Level 001\"\\n.*ScoreText .*\"(\\d+)\"\\n\\s+Stars\\n\\s+Star1 .*\\n\\s+Star2 .*\\n\\s+ContinueButton");
