@@ -559,10 +559,10 @@ namespace Match3
             set { _timeBonusCount = value; }
 		}
 
-		public int TimeBonusСhance
+		public int TimeBonusChance
 		{
-			get { return _timeBonusСhance; }
-            set { _timeBonusСhance = value; }
+			get { return _timeBonusChance; }
+            set { _timeBonusChance = value; }
 		}
 
 		public int MovesCount
@@ -589,10 +589,10 @@ namespace Match3
             set { _movesBonusCount = value; }
 		}
 
-		public int MovesBonusСhance
+		public int MovesBonusChance
 		{
-			get { return _movesBonusСhance; }
-            set { _movesBonusСhance = value; }
+			get { return _movesBonusChance; }
+            set { _movesBonusChance = value; }
 		}
 
 		public int ScoreBronze

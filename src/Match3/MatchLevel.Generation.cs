@@ -466,7 +466,7 @@ namespace Match3
                     foreach (var gameplayBrick in SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.Where(cl => cl.TimeBonus > 0))
                         globalGeneratePool.RemoveAll(elm => elm.InternalId == gameplayBrick.InternalId);
                 }
-                else if (TimeBonusСhance > RandomHelper.Int(100))
+                else if (TimeBonusChance > RandomHelper.Int(100))
                 {
                     TimeBonusCount--;
                     var timeBonusList = globalGeneratePool.Where(elm => elm.TimeBonus > 0).ToList();
@@ -487,7 +487,7 @@ namespace Match3
                     foreach (var gameplayBrick in SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.Where(dl => dl.TurnsBonus > 0))
                         globalGeneratePool.RemoveAll(elm => elm.InternalId == gameplayBrick.InternalId);
                 }
-                else if (MovesBonusСhance > RandomHelper.Int(100))
+                else if (MovesBonusChance > RandomHelper.Int(100))
                 {
                     MovesBonusCount--;
                     var moveBonusList = globalGeneratePool.Where(elm => elm.TurnsBonus > 0).ToList();

@@ -97,7 +97,7 @@ namespace Match3
             [SerializeField]
             private Int32 _timeBonusCount = 0;
             [SerializeField]
-            private Int32 _timeBonusСhance = 0;
+            private Int32 _timeBonusChance = 0;
             [SerializeField]
             private Int32 _movesCount = 0;
             [SerializeField]
@@ -107,7 +107,7 @@ namespace Match3
             [SerializeField]
             private Int32 _movesBonusCount = 0;
             [SerializeField]
-            private Int32 _movesBonusСhance = 0;
+            private Int32 _movesBonusChance = 0;
             [SerializeField]
             private Int32 _scoreBronze = 0;
             [SerializeField]
