@@ -341,16 +341,14 @@ namespace Match3
         {
             var element = Elements.FirstOrDefault(elm => elm.Layer == layer);
             if (element == null) return -1;
-            int internalId = element.InternalId;
-            return internalId;
+            return element.InternalId;
         }
 
         public Sprite GetDefaultSprite(FieldLayersType layer)
         {
             var element = Elements.FirstOrDefault(elm => elm.Layer == layer);
             if (element == null) return null;
-            Sprite defaultSprite = element.DefaultSprite;
-            return defaultSprite;
+            return element.DefaultSprite;
         }
 
         public int ElementDestroy(FieldLayersType layer = FieldLayersType.Gameplay)

@@ -180,11 +180,11 @@ namespace Match3
                             }
                         }
                     }
-                    cell_nextX = cell_nextX.Neighbors[(int)Directions.Right];
+                    cell_nextX = cell_nextX.Neighbors[Directions.Right];
                     safeY--;
                 }
                 while (safeY > 0);
-                left_cell = left_cell.Neighbors[(int)Directions.Down];
+                left_cell = left_cell.Neighbors[Directions.Down];
                 cell_nextX = left_cell;
                 safeX -= 1;
                  
@@ -266,8 +266,8 @@ namespace Match3
 			UseTimeLimit = TimeLimit > 0;
 			UseMoveLimit = MovesCount > 0;
 
-			DashedMarker = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.LevelMain.DashedSprite as UnityEngine.Object,
-				transform.root, false) as GameObject;
+			DashedMarker = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.LevelMain.DashedSprite,
+				transform.root, false);
 			
 			DashedMarker.SetActive(false);
 			
@@ -718,49 +718,49 @@ namespace Match3
 					if (j > 0)
 					{
 						next = i + (j - 1) * LevelWidth;
-						cell.Neighbors[(int)Directions.UpMiddle] = CellsArray[next];
+						cell.Neighbors[Directions.UpMiddle] = CellsArray[next];
 
 						if (i > 0)
 						{
 							next = i - 1 + (j - 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.UpLeft] = CellsArray[next];
+							cell.Neighbors[Directions.UpLeft] = CellsArray[next];
 						}
 
 						if (i < LevelWidth - 1)
 						{
 							next = i + 1 + (j - 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.UpRight] = CellsArray[next];
+							cell.Neighbors[Directions.UpRight] = CellsArray[next];
 						}
 					}
 
 					if (i > 0)
 					{
 						next = i - 1 + j * LevelWidth;
-						cell.Neighbors[(int)Directions.Left] = CellsArray[next];
+						cell.Neighbors[Directions.Left] = CellsArray[next];
 					}
 					
 					if (j < LevelHeight - 1)
 					{
 						next = i + (j + 1) * LevelWidth;
-						cell.Neighbors[(int)Directions.DownMiddle] = CellsArray[next];
+						cell.Neighbors[Directions.DownMiddle] = CellsArray[next];
 
 						if (i > 0)
 						{
 							next = i - 1 + (j + 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.DownLeft] = CellsArray[next];
+							cell.Neighbors[Directions.DownLeft] = CellsArray[next];
 						}
 
 						if (i < LevelWidth - 1)
 						{
 							next = i + 1 + (j + 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.DownRight] = CellsArray[next];
+							cell.Neighbors[Directions.DownRight] = CellsArray[next];
 						}
 					}
 
 					if (i >= LevelWidth - 1) continue;
 
 					next = i + 1 + j * LevelWidth;
-					cell.Neighbors[(int)Directions.Right] = CellsArray[next];
+					cell.Neighbors[Directions.Right] = CellsArray[next];
 				}
 			}
 			// Every traversal walks the Right and DownMiddle links from RootCell. CellsArray[0]
@@ -781,11 +781,11 @@ namespace Match3
 			
 			while (x-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			while (y-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			return cur;
 		}
@@ -815,14 +815,14 @@ namespace Match3
 			{
 				while (dx-- > 0)
 				{
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
 			}
 			else
 			{
 				while (dx++ < 0)
 				{
-					cur = cur.Neighbors[(int)Directions.Left];
+					cur = cur.Neighbors[Directions.Left];
 				}
 			}
 			
@@ -830,14 +830,14 @@ namespace Match3
 			{
 				while (dy-- > 0)
 				{
-					cur = cur.Neighbors[(int)Directions.DownMiddle];
+					cur = cur.Neighbors[Directions.DownMiddle];
 				}
 			}
 			else
 			{
 				while (dy++ < 0)
 				{
-					cur = cur.Neighbors[(int)Directions.UpMiddle];
+					cur = cur.Neighbors[Directions.UpMiddle];
 				}
 			}
 			return cur;
@@ -868,9 +868,9 @@ namespace Match3
 						}
 					}
 					
-					cur = cur.Neighbors[(int) Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int) Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -899,9 +899,9 @@ namespace Match3
 						}
 					}
 					
-					cur = cur.Neighbors[(int) Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int) Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return null;
@@ -922,9 +922,9 @@ namespace Match3
 						list.Add(cur);
 					}
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -956,9 +956,9 @@ namespace Match3
 						list.Add(cur);
 					}
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -975,7 +975,7 @@ namespace Match3
 
 			while (y-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			
 			while (cur != null)
@@ -992,7 +992,7 @@ namespace Match3
 					}
 				}
 					
-				cur = cur.Neighbors[(int) Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			
 			return list;
@@ -1008,7 +1008,7 @@ namespace Match3
 
 			while (x-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			
 			while (cur != null)
@@ -1025,7 +1025,7 @@ namespace Match3
 					}
 				}
 				
-				cur = cur.Neighbors[(int) Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -1045,9 +1045,9 @@ namespace Match3
 				{
 					func(cur);
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 		}
 

@@ -335,7 +335,7 @@ namespace Match3 {
 				using (var iter = PosibleCombinations.GetEnumerator ()) {
 					while (iter.MoveNext ()) {
 						MatchCell cell = iter.Current;
-						MatchElement elm = (MatchElement)cell.Element (FieldLayersType.Gameplay);
+						MatchElement elm = cell.Element (FieldLayersType.Gameplay);
 						if (elm == null)
 							continue;
 						if (elm.WonderSprite != null) {
@@ -352,7 +352,7 @@ namespace Match3 {
 				using (var iter = PosibleCombinations.GetEnumerator ()) {
 					while (iter.MoveNext ()) {
 						MatchCell cell = iter.Current;
-						MatchElement elm = (MatchElement)cell.Element (FieldLayersType.Gameplay);
+						MatchElement elm = cell.Element (FieldLayersType.Gameplay);
 						if (elm == null)
 							continue;
 						if (elm.DefaultSprite != null) {
@@ -367,7 +367,7 @@ namespace Match3 {
 			// cell is restored separately, because it need not be in the list.
 			PosibleCombinations = null;
 			if (SecondaryCell != null) {
-				MatchElement elm = (MatchElement)SecondaryCell.Element (FieldLayersType.Gameplay);
+				MatchElement elm = SecondaryCell.Element (FieldLayersType.Gameplay);
 				if (elm != null && elm.DefaultSprite != null) {
 					SpriteRenderer rend = elm.GetComponent<SpriteRenderer> ();
 					rend.sprite = elm.DefaultSprite;

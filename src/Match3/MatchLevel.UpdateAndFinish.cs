@@ -565,8 +565,7 @@ namespace Match3
 					{
 						// A skill-level gift applies only to a skill still below level 1. Skills
 						// already at level 1 or higher pay out gems instead.
-						bool flag = skill.Level < 1;
-						if (flag)
+						if (skill.Level < 1)
 						{
 							SkillLevel skillLevel = skill.Levels[skill.Level == 0 ? skill.Level : skill.Level - 1];
 							bonus = skillLevel.Icon;

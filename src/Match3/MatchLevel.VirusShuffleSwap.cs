@@ -813,7 +813,7 @@ namespace Match3
 
             // Moves longer than 0.64 world units are hidden while tweening and shown again when
             // the move completes.
-            if (delta > 0.64f)
+            if (delta > MatchCell.CellScale)
             {
                 element.IsVisible = false;
             }
@@ -821,7 +821,7 @@ namespace Match3
             var tw = element.transform.DOMove(cell2.BrickPosition, 0.2f).Play();
             tw.OnComplete(() => {
                 SwappedElementsCount--;
-                if (delta > 0.64f)
+                if (delta > MatchCell.CellScale)
                 {
                     element.IsVisible = true;
                 }
