@@ -163,7 +163,7 @@ namespace Match3
 							// FindSpecials set, looks for specials that can be used now.
 							if (!Tutorial.TutorialLock && !LoseMoveInposible && CombinationHelpIndex < LevelWidth * LevelHeight)
 							{
-								int num = CombinationHelpIndex + 2;
+								int scanEnd = CombinationHelpIndex + 2;
 								MatchCell matchCell1;
 								do
 								{
@@ -201,7 +201,7 @@ namespace Match3
 									}
 									++CombinationHelpIndex;
 								}
-								while (CombinationHelpIndex < num && CombinationHelpIndex < LevelWidth * LevelHeight);
+								while (CombinationHelpIndex < scanEnd && CombinationHelpIndex < LevelWidth * LevelHeight);
 								// If a full scan finds nothing, the special pass runs next. Only
 								// when both passes come up empty on an unfinished level does the
 								// field shuffle. Shufling stays set, which holds the loop at the
@@ -256,27 +256,27 @@ namespace Match3
 								{
 									LuseInform.Clear();
 									SingletonBehaviour<GameGlobals>.Instance.FinishLoseMessage = null;
-									bool flag1 = false;
-									// num counts the goals met, out of four: destination elements,
+									bool limitUsedUp = false;
+									// goalsMet counts the goals met, out of four: destination elements,
 									// monsters killed, must-destroy elements and the bronze score.
 									// The level is won only when it reaches 4.
-									int num = 0;
+									int goalsMet = 0;
 									if (UseTimeLimit && TimeLimit - SingletonBehaviour<GameGlobals>.Instance.LevelTime <= 0.0)
 									{
 										LuseInform.Title = Localization.GetLocalizedString("key_time_over");
-										flag1 = true;
+										limitUsedUp = true;
 									}
 									// This check runs after the time check, so the move title
 									// replaces the time title when both limits run out. For
 									// example, MovesCount 20 with LevelMoves 20 leaves 0 and sets
-									// flag1.
+									// limitUsedUp.
 									if (UseMoveLimit && MovesCount - SingletonBehaviour<GameGlobals>.Instance.LevelMoves <= 0)
 									{
 										LuseInform.Title = Localization.GetLocalizedString("key_move_left");
-										flag1 = true;
+										limitUsedUp = true;
 									}
 									LuseInform.Description = Localization.GetLocalizedString("key_levecond_notreached");
-									bool flag2 = false;
+									bool destinationsLeft = false;
 									if (NeedDestinationElementsCount > 0)
 									{
 										if (LuseInform.ListIndexSprite == null)
@@ -286,17 +286,17 @@ namespace Match3
 										if (LuseInform.IncompleteTasks == null)
 											LuseInform.IncompleteTasks = new List<string>();
 										LuseInform.IncompleteTasks.Add(Localization.GetLocalizedString("key_ducks_notreached"));
-										flag2 = true;
+										destinationsLeft = true;
 									}
 									else
-										++num;
+										++goalsMet;
 									if (!Addons.Monsters.IsAllKilled)
 									{
 										if (LuseInform.ListIndexSprite == null)
 											LuseInform.ListIndexSprite = new List<Sprite>();
 										foreach (Monster monsters in Addons.Monsters.MonstersQueue)
 											LuseInform.ListIndexSprite.Add(monsters.Icon);
-										if (Addons.Monsters.Count > 0 && !flag2)
+										if (Addons.Monsters.Count > 0 && !destinationsLeft)
 										{
 											if (LuseInform.IncompleteTasks == null)
 												LuseInform.IncompleteTasks = new List<string>();
@@ -304,7 +304,7 @@ namespace Match3
 										}
 									}
 									else
-										++num;
+										++goalsMet;
 									if (MustDestroyedElementsCount > 0)
 									{
 										if (LuseInform.ListIndexSprite == null)
@@ -316,7 +316,7 @@ namespace Match3
 										LuseInform.IncompleteTasks.Add(string.Format(Localization.GetLocalizedString("key_glutton_notsatisfied"), MustDestroyedElementsCount));
 									}
 									else
-										++num;
+										++goalsMet;
 									if (ScoreBronze - SingletonBehaviour<GameGlobals>.Instance.LevelScores > 0)
 									{
 										if (LuseInform.IncompleteTasks == null)
@@ -330,22 +330,22 @@ namespace Match3
 										if (LuseInform.CompleteTasks == null)
 											LuseInform.CompleteTasks = new List<string>();
 										LuseInform.CompleteTasks.Add(Localization.GetLocalizedString("key_rightamount_scorepoints"));
-										++num;
+										++goalsMet;
 									}
 									// With a time or move limit, the level is lost only once that
 									// limit is used up with goals unmet. Without any limit, this
 									// block can only produce a win.
 									if (UseTimeLimit || UseMoveLimit)
 									{
-										if (num == 4)
+										if (goalsMet == 4)
 										{
 											SingletonBehaviour<GameGlobals>.Instance.LevelMain.OptionSetPanel.EnableButtons(false);
 											SingletonBehaviour<GameGlobals>.Instance.LevelFinishType = FinishType.Win;
 										}
-										else if (flag1 && num <= 4)
+										else if (limitUsedUp && goalsMet <= 4)
 											SingletonBehaviour<GameGlobals>.Instance.LevelFinishType = FinishType.Lose;
 									}
-									else if (num == 4)
+									else if (goalsMet == 4)
 										SingletonBehaviour<GameGlobals>.Instance.LevelFinishType = FinishType.Win;
 									// Sent once per level. A gift reports stars as 4, the result
 									// is 1 for a win and 0 otherwise, and the moves value is the
@@ -434,9 +434,9 @@ namespace Match3
 												// This is the remaining moves with a move limit,
 												// otherwise the remaining seconds. It is truncated
 												// when passed on, so 12.7 seconds gives 12.
-												float num1 = UseMoveLimit ? MovesCount - SingletonBehaviour<GameGlobals>.Instance.LevelMoves : TimeLimit - SingletonBehaviour<GameGlobals>.Instance.LevelTime;
-												if ((UseTimeLimit || UseMoveLimit) && num1 > 0.0)
-													ExplodeMutation_LE4((int)num1);
+												float limitLeft = UseMoveLimit ? MovesCount - SingletonBehaviour<GameGlobals>.Instance.LevelMoves : TimeLimit - SingletonBehaviour<GameGlobals>.Instance.LevelTime;
+												if ((UseTimeLimit || UseMoveLimit) && limitLeft > 0.0)
+													ExplodeMutation_LE4((int)limitLeft);
 												EffectsPause(1.5f);
 												IsFieldDirty = true;
 												return;

@@ -481,19 +481,19 @@ namespace Match3
             // Берем все ячейки
             var allCells = SelectCells(null);
             // Выбираем в них все элементы
-            List<MatchElement> swapedCells = allCells.Select(scell => scell.GetShuffled()).Where(selement => selement != null).ToList();
+            List<MatchElement> shuffledElements = allCells.Select(scell => scell.GetShuffled()).Where(selement => selement != null).ToList();
 
             // Holds the last possible-combination result. After the loop, a list of more than 2
             // cells means an attempt succeeded.
-            List<MatchCell> negative = null;
-            List<MatchCell> positive = new List<MatchCell>();
+            List<MatchCell> foundCombination = null;
+            List<MatchCell> swappedCells = new List<MatchCell>();
             while (tryForPosibleCombination > 0)
             {
                 // Only the element list is copied. The cells keep the arrangement left by earlier
                 // attempts, so each attempt reshuffles the previous one.
-                List<MatchElement> editList = swapedCells.ToList();
+                List<MatchElement> editList = shuffledElements.ToList();
                 // Перемешиваем
-                positive.Clear();
+                swappedCells.Clear();
                 // Elements are swapped in random pairs. With an odd count one element stays where
                 // it is.
                 while (editList.Count > 1)
@@ -514,15 +514,15 @@ namespace Match3
 
                     // a1.Cell is now the second cell, so the cells recorded are the ones after the
                     // swap.
-                    positive.Add(a1.Cell);
-                    positive.Add(a2.Cell);
+                    swappedCells.Add(a1.Cell);
+                    swappedCells.Add(a2.Cell);
                 }
 
                 editList.Clear();
 
                 // Если есть комбинации, пробуем еще раз.
                 bool tryAgain = false;
-                foreach (var s in positive)
+                foreach (var s in swappedCells)
                 {
                     // An attempt that leaves a ready-made match on the board is rejected.
                     var cmb = CombinationNow(s);
@@ -542,11 +542,11 @@ namespace Match3
 
                 // An attempt is accepted as soon as one touched cell offers a possible combination
                 // of more than 2 cells.
-                foreach (var s in positive)
+                foreach (var s in swappedCells)
                 {
-                    negative = CombinationIsPosible(s);
+                    foundCombination = CombinationIsPosible(s);
 
-                    if (negative != null && negative.Count > 2)
+                    if (foundCombination != null && foundCombination.Count > 2)
                     {
                         // Here tryAgain means success and ends the outer loop.
                         tryAgain = true;
@@ -564,12 +564,12 @@ namespace Match3
                 tryForPosibleCombination--;
             }
 
-            // With fewer than two shufflable elements, positive stays empty and no attempt can
+            // With fewer than two shufflable elements, swappedCells stays empty and no attempt can
             // succeed, so this branch is skipped.
-            if (negative != null && negative.Count > 2)
+            if (foundCombination != null && foundCombination.Count > 2)
             {
                 Tweener ts = null;
-                foreach (var s in swapedCells)
+                foreach (var s in shuffledElements)
                 {
                     if (ts == null)
                     {
@@ -660,15 +660,15 @@ namespace Match3
             // Берем все ячейки
             var allCells = SelectCells(null);
             // Выбираем в них все элементы
-            List<MatchElement> swapedCells = allCells.Select(scell => scell.GetShuffled()).Where(selement => selement != null).ToList();
+            List<MatchElement> shuffledElements = allCells.Select(scell => scell.GetShuffled()).Where(selement => selement != null).ToList();
 
-            List<MatchCell> negative = null;
-            List<MatchCell> positive = new List<MatchCell>();
+            List<MatchCell> foundCombination = null;
+            List<MatchCell> swappedCells = new List<MatchCell>();
             while (tryForPosibleCombination > 0)
             {
-                List<MatchElement> editList = swapedCells.ToList();
+                List<MatchElement> editList = shuffledElements.ToList();
                 // Перемешиваем
-                positive.Clear();
+                swappedCells.Clear();
                 while (editList.Count > 1)
                 {
                     MatchElement a1 = RandomHelper.Any(editList);
@@ -683,15 +683,15 @@ namespace Match3
                     aC2.ElementSet(a1);
                     aC1.ElementSet(a2);
 
-                    positive.Add(a1.Cell);
-                    positive.Add(a2.Cell);
+                    swappedCells.Add(a1.Cell);
+                    swappedCells.Add(a2.Cell);
                 }
 
                 editList.Clear();
 
                 // Если есть комбинации, пробуем еще раз.
                 bool tryAgain = false;
-                foreach (var s in positive)
+                foreach (var s in swappedCells)
                 {
                     var cmb = CombinationNow(s);
                     if (cmb != null)
@@ -708,11 +708,11 @@ namespace Match3
                     continue;
                 }
 
-                foreach (var s in positive)
+                foreach (var s in swappedCells)
                 {
-                    negative = CombinationIsPosible(s);
+                    foundCombination = CombinationIsPosible(s);
 
-                    if (negative != null && negative.Count > 2)
+                    if (foundCombination != null && foundCombination.Count > 2)
                     {
                         tryAgain = true;
                         break;
@@ -728,7 +728,7 @@ namespace Match3
                 tryForPosibleCombination--;
             }
 
-            foreach (var s in swapedCells)
+            foreach (var s in shuffledElements)
             {
                 s.transform.position = s.Cell.BrickPosition;
             }
