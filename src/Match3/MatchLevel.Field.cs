@@ -18,7 +18,7 @@ namespace Match3
         {
             if (SetBalanceAdjustment)
             {
-                int Koef_used_Monsters = 0;
+                int remaining = 0;
                
                 // Panda levels measure progress by the ghost blocks still on the board, not by
                 // monster health. The first call stores that count as the baseline, and later
@@ -29,8 +29,8 @@ namespace Match3
                     // on every call, so the baseline comes from the first call that sees a nonzero
                     // value.
                     if (total_Health_Monsters == 0)
-                        total_Health_Monsters = SelectDemegent(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
-                    Koef_used_Monsters = SelectDemegent(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
+                        total_Health_Monsters = CountPandaGhosts(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
+                    remaining = CountPandaGhosts(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
                 }
                 else
                 {
@@ -43,34 +43,33 @@ namespace Match3
                             count += 1;
                         }
                     }
-                    // Koef_used_Monsters here holds the health still left, summed over all
+                    // remaining here holds the health still left, summed over all
                     // monsters.
                     foreach (Monster el in SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll())
                     {
-                        int use_damager = (el.Health - el.CurrentDamage);
-                        Koef_used_Monsters += use_damager;
+                        remaining += el.Health - el.CurrentDamage;
                     }
                 }
 
                 // Total minus what remains gives the damage dealt so far.
-                int res_monster = total_Health_Monsters - Koef_used_Monsters;
+                int damageDealt = total_Health_Monsters - remaining;
 
                 // These are float divisions, so a zero MovesCount or LevelMoves yields infinity or
                 // NaN instead of an exception. With NaN none of the three comparisons below holds,
                 // and no generation state is set.
-                float target_Percent_demagent = (float)total_Health_Monsters / (float)SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.MovesCount;
-                float pervent_Balance = (float)res_monster / (float)SingletonBehaviour<GameGlobals>.Instance.LevelMoves;
+                float targetDamagePerMove = (float)total_Health_Monsters / SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.MovesCount;
+                float damagePerMove = (float)damageDealt / SingletonBehaviour<GameGlobals>.Instance.LevelMoves;
 
                 // Lose below the band, Win above it, Normal strictly inside it. For example, total
                 // health 1000 over MovesCount 20 gives a target of 50 per move. If Delta_K / 100
                 // evaluates to 0.1, the band is 45 to 55: 400 damage over LevelMoves 10 (40) means
                 // Lose, and 600 over 10 (60) means Win.
-                if (pervent_Balance <= (1 - Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove <= (1 - Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Lose);
-                if (pervent_Balance >= (1 + Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove >= (1 + Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Win);
 
-                if (pervent_Balance > (1 - Delta_K / 100) * target_Percent_demagent && pervent_Balance < (1 + Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove > (1 - Delta_K / 100) * targetDamagePerMove && damagePerMove < (1 + Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Normal);
             }
             else
@@ -78,19 +77,19 @@ namespace Match3
         }
 
         /// <summary>
-        /// Adds up ChecPanda over every enabled cell that holds an element whose id is a key in
+        /// Adds up CountGhostsInFootprint over every enabled cell that holds an element whose id is a key in
         /// some monster's DamageElements. A cell holding several such ids is counted once per id.
         /// </summary>
-        private int SelectDemegent(List<Monster> monsters)
+        private int CountPandaGhosts(List<Monster> monsters)
         {
-            int Koef_used_Monsters = 0;
-            List<int> root_Blocks_Start = new List<int>();
+            int remaining = 0;
+            List<int> damageIds = new List<int>();
             // Keys are collected without duplicates, so each id is scanned only once.
             foreach (Monster monster in monsters)
                 foreach (var damageElement in monster.DamageElements)
-                    if (root_Blocks_Start.Any(el => el.Equals(damageElement.Key)) == false)
-                        root_Blocks_Start.Add(damageElement.Key);
-            foreach (int id in root_Blocks_Start)
+                    if (damageIds.Any(el => el.Equals(damageElement.Key)) == false)
+                        damageIds.Add(damageElement.Key);
+            foreach (int id in damageIds)
             {
                 // CellAt walks links from the root, so this scan of the whole grid costs about
                 // width*height squared link steps.
@@ -101,54 +100,54 @@ namespace Match3
                     {
                         if (cell.IsEnabled && cell.Elements.Any(el => el.InternalId == id))
                         {
-                            Koef_used_Monsters += ChecPanda(cell, id);
+                            remaining += CountGhostsInFootprint(cell, id);
                         }
                     }
                 }
             }
-            return Koef_used_Monsters;
+            return remaining;
         }
 
         /// <summary>
         /// Counts the ghost blocks, and their respawn chains, inside a footprint whose top-left
         /// corner is the given cell. It returns 0 for any id not listed in the switch.
         /// </summary>
-        private int ChecPanda(MatchCell cell, int id)
+        private int CountGhostsInFootprint(MatchCell cell, int id)
         {
             int count_Calculate = 0;
-            int x = 0;
-            int y = 0;
-            // The id picks the footprint size: x rows going down and y cells per row going right.
+            int rows = 0;
+            int columns = 0;
+            // The id picks the footprint size: rows going down and columns going right.
             switch (id)
             {
                 case 73:
-                    x = 1; y = 1;
+                    rows = 1; columns = 1;
                     break;
                 case 74:
-                    x = 2; y = 1;
+                    rows = 2; columns = 1;
                     break;
                 case 78:
-                    x = 1; y = 2;
+                    rows = 1; columns = 2;
                     break;
                 case 75:
-                    x = 3; y = 2;
+                    rows = 3; columns = 2;
                     break;
                 case 79:
-                    x = 2; y = 3;
+                    rows = 2; columns = 3;
                     break;
                 default:
                     return 0;
             }
             var left_cell = cell;
             var cell_nextX = left_cell;
-            int safeX = x;
+            int rowsLeft = rows;
             do
             {
-                int safeY = y;
+                int columnsLeft = columns;
                 do
                 {
                     // A missing cell ends only the current row. The outer loop still steps down
-                    // from the row's first cell, and it stops once that first cell is null or x
+                    // from the row's first cell, and it stops once that first cell is null or all
                     // rows are done.
                     if (cell_nextX == null)
                     {
@@ -181,14 +180,14 @@ namespace Match3
                         }
                     }
                     cell_nextX = cell_nextX.Neighbors[Directions.Right];
-                    safeY--;
+                    columnsLeft--;
                 }
-                while (safeY > 0);
+                while (columnsLeft > 0);
                 left_cell = left_cell.Neighbors[Directions.Down];
                 cell_nextX = left_cell;
-                safeX -= 1;
+                rowsLeft -= 1;
                  
-            } while (safeX > 0 && left_cell != null);
+            } while (rowsLeft > 0 && left_cell != null);
 
             return count_Calculate;
         }
