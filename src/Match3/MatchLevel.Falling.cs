@@ -33,21 +33,21 @@ namespace Match3
 
         private static int CountXM(CombinationInfo info, out int x)
         {
-            var xxx = new Dictionary<int, int>();
+            var cellsInColumn = new Dictionary<int, int>();
             x = 0;
             var retval = 0;
 
             foreach (var cell in info.Cells)
             {
                 var currentXCount = 0;
-                xxx.TryGetValue(cell.IndX, out currentXCount);
-                xxx[cell.IndX] = currentXCount + 1;
+                cellsInColumn.TryGetValue(cell.IndX, out currentXCount);
+                cellsInColumn[cell.IndX] = currentXCount + 1;
                 // The strict comparison means that on a tie the column that first reached the
                 // count wins. With no cells it returns 0 with x = 0.
-                if (retval < xxx[cell.IndX])
+                if (retval < cellsInColumn[cell.IndX])
                 {
                     x = cell.IndX;
-                    retval = xxx[cell.IndX];
+                    retval = cellsInColumn[cell.IndX];
                 }
             }
             return retval;
@@ -55,19 +55,19 @@ namespace Match3
 
         private static int CountYM(CombinationInfo info, out int y)
         {
-            var yyy = new Dictionary<int, int>();
+            var cellsInRow = new Dictionary<int, int>();
             y = 0;
             var retval = 0;
 
             foreach (var cell in info.Cells)
             {
                 var currentYCount = 0;
-                yyy.TryGetValue(cell.IndY, out currentYCount);
-                yyy[cell.IndY] = currentYCount + 1;
-                if (retval < yyy[cell.IndY])
+                cellsInRow.TryGetValue(cell.IndY, out currentYCount);
+                cellsInRow[cell.IndY] = currentYCount + 1;
+                if (retval < cellsInRow[cell.IndY])
                 {
                     y = cell.IndY;
-                    retval = yyy[cell.IndY];
+                    retval = cellsInRow[cell.IndY];
                 }
             }
             return retval;
@@ -441,37 +441,37 @@ namespace Match3
 
         private MatchCell SideSource(MatchCell cell)
         {
-            var upLeft = cell.Neighbors[Directions.Left];
-            var upRight = cell.Neighbors[Directions.Right];
-            if (ValidSource(upLeft) && ValidSource(upRight))
+            var left = cell.Neighbors[Directions.Left];
+            var right = cell.Neighbors[Directions.Right];
+            if (ValidSource(left) && ValidSource(right))
             {
-                if (upLeft.Weight < upRight.Weight)
+                if (left.Weight < right.Weight)
                 {
-                    return upLeft;
+                    return left;
                 }
-                if (upLeft.Weight > upRight.Weight)
+                if (left.Weight > right.Weight)
                 {
-                    return upRight;
+                    return right;
                 }
-                return RandomHelper.Bool ? upLeft : upRight;
+                return RandomHelper.Bool ? left : right;
             }
 
-            if (ValidSource(upLeft))
-                return upLeft;
+            if (ValidSource(left))
+                return left;
 
-            return ValidSource(upRight) ? upRight : null;
+            return ValidSource(right) ? right : null;
         }
 
         private bool LeftBlocked(MatchCell cell)
         {
-            var upLeft = cell.Neighbors[Directions.Left];
+            var left = cell.Neighbors[Directions.Left];
             // A missing neighbour at the board edge does not count as blocked.
-            return (upLeft != null) && upLeft.IsBlocked;
+            return (left != null) && left.IsBlocked;
         }
         private bool RightBlocked(MatchCell cell)
         {
-            var upRight = cell.Neighbors[Directions.Right];
-            return (upRight != null) && upRight.IsBlocked;
+            var right = cell.Neighbors[Directions.Right];
+            return (right != null) && right.IsBlocked;
         }
 
 

@@ -1059,17 +1059,17 @@ namespace Match3
 		/// The list needs at least one element. Any null or empty Family makes the result false,
 		/// even when all the families are equal.
 		/// </summary>
-		public bool IsKindred(List<MatchElement> lelents)
+		public bool IsKindred(List<MatchElement> elements)
 		{
-			var basefamily = lelents[0].Family;
+			var basefamily = elements[0].Family;
 
-			foreach (MatchElement bletent in lelents)
+			foreach (MatchElement element in elements)
 			{
-				if (string.IsNullOrEmpty(bletent.Family))
+				if (string.IsNullOrEmpty(element.Family))
 				{
 					return false;
 				}
-				if (bletent.Family != basefamily)
+				if (element.Family != basefamily)
 				{
 					return false;
 				}

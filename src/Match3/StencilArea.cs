@@ -17,11 +17,11 @@ namespace Match3
         /// <summary>
         /// Упаковка покрывающего полигона
         /// </summary>
-        private void SetupVertices(Vector3 position, bool dirty, ref List<Vector3> varray, ref List<Vector3> narray, ref List<Vector2> tarray, ref List<int> iarray)
+        private void SetupVertices(Vector3 position, bool cellEnabled, ref List<Vector3> varray, ref List<Vector3> narray, ref List<Vector2> tarray, ref List<int> iarray)
         {
             // Disabled cells add no vertices. Because of this return, offset is always 0.251, so U
             // runs from 0.251 to 0.499.
-            if (!dirty)
+            if (!cellEnabled)
             {
                 return;
             }
@@ -29,7 +29,7 @@ namespace Match3
             // Half-size 0.32 gives a 0.64 quad, equal to scaleFactor, so neighbouring quads meet
             // with no gap.
             var step = 0.32f;
-            var offset = !dirty ? 0.0f : 0.251f;
+            var offset = !cellEnabled ? 0.0f : 0.251f;
 
             varray.Add(position + new Vector3(step, step, 0.0f)); 
             narray.Add(Vector3.forward); 
