@@ -106,36 +106,36 @@ namespace Match3
             {
               if (gpObject2.DestroyEffect == SelfDestroyEffects.Multicolor)
               {
-                var spyCandyFormType = gpObject1.InternalId;
-                var spyCandyFormType2 = -1;
+                var lineId = gpObject1.InternalId;
+                var crossLineId = -1;
 
                 if (gpObject1.DestroyEffect == SelfDestroyEffects.HorizontalLine)
                 {
-                  var lines = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
+                  var crossLine = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
                     .Where(elm => (gpObject1.ClassicRelation.Contains(elm.InternalId))).FirstOrDefault(elm => elm.DestroyEffect == SelfDestroyEffects.VerticalLine);
 
-                  if (lines != null)
+                  if (crossLine != null)
                   {
-                    spyCandyFormType2 = lines.InternalId;
+                    crossLineId = crossLine.InternalId;
                   }
                 }
                 else
                 {
-                  var lines = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
+                  var crossLine = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
                     .Where(elm => (gpObject1.ClassicRelation.Contains(elm.InternalId))).FirstOrDefault(elm => elm.DestroyEffect == SelfDestroyEffects.HorizontalLine);
 
-                  if (lines != null)
+                  if (crossLine != null)
                   {
-                    spyCandyFormType2 = lines.InternalId;
+                    crossLineId = crossLine.InternalId;
                   }
                 }
 
                 gpObject1.DestroyEffect = SelfDestroyEffects.Simple;
                 gpObject2.DestroyEffect = SelfDestroyEffects.Simple;
 
-                if (spyCandyFormType2 >= 0)
+                if (crossLineId >= 0)
                 {
-                  MagicChangeEffect(gpObject1, gpObject2, gpObject1.ClassicRelation[0], spyCandyFormType, spyCandyFormType2);
+                  MagicChangeEffect(gpObject1, gpObject2, gpObject1.ClassicRelation[0], lineId, crossLineId);
                 }
 
                 return true;
@@ -147,36 +147,36 @@ namespace Match3
             {
               if (gpObject1.DestroyEffect == SelfDestroyEffects.Multicolor)
               {
-                var spyCandyFormType = gpObject2.InternalId;
-                var spyCandyFormType2 = -1;
+                var lineId = gpObject2.InternalId;
+                var crossLineId = -1;
 
                 if (gpObject2.DestroyEffect == SelfDestroyEffects.HorizontalLine)
                 {
-                  var gpObject = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
+                  var crossLine = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
                     .Where(elm => (gpObject2.ClassicRelation.Contains(elm.InternalId))).FirstOrDefault(elm => elm.DestroyEffect == SelfDestroyEffects.VerticalLine);
 
-                  if (gpObject != null)
+                  if (crossLine != null)
                   {
-                    spyCandyFormType2 = gpObject.InternalId;
+                    crossLineId = crossLine.InternalId;
                   }
                 }
                 else
                 {
-                  var gpObject = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
+                  var crossLine = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool
                     .Where(elm => (gpObject2.ClassicRelation.Contains(elm.InternalId))).FirstOrDefault(elm => elm.DestroyEffect == SelfDestroyEffects.HorizontalLine);
 
-                  if (gpObject != null)
+                  if (crossLine != null)
                   {
-                    spyCandyFormType2 = gpObject.InternalId;
+                    crossLineId = crossLine.InternalId;
                   }
                 }
 
                 gpObject1.DestroyEffect = SelfDestroyEffects.Simple;
                 gpObject2.DestroyEffect = SelfDestroyEffects.Simple;
 
-                if (spyCandyFormType2 >= 0)
+                if (crossLineId >= 0)
                 {
-                  MagicChangeEffect(gpObject2, gpObject1, gpObject2.ClassicRelation[0], spyCandyFormType, spyCandyFormType2);
+                  MagicChangeEffect(gpObject2, gpObject1, gpObject2.ClassicRelation[0], lineId, crossLineId);
                 }
 
                 return true;

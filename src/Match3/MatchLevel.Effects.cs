@@ -630,9 +630,9 @@ namespace Match3
             {
               // CellAt may return null for indices off the board, such as near an edge where fx or
               // fy go below zero. Those cells are skipped.
-              MatchCell nebu = CellAt(x, y);
-              if (nebu != null && nebu.IsEnabled)
-                ExplodeCellForEffect(nebu, false, gpElement.ClassicRelation[0], 0, true, 20);
+              MatchCell squareCell = CellAt(x, y);
+              if (squareCell != null && squareCell.IsEnabled)
+                ExplodeCellForEffect(squareCell, false, gpElement.ClassicRelation[0], 0, true, 20);
             }
 
             cell1.Explode(false, -1, 0f);
@@ -655,9 +655,9 @@ namespace Match3
         for (int y = fy; y < fy + 5; ++y)
         for (int x = fx; x < fx + 5; x++)
         {
-          MatchCell nebu = CellAt(x, y);
-          if (nebu != null && nebu.IsEnabled)
-            ExplodeCellForEffect(nebu, false, gpElement.ClassicRelation[0], 0, false, 20);
+          MatchCell squareCell = CellAt(x, y);
+          if (squareCell != null && squareCell.IsEnabled)
+            ExplodeCellForEffect(squareCell, false, gpElement.ClassicRelation[0], 0, false, 20);
         }
 
         cell1.Explode(false, -1, 0f);

@@ -49,12 +49,12 @@ namespace Match3
             if (!fodderCell.Any())
                 return null;
 
-            MatchCell cnt = RandomHelper.Any(fodderCell);
+            MatchCell spawnPoint = RandomHelper.Any(fodderCell);
 
-            var countSpawn = SpawnPoints[cnt];
-            SpawnPoints[cnt] = countSpawn + 1;
+            var countSpawn = SpawnPoints[spawnPoint];
+            SpawnPoints[spawnPoint] = countSpawn + 1;
 
-            return cnt;
+            return spawnPoint;
         }
 
         #endregion spawn
@@ -150,10 +150,10 @@ namespace Match3
                     {
                         // The initial fill uses only generated elements that carry no time or turn
                         // bonus.
-                        var elm = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.Where(e => e.Generated && e.TimeBonus == 0 && e.TurnsBonus == 0).Select(e => e.InternalId).ToList();
+                        var candidateIds = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.Where(e => e.Generated && e.TimeBonus == 0 && e.TurnsBonus == 0).Select(e => e.InternalId).ToList();
 
                         if (cell.BlockedList.Count > 0)
-                            elm.RemoveAll(elms => cell.BlockedList.Contains(elms));
+                            candidateIds.RemoveAll(elms => cell.BlockedList.Contains(elms));
 
                         if (cell.NeighborsConditions.Count > 0)
                         {
@@ -161,7 +161,7 @@ namespace Match3
                             {
                                 foreach (var ncell in cell.Neighbors)
                                     if (ncell != null && ncell.Contains(controll.Value1))
-                                        elm.RemoveAll(elms => elms == controll.Value2);
+                                        candidateIds.RemoveAll(elms => elms == controll.Value2);
                             }
                         }
 
@@ -177,11 +177,11 @@ namespace Match3
                                     if (ElementsOnScene[pair.Value1] < pair.Value2)
                                         continue;
                                     else
-                                        elm.RemoveAll(elms => elms == pair.Value1);
+                                        candidateIds.RemoveAll(elms => elms == pair.Value1);
                                 }
                                 else if (pair.Value2 == 0)
                                 {
-                                    elm.RemoveAll(elms => elms == pair.Value1);
+                                    candidateIds.RemoveAll(elms => elms == pair.Value1);
                                 }
                             }
                         }
@@ -195,23 +195,23 @@ namespace Match3
                                     if (ElementsOnScene[pair.Value1] < pair.Value2)
                                         continue;
                                     else
-                                        elm.RemoveAll(elms => elms == pair.Value1);
+                                        candidateIds.RemoveAll(elms => elms == pair.Value1);
                                 }
                                 else if (pair.Value2 == 0)
                                 {
-                                    elm.RemoveAll(elms => elms == pair.Value1);
+                                    candidateIds.RemoveAll(elms => elms == pair.Value1);
                                 }
                             }
                         }
 
-                        if (baseId < 0 && elm.Count > 0)
+                        if (baseId < 0 && candidateIds.Count > 0)
                         {
                             // Five tries look for an id that is unique both in the cell and among
                             // generated neighbours. After that, the last pick is kept.
                             int generateProtectionCounter = 5;
                             do
                             {
-                                baseId = RandomHelper.Any(elm);
+                                baseId = RandomHelper.Any(candidateIds);
                                 generateProtectionCounter--;
                                 if (cell.IsUnique(baseId) && IsUniqueAsAssign(cell, baseId))
                                     break;
@@ -594,9 +594,9 @@ namespace Match3
         {
             int max = 0;
             int id = -1;
-            foreach (var bom in ElementsOnScene)
+            foreach (var onScene in ElementsOnScene)
             {
-                MatchElement match = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.FirstOrDefault(elm => elm.InternalId == bom.Key);
+                MatchElement match = SingletonBehaviour<GameGlobals>.Instance.Elements.Pool.FirstOrDefault(elm => elm.InternalId == onScene.Key);
                 if (match == null)
                     continue;
 
@@ -609,10 +609,10 @@ namespace Match3
                     || match.BlockerLevel != 0)
                     continue;
 
-                if (bom.Value > max)
+                if (onScene.Value > max)
                 {
-                    id = bom.Key;
-                    max = bom.Value;
+                    id = onScene.Key;
+                    max = onScene.Value;
                 }
             }
 

@@ -118,11 +118,11 @@ namespace Match3
                     targetCell.ElementDestroy();
                     // _magicId is a field toggled after each conversion. The two ids alternate
                     // across targets and carry over between calls.
-                    var eelm = targetCell.CreateElementImmediately(!_magicId ? id2 : id1);
+                    var newElement = targetCell.CreateElementImmediately(!_magicId ? id2 : id1);
                     // Cells holding a BlockMove element get the new element without the activate
                     // animation.
-                    if (eelm.Cell.Elements.All(nEelm=> !nEelm.BlockMove))
-                        eelm.PlayActivate();
+                    if (newElement.Cell.Elements.All(elm=> !elm.BlockMove))
+                        newElement.PlayActivate();
                     _magicId = !_magicId;
                     var ef = Utils.SpawnParticle(
                         SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.ParticleM4Init,
@@ -130,7 +130,7 @@ namespace Match3
                     var time1 = time2;
                     ef.GetComponent<ParticlesAutoDestruct>().OnComplete += a =>
                     {
-                        eelm.AutoExplode(time1,true,30);
+                        newElement.AutoExplode(time1,true,30);
                     };
                 });
                 time += 0.4f;
@@ -270,12 +270,12 @@ namespace Match3
 
         private bool ExplodeHorizontalAndVertical_LE3()
         {
-            var cll = SelectCellsFirst(cell => cell.Elements.Any(elm => elm.DestroyEffect == SelfDestroyEffects.HorizontalLine || elm.DestroyEffect == SelfDestroyEffects.VerticalLine));
-            if (cll == null)
+            var lineCell = SelectCellsFirst(cell => cell.Elements.Any(elm => elm.DestroyEffect == SelfDestroyEffects.HorizontalLine || elm.DestroyEffect == SelfDestroyEffects.VerticalLine));
+            if (lineCell == null)
                 return false;
             // Only the first line special found is exploded per call. The true return tells the
             // caller one was handled.
-            ExplodeCellForEffect(cll, false, -1, 0.4f, true, 30);
+            ExplodeCellForEffect(lineCell, false, -1, 0.4f, true, 30);
             ActiveBesides();
             return true;
         }
@@ -398,10 +398,10 @@ namespace Match3
                 var cells = combination.Value.Cells;
                 for (var j = i + 1; j < combinations.Count; j++)
                 {
-                    var preCestCells = cells.GetEnumerator();
-                    while (preCestCells.MoveNext())
+                    var cellsEnumerator = cells.GetEnumerator();
+                    while (cellsEnumerator.MoveNext())
                     {
-                        var testCell = preCestCells.Current;
+                        var testCell = cellsEnumerator.Current;
                         combinations[j].Value.Cells.Remove(testCell);
                     }
                 }
