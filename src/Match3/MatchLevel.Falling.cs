@@ -217,7 +217,7 @@ namespace Match3
         /// source cell. It returns that list, or null when nothing is found or a new tile was
         /// spawned.
         /// </summary>
-        public List<MatchCell> FindSourcePath(MatchCell cursor, ref int isfalldown)
+        public List<MatchCell> FindSourcePath(MatchCell cursor, ref int moveCount)
         {
             Debug.Log("FindSourcePath " + cursor);
 
@@ -369,12 +369,12 @@ namespace Match3
             }
             // The walk reached the top of the column, so a new tile is generated instead. The
             // method still returns null, so the caller does not call Move and counts this only
-            // through isfalldown.
+            // through moveCount.
             if (result.Count > 0 || (ValidReceiver(cursor) && cursor.IsEnabled))
             {
                 result.Insert(0, cursor);
                 GenerateAndMove(result);
-                isfalldown = isfalldown + 1;
+                moveCount = moveCount + 1;
             }
             return null;
         }

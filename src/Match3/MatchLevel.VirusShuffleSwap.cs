@@ -283,7 +283,7 @@ namespace Match3
 
             // A negative GeneratedWithVirus means the element came from no virus, so only values
             // of 0 or more are stopped below.
-            int gwv = virus.GeneratedWithVirus;
+            int generatingFamily = virus.GeneratedWithVirus;
 
             // Выбор
             bool stateChange = false;
@@ -294,9 +294,9 @@ namespace Match3
             }
 
             // Добавляем вирус по которому был
-            if (gwv >= 0 && !StopVirusPopulate.Contains(gwv))
+            if (generatingFamily >= 0 && !StopVirusPopulate.Contains(generatingFamily))
             {
-                StopVirusPopulate.Add(gwv);
+                StopVirusPopulate.Add(generatingFamily);
                 stateChange = true;
             }
 
@@ -314,7 +314,7 @@ namespace Match3
                 ForEachCells(cell =>
                 {
                     // Only the first matching element per cell is changed.
-                    MatchElement virusWithSuprise = cell.Elements.FirstOrDefault(elm => elm.Virus && elm.WonderSprite != null && (elm.VirusFamily == fam || elm.VirusFamily == gwv));
+                    MatchElement virusWithSuprise = cell.Elements.FirstOrDefault(elm => elm.Virus && elm.WonderSprite != null && (elm.VirusFamily == fam || elm.VirusFamily == generatingFamily));
 
                     if (virusWithSuprise != null)
                     {
