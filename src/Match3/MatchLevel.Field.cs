@@ -18,7 +18,7 @@ namespace Match3
         {
             if (SetBalanceAdjustment)
             {
-                int Koef_used_Monsters = 0;
+                int remaining = 0;
                
                 // Panda levels measure progress by the ghost blocks still on the board, not by
                 // monster health. The first call stores that count as the baseline, and later
@@ -29,8 +29,8 @@ namespace Match3
                     // on every call, so the baseline comes from the first call that sees a nonzero
                     // value.
                     if (total_Health_Monsters == 0)
-                        total_Health_Monsters = SelectDemegent(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
-                    Koef_used_Monsters = SelectDemegent(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
+                        total_Health_Monsters = CountPandaGhosts(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
+                    remaining = CountPandaGhosts(SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll());
                 }
                 else
                 {
@@ -43,34 +43,33 @@ namespace Match3
                             count += 1;
                         }
                     }
-                    // Koef_used_Monsters here holds the health still left, summed over all
+                    // remaining here holds the health still left, summed over all
                     // monsters.
                     foreach (Monster el in SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.Addons.Monsters.GetAll())
                     {
-                        int use_damager = (el.Health - el.CurrentDamage);
-                        Koef_used_Monsters += use_damager;
+                        remaining += el.Health - el.CurrentDamage;
                     }
                 }
 
                 // Total minus what remains gives the damage dealt so far.
-                int res_monster = total_Health_Monsters - Koef_used_Monsters;
+                int damageDealt = total_Health_Monsters - remaining;
 
                 // These are float divisions, so a zero MovesCount or LevelMoves yields infinity or
                 // NaN instead of an exception. With NaN none of the three comparisons below holds,
                 // and no generation state is set.
-                float target_Percent_demagent = (float)total_Health_Monsters / (float)SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.MovesCount;
-                float pervent_Balance = (float)res_monster / (float)SingletonBehaviour<GameGlobals>.Instance.LevelMoves;
+                float targetDamagePerMove = (float)total_Health_Monsters / SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.MovesCount;
+                float damagePerMove = (float)damageDealt / SingletonBehaviour<GameGlobals>.Instance.LevelMoves;
 
                 // Lose below the band, Win above it, Normal strictly inside it. For example, total
                 // health 1000 over MovesCount 20 gives a target of 50 per move. If Delta_K / 100
                 // evaluates to 0.1, the band is 45 to 55: 400 damage over LevelMoves 10 (40) means
                 // Lose, and 600 over 10 (60) means Win.
-                if (pervent_Balance <= (1 - Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove <= (1 - Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Lose);
-                if (pervent_Balance >= (1 + Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove >= (1 + Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Win);
 
-                if (pervent_Balance > (1 - Delta_K / 100) * target_Percent_demagent && pervent_Balance < (1 + Delta_K / 100) * target_Percent_demagent)
+                if (damagePerMove > (1 - Delta_K / 100) * targetDamagePerMove && damagePerMove < (1 + Delta_K / 100) * targetDamagePerMove)
                     SetGeneratedCell.FindStateGenerate(MarkAdjustment.Normal);
             }
             else
@@ -78,19 +77,19 @@ namespace Match3
         }
 
         /// <summary>
-        /// Adds up ChecPanda over every enabled cell that holds an element whose id is a key in
+        /// Adds up CountGhostsInFootprint over every enabled cell that holds an element whose id is a key in
         /// some monster's DamageElements. A cell holding several such ids is counted once per id.
         /// </summary>
-        private int SelectDemegent(List<Monster> monsters)
+        private int CountPandaGhosts(List<Monster> monsters)
         {
-            int Koef_used_Monsters = 0;
-            List<int> root_Blocks_Start = new List<int>();
+            int remaining = 0;
+            List<int> damageIds = new List<int>();
             // Keys are collected without duplicates, so each id is scanned only once.
             foreach (Monster monster in monsters)
                 foreach (var damageElement in monster.DamageElements)
-                    if (root_Blocks_Start.Any(el => el.Equals(damageElement.Key)) == false)
-                        root_Blocks_Start.Add(damageElement.Key);
-            foreach (int id in root_Blocks_Start)
+                    if (damageIds.Any(el => el.Equals(damageElement.Key)) == false)
+                        damageIds.Add(damageElement.Key);
+            foreach (int id in damageIds)
             {
                 // CellAt walks links from the root, so this scan of the whole grid costs about
                 // width*height squared link steps.
@@ -101,54 +100,54 @@ namespace Match3
                     {
                         if (cell.IsEnabled && cell.Elements.Any(el => el.InternalId == id))
                         {
-                            Koef_used_Monsters += ChecPanda(cell, id);
+                            remaining += CountGhostsInFootprint(cell, id);
                         }
                     }
                 }
             }
-            return Koef_used_Monsters;
+            return remaining;
         }
 
         /// <summary>
         /// Counts the ghost blocks, and their respawn chains, inside a footprint whose top-left
         /// corner is the given cell. It returns 0 for any id not listed in the switch.
         /// </summary>
-        private int ChecPanda(MatchCell cell, int id)
+        private int CountGhostsInFootprint(MatchCell cell, int id)
         {
             int count_Calculate = 0;
-            int x = 0;
-            int y = 0;
-            // The id picks the footprint size: x rows going down and y cells per row going right.
+            int rows = 0;
+            int columns = 0;
+            // The id picks the footprint size: rows going down and columns going right.
             switch (id)
             {
                 case 73:
-                    x = 1; y = 1;
+                    rows = 1; columns = 1;
                     break;
                 case 74:
-                    x = 2; y = 1;
+                    rows = 2; columns = 1;
                     break;
                 case 78:
-                    x = 1; y = 2;
+                    rows = 1; columns = 2;
                     break;
                 case 75:
-                    x = 3; y = 2;
+                    rows = 3; columns = 2;
                     break;
                 case 79:
-                    x = 2; y = 3;
+                    rows = 2; columns = 3;
                     break;
                 default:
                     return 0;
             }
             var left_cell = cell;
             var cell_nextX = left_cell;
-            int safeX = x;
+            int rowsLeft = rows;
             do
             {
-                int safeY = y;
+                int columnsLeft = columns;
                 do
                 {
                     // A missing cell ends only the current row. The outer loop still steps down
-                    // from the row's first cell, and it stops once that first cell is null or x
+                    // from the row's first cell, and it stops once that first cell is null or all
                     // rows are done.
                     if (cell_nextX == null)
                     {
@@ -180,15 +179,15 @@ namespace Match3
                             }
                         }
                     }
-                    cell_nextX = cell_nextX.Neighbors[(int)Directions.Right];
-                    safeY--;
+                    cell_nextX = cell_nextX.Neighbors[Directions.Right];
+                    columnsLeft--;
                 }
-                while (safeY > 0);
-                left_cell = left_cell.Neighbors[(int)Directions.Down];
+                while (columnsLeft > 0);
+                left_cell = left_cell.Neighbors[Directions.Down];
                 cell_nextX = left_cell;
-                safeX -= 1;
+                rowsLeft -= 1;
                  
-            } while (safeX > 0 && left_cell != null);
+            } while (rowsLeft > 0 && left_cell != null);
 
             return count_Calculate;
         }
@@ -266,8 +265,8 @@ namespace Match3
 			UseTimeLimit = TimeLimit > 0;
 			UseMoveLimit = MovesCount > 0;
 
-			DashedMarker = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.LevelMain.DashedSprite as UnityEngine.Object,
-				transform.root, false) as GameObject;
+			DashedMarker = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.LevelMain.DashedSprite,
+				transform.root, false);
 			
 			DashedMarker.SetActive(false);
 			
@@ -559,10 +558,10 @@ namespace Match3
             set { _timeBonusCount = value; }
 		}
 
-		public int TimeBonusСhance
+		public int TimeBonusChance
 		{
-			get { return _timeBonusСhance; }
-            set { _timeBonusСhance = value; }
+			get { return _timeBonusChance; }
+            set { _timeBonusChance = value; }
 		}
 
 		public int MovesCount
@@ -589,10 +588,10 @@ namespace Match3
             set { _movesBonusCount = value; }
 		}
 
-		public int MovesBonusСhance
+		public int MovesBonusChance
 		{
-			get { return _movesBonusСhance; }
-            set { _movesBonusСhance = value; }
+			get { return _movesBonusChance; }
+            set { _movesBonusChance = value; }
 		}
 
 		public int ScoreBronze
@@ -718,49 +717,49 @@ namespace Match3
 					if (j > 0)
 					{
 						next = i + (j - 1) * LevelWidth;
-						cell.Neighbors[(int)Directions.UpMiddle] = CellsArray[next];
+						cell.Neighbors[Directions.UpMiddle] = CellsArray[next];
 
 						if (i > 0)
 						{
 							next = i - 1 + (j - 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.UpLeft] = CellsArray[next];
+							cell.Neighbors[Directions.UpLeft] = CellsArray[next];
 						}
 
 						if (i < LevelWidth - 1)
 						{
 							next = i + 1 + (j - 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.UpRight] = CellsArray[next];
+							cell.Neighbors[Directions.UpRight] = CellsArray[next];
 						}
 					}
 
 					if (i > 0)
 					{
 						next = i - 1 + j * LevelWidth;
-						cell.Neighbors[(int)Directions.Left] = CellsArray[next];
+						cell.Neighbors[Directions.Left] = CellsArray[next];
 					}
 					
 					if (j < LevelHeight - 1)
 					{
 						next = i + (j + 1) * LevelWidth;
-						cell.Neighbors[(int)Directions.DownMiddle] = CellsArray[next];
+						cell.Neighbors[Directions.DownMiddle] = CellsArray[next];
 
 						if (i > 0)
 						{
 							next = i - 1 + (j + 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.DownLeft] = CellsArray[next];
+							cell.Neighbors[Directions.DownLeft] = CellsArray[next];
 						}
 
 						if (i < LevelWidth - 1)
 						{
 							next = i + 1 + (j + 1) * LevelWidth;
-							cell.Neighbors[(int)Directions.DownRight] = CellsArray[next];
+							cell.Neighbors[Directions.DownRight] = CellsArray[next];
 						}
 					}
 
 					if (i >= LevelWidth - 1) continue;
 
 					next = i + 1 + j * LevelWidth;
-					cell.Neighbors[(int)Directions.Right] = CellsArray[next];
+					cell.Neighbors[Directions.Right] = CellsArray[next];
 				}
 			}
 			// Every traversal walks the Right and DownMiddle links from RootCell. CellsArray[0]
@@ -781,11 +780,11 @@ namespace Match3
 			
 			while (x-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			while (y-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			return cur;
 		}
@@ -815,14 +814,14 @@ namespace Match3
 			{
 				while (dx-- > 0)
 				{
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
 			}
 			else
 			{
 				while (dx++ < 0)
 				{
-					cur = cur.Neighbors[(int)Directions.Left];
+					cur = cur.Neighbors[Directions.Left];
 				}
 			}
 			
@@ -830,14 +829,14 @@ namespace Match3
 			{
 				while (dy-- > 0)
 				{
-					cur = cur.Neighbors[(int)Directions.DownMiddle];
+					cur = cur.Neighbors[Directions.DownMiddle];
 				}
 			}
 			else
 			{
 				while (dy++ < 0)
 				{
-					cur = cur.Neighbors[(int)Directions.UpMiddle];
+					cur = cur.Neighbors[Directions.UpMiddle];
 				}
 			}
 			return cur;
@@ -868,9 +867,9 @@ namespace Match3
 						}
 					}
 					
-					cur = cur.Neighbors[(int) Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int) Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -899,9 +898,9 @@ namespace Match3
 						}
 					}
 					
-					cur = cur.Neighbors[(int) Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int) Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return null;
@@ -922,9 +921,9 @@ namespace Match3
 						list.Add(cur);
 					}
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -956,9 +955,9 @@ namespace Match3
 						list.Add(cur);
 					}
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -975,7 +974,7 @@ namespace Match3
 
 			while (y-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			
 			while (cur != null)
@@ -992,7 +991,7 @@ namespace Match3
 					}
 				}
 					
-				cur = cur.Neighbors[(int) Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			
 			return list;
@@ -1008,7 +1007,7 @@ namespace Match3
 
 			while (x-- > 0)
 			{
-				cur = cur.Neighbors[(int)Directions.Right];
+				cur = cur.Neighbors[Directions.Right];
 			}
 			
 			while (cur != null)
@@ -1025,7 +1024,7 @@ namespace Match3
 					}
 				}
 				
-				cur = cur.Neighbors[(int) Directions.DownMiddle];
+				cur = cur.Neighbors[Directions.DownMiddle];
 			}
 			
 			return list;
@@ -1045,9 +1044,9 @@ namespace Match3
 				{
 					func(cur);
 					
-					cur = cur.Neighbors[(int)Directions.Right];
+					cur = cur.Neighbors[Directions.Right];
 				}
-				row = row.Neighbors[(int)Directions.DownMiddle];
+				row = row.Neighbors[Directions.DownMiddle];
 			}
 		}
 
@@ -1060,17 +1059,17 @@ namespace Match3
 		/// The list needs at least one element. Any null or empty Family makes the result false,
 		/// even when all the families are equal.
 		/// </summary>
-		public bool IsKindred(List<MatchElement> lelents)
+		public bool IsKindred(List<MatchElement> elements)
 		{
-			var basefamily = lelents[0].Family;
+			var basefamily = elements[0].Family;
 
-			foreach (MatchElement bletent in lelents)
+			foreach (MatchElement element in elements)
 			{
-				if (string.IsNullOrEmpty(bletent.Family))
+				if (string.IsNullOrEmpty(element.Family))
 				{
 					return false;
 				}
-				if (bletent.Family != basefamily)
+				if (element.Family != basefamily)
 				{
 					return false;
 				}
