@@ -1403,7 +1403,7 @@ public class LevelScreen : MonoBehaviour
         return fruitTween;
     }
 
-    public СhaseMover СhaseFruitTo(Vector3 startPosition, Transform destination, int elementId)
+    public ChaseMover СhaseFruitTo(Vector3 startPosition, Transform destination, int elementId)
     {
         GameObject spriteObject = new GameObject("GoFruitTo");
         MatchElement element = SingletonBehaviour<GameGlobals>
@@ -1428,7 +1428,7 @@ public class LevelScreen : MonoBehaviour
         SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.FlyFruitsCount += 1;
         // The piece chases a Transform instead of following a fixed path. FlyFruitsCount is
         // balanced in OnCatch.
-        СhaseMover mover = СhaseMover.Create(spriteObject, destination, 6f);
+        ChaseMover mover = ChaseMover.Create(spriteObject, destination, 6f);
         mover.OnCatch += delegate(GameObject gameObject, Transform transform)
         {
             SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.FlyFruitsCount -= 1;

@@ -5,16 +5,16 @@ using UnityEngine;
 /// Moves its object straight toward a target Transform at a fixed speed, following the target as
 /// it moves. On arrival it raises OnCatch once and removes itself; the object stays.
 /// </summary>
-public class СhaseMover : MonoBehaviour
+public class ChaseMover : MonoBehaviour
 {
     public event Action<GameObject, Transform> OnCatch;
 
     private Transform _target;
     private float _speed;
 
-    public static СhaseMover Create(GameObject chaser, Transform target, float speed)
+    public static ChaseMover Create(GameObject chaser, Transform target, float speed)
     {
-        var mover = chaser.AddComponent<СhaseMover>();
+        var mover = chaser.AddComponent<ChaseMover>();
         mover._target = target;
         mover._speed = speed;
         return mover;
