@@ -82,8 +82,8 @@ public class AddonManager
             if (_playerMoved)
             {
                 _playerMoved = false;
-                Portals.FieldСalmDown();
-                Elevators.FieldСalmDown();
+                Portals.FieldCalmDown();
+                Elevators.FieldCalmDown();
             }
         }
 

@@ -73,7 +73,7 @@ public class Elevator : MonoBehaviour
     /// Moves the gameplay pieces on the ring that move on the elevator to the next node not held by
     /// one that does not. A ring holding an element that blocks the elevator stays where it is this turn.
     /// </summary>
-    public void FieldСalmDown()
+    public void FieldCalmDown()
     {
         if (Nodes.Any(node => node.Cell.Elements.Any(elm => elm.BlockElevator)))
             return;

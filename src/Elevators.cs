@@ -34,9 +34,9 @@ public class Elevators : Addon
         ElevatorsList.ForEach(el => el.CreateSwitcher());
     }
 
-    public void FieldСalmDown()
+    public void FieldCalmDown()
     {
-        ElevatorsList.ForEach(el => el.FieldСalmDown());
+        ElevatorsList.ForEach(el => el.FieldCalmDown());
         GameGlobals.Instance.CurrentLevel.IsFieldDirty = true;
     }
 }

@@ -129,7 +129,7 @@ public class Portals : Addon
         return true;
     }
 
-    public void FieldСalmDown()
+    public void FieldCalmDown()
     {}
 
     public PortalIn GetIn( Match3.MatchCell out_ )
