@@ -120,12 +120,12 @@ public class MatchElement : MonoBehaviour
     }
 
     [SerializeField]
-    private bool _сrashBeside;
+    private bool _crashBeside;
 
     public bool CrashBeside
     {
-        get { return _сrashBeside; }
-        set { _сrashBeside = value; }
+        get { return _crashBeside; }
+        set { _crashBeside = value; }
     }
 
     [SerializeField]
