@@ -2,12 +2,11 @@ using Match3;
 using UnityEngine;
 
 /// <summary>
-/// A piece that reverses an Elevator when something breaks beside it. RightOrLeft true means
-/// counterclockwise.
+/// A piece that reverses an Elevator when something breaks beside it.
 /// </summary>
 public class MatchElementSwitcher : MatchElement
 {
-    [SerializeField] public bool RightOrLeft;
+    [SerializeField] public bool CounterClockWise;
 
     public Elevator Elevator { get; set; }
 
@@ -21,17 +20,17 @@ public class MatchElementSwitcher : MatchElement
             var renderer = gameObject.GetComponent<SpriteRenderer>();
             renderer.sprite = WonderSprite;
         }
-        RightOrLeft = true;
+        CounterClockWise = true;
     }
 
     public override void OnCrachBeside()
     {
         base.OnCrachBeside();
         // Flips even when no Elevator is attached, so the state can change while nothing rotates.
-        RightOrLeft = !RightOrLeft;
+        CounterClockWise = !CounterClockWise;
         if (Elevator != null)
         {
-            if (RightOrLeft)
+            if (CounterClockWise)
             {
                 if (WonderSprite != null)
                 {
