@@ -12,8 +12,7 @@ public class Portals : Addon
 
     public override void Initialize( AddonManager manager, Match3.MatchLevel level )
     {
-        Portal[] portals = level.GetComponentsInChildren<Portal>();
-        portalsList.AddRange( portals );
+        portalsList.AddRange( level.GetComponentsInChildren<Portal>() );
 
         base.Initialize( manager, level );
 
@@ -88,7 +87,7 @@ public class Portals : Addon
         if (cellIn == null || cellOut == null)
             return false;
 
-        var f = path[0];
+        var first = path[0];
 
         // Both loops share one enumerator. The first stops at cellIn, and the second resumes after
         // it, so pathOut starts at the cell following the entry.
@@ -117,7 +116,7 @@ public class Portals : Addon
 
         // The first leg starts at the path's first cell. Only when it completes is the receiver
         // hidden, placed at the exit, shown and moved along the rest.
-        f.MoveFirstPass( pathIn.ToArray(), receiver, 0.05f ).OnComplete(() =>
+        first.MoveFirstPass( pathIn.ToArray(), receiver, 0.05f ).OnComplete(() =>
         {
             receiver.SetVisible( false );
             receiver.MoveTo( cellOut.BrickPosition + new Vector3( 0, 0.7f, 0.1f ) );
