@@ -129,8 +129,7 @@ public class Portal : MonoBehaviour
         if (_outs.All( o => o.Cell != out_ ))
             return null;
 
-        IEnumerable<PortalPair> list = _links.Where( lnk => lnk.Value.Cell == out_ );
-        return list.Select( i => i.Key ).ToList();
+        return _links.Where( lnk => lnk.Value.Cell == out_ ).Select( i => i.Key ).ToList();
     }
 
     public List<Match3.MatchCell> GetInsCells(Match3.MatchCell out_)
@@ -138,8 +137,7 @@ public class Portal : MonoBehaviour
         if (_outs.All(o => o.Cell != out_))
             return null;
 
-        IEnumerable<PortalPair> list = _links.Where(lnk => lnk.Value.Cell == out_);
-        return list.Select(i => i.Key.Cell).ToList();
+        return _links.Where(lnk => lnk.Value.Cell == out_).Select(i => i.Key.Cell).ToList();
     }
 
     public PortalIn GetIn( Match3.MatchCell out_ )
