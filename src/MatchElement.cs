@@ -669,10 +669,10 @@ public class MatchElement : MonoBehaviour
             var tb = TimeBomb.Create(gameObject, 1, "wonder");
             tb.OnComplete += obj =>
             {
-                var obe = obj.GetComponent<MatchElement>();
-                if (obe != null)
+                var element = obj.GetComponent<MatchElement>();
+                if (element != null)
                 {
-                    obj.GetComponent<SpriteRenderer>().sprite = obe.DefaultSprite;
+                    obj.GetComponent<SpriteRenderer>().sprite = element.DefaultSprite;
                 }
             };
         }
