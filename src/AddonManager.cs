@@ -87,7 +87,7 @@ public class AddonManager
             }
         }
 
-        Bot.FieldСalmDown();
+        Bot.FieldCalmDown();
     }
 
     public void LevelFinish()

@@ -45,7 +45,7 @@ public class BotAI : Addon
     /// Called on every quiet frame. In bot mode (key B) the bot makes a move once the field has
     /// been quiet for a second, when the player could move too.
     /// </summary>
-    public bool FieldСalmDown()
+    public bool FieldCalmDown()
     {
         if (!SingletonBehaviour<GameGlobals>.Instance.BotStatistic.Mode || Manager.Monsters.AnyFeedback)
             return false;
