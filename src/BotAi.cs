@@ -140,8 +140,8 @@ public class BotAI : Addon
         foreach (var cell in info.Primary.NeighborsCross)
         {
             if (cell == null || !cell.IsEnabled || cell.Atacked) continue;
-            var atrager = MatchLevel.CheckMoveQuad(info.Primary, cell);
-            if (!(atrager is null))
+            var quad = MatchLevel.CheckMoveQuad(info.Primary, cell);
+            if (!(quad is null))
             {
                 info.Secondary = cell;
                 return;
@@ -466,21 +466,21 @@ public class BotAI : Addon
         return value;
     }
 
-    public void GetUpDownValue(MatchCell cell, out float P, out float B)
+    public void GetUpDownValue(MatchCell cell, out float top, out float bottom)
     {
         // Index 0 is for Destination, 1 for Panda and Puncake, and 2 for every other strategy,
         // including None.
-        P = Settings.Top[2];
-        B = Settings.Bottom[2];
+        top = Settings.Top[2];
+        bottom = Settings.Bottom[2];
         if (StrategiType == BotStrategiType.Destination)
         {
-            P = Settings.Top[0];
-            B = Settings.Bottom[0];
+            top = Settings.Top[0];
+            bottom = Settings.Bottom[0];
         }
         else if (StrategiType == BotStrategiType.Panda || StrategiType == BotStrategiType.Puncake)
         {
-            P = Settings.Top[1];
-            B = Settings.Bottom[1];
+            top = Settings.Top[1];
+            bottom = Settings.Bottom[1];
         }
     }
 
@@ -582,7 +582,7 @@ public class BotAI : Addon
             return 0f;
 
         var cellsWithVirus = Level.SelectCells(cls => cls.Elements.Any(elm => elm.Virus));
-        float sorce = 0f;
+        float score = 0f;
         // Example: MaxVerticalFactors 10, HorizontalIncriment 1, VerticalDecriment 1 and
         // LevelWidth 8 give max 18. A virus at IndY 2, three columns away, gives result 8 + 3 = 11
         // and adds 7 * t3. MinHorizontalFactors cancels out in the difference.
@@ -594,9 +594,9 @@ public class BotAI : Addon
             float chvF = Settings.MinHorizontalFactors + cell.IndX * Settings.HorizontalIncriment;
             var result = vF + Mathf.Abs(hvF - chvF);
             // EvaluationCell multiplies this sum by t3 again.
-            sorce += (max - result) * t3 ;
+            score += (max - result) * t3 ;
         }
-        return sorce;
+        return score;
     }
 
     public bool IsLevelDestinationCells(MatchCell cell)
