@@ -1258,7 +1258,7 @@ public class BotAI : Addon
 
         var elm = cell.Elements.FirstOrDefault(e => e.Layer == FieldLayersType.Gameplay);
         // Specials under a blocker or virus do not count, so their chains are not followed.
-        if (elm == null || elm.DestroyEffect == SelfDestroyEffects.None || (int)elm.DestroyEffect == 0)
+        if (elm == null || elm.DestroyEffect == SelfDestroyEffects.None || elm.DestroyEffect == SelfDestroyEffects.Simple)
             return null;
 
         if (cell.Elements.Any(e => e.BlockerLevel > 0 || e.Virus == true))
