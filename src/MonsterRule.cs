@@ -67,7 +67,7 @@ public class MonsterRule
     [SerializeField] public List<Point> Locations = new List<Point>();
     [SerializeField] public bool RandomLocations;
     [SerializeField] public int NumberOfRepetitions = 100;
-    [SerializeField]public int Сhance = 100;
+    [SerializeField]public int Chance = 100;
     private int RuleLocationStep { get; set; }
 
     public int ActivateId { get; set; }
