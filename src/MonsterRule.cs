@@ -74,7 +74,7 @@ public class MonsterRule
 
     public MatchCell ActivateCell { get; set; }
 
-    readonly private List<MatchCell> _destroyedList = new List<MatchCell>();
+    readonly private List<MatchCell> _pickedCells = new List<MatchCell>();
 
     /// <summary>
     /// Resets per-activation state. For DestroyElement it also rolls how many cells to destroy,
@@ -84,7 +84,7 @@ public class MonsterRule
     {
         ActivateId = -1;
         ActivateCell = null;
-        _destroyedList.Clear();
+        _pickedCells.Clear();
         if(Feedback==FeedbackType.DestroyElement)
         ElementsCount = RandomHelper.Int(DestroyElementsMin, DestroyElementsMax);
     }
@@ -121,7 +121,7 @@ public class MonsterRule
                 {
                     var generateItem = RandomHelper.Any(GenerateElements);
                     // Clearing here means AnyPoint avoids only cells picked within this batch.
-                    _destroyedList.Clear();
+                    _pickedCells.Clear();
                     for (var i = 0; i < generateItem.Value; i++)
                     {
                         var res = DoFeedback(generateItem.Key);
@@ -160,9 +160,9 @@ public class MonsterRule
                 for (int i = 15; i > 0; i--)
                 {
                     cell = Monster.GetRandomValidateCellWithOutId(generateId);
-                    if (cell != null && !_destroyedList.Contains(cell) && !cell.Atacked && !cell.IsEmpty)
+                    if (cell != null && !_pickedCells.Contains(cell) && !cell.Atacked && !cell.IsEmpty)
                     {
-                        _destroyedList.Add(cell);
+                        _pickedCells.Add(cell);
                         break;
                     }
                     // Clears the rejected cell so a failed last try returns no target.
@@ -349,7 +349,7 @@ public class MonsterRule
             case FeedbackType.BreakCombination:
                 // Scans the whole board for a possible combination of at least 3 cells. A
                 // candidate is rejected if any of its cells was taken earlier or fails
-                // Monster.ValidateCell. The accepted cells go into _destroyedList, so with
+                // Monster.ValidateCell. The accepted cells go into _pickedCells, so with
                 // ElementsCount above 1 each call breaks a different combination.
                 var allCells = SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.SelectCells(null);
                 List<MatchCell> breakCell = null;
@@ -357,20 +357,20 @@ public class MonsterRule
                 {
                     breakCell = SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.CombinationIsPosible(cross);
                     if (breakCell == null || breakCell.Count < 3) continue;
-                    var isValidate = false;
+                    var rejected = false;
                     foreach (var n in breakCell)
                     {
-                        if (_destroyedList.Contains(n) || !Monster.ValidateCell(n))
-                            isValidate = true;
+                        if (_pickedCells.Contains(n) || !Monster.ValidateCell(n))
+                            rejected = true;
                     }
-                    if (isValidate)
+                    if (rejected)
                     {
                         breakCell = null;
                     }
                         
                     if (breakCell != null)
                     {
-                        _destroyedList.AddRange(breakCell);
+                        _pickedCells.AddRange(breakCell);
                         break;
                     }
                 }
