@@ -238,9 +238,8 @@ public class Monster : MonoBehaviour
 		// that both match one element hit twice.
 		foreach ( IntPairS damageElement in DamageElements )
 		{
-			var def = damageElement;
 			MatchElement dElement = GameGlobals.Instance.Elements.Pool.FirstOrDefault( elm => 
-				elm.InternalId == def.Key );
+				elm.InternalId == damageElement.Key );
 			if ( dElement == null )
 			{
 				continue;
@@ -386,7 +385,6 @@ public class Monster : MonoBehaviour
 			return;
 		
 		var toRemove = new List<MonsterRule>();
-		int c = 0;
 		
 		foreach ( MonsterRule r in Rulez )
 		{
@@ -474,8 +472,6 @@ public class Monster : MonoBehaviour
 					toRemove.Add( r );
 				}
 			}
-			
-			++c;
 		}
 
 		// Removal is deferred because changing Rulez inside the foreach above would throw.
