@@ -536,10 +536,10 @@ public class Monster : MonoBehaviour
 		if ( cell == null || !cell.IsEnabled || cell.IsBlocked || cell.Atacked || cell.IsEmpty )
 			return false;
 		
-		// && binds tighter than ||, so the last clause rejects only effects that are nonzero and
-		// neither None nor Destination.
+		// && binds tighter than ||, so the last clause rejects only effects that are neither Simple,
+		// None nor Destination.
 		if (cell.Elements.Any(elm => elm.Layer == FieldLayersType.Special || elm.Layer == FieldLayersType.LockedVirus || elm.Unbreak || elm.Virus
-		    || elm.NeedDestination || elm.NoShufle || elm.Antivirus || elm.IsMoved || elm.AutoDestroy || elm.DestroyEffect != 0 && elm.DestroyEffect != SelfDestroyEffects.None && elm.DestroyEffect != SelfDestroyEffects.Destination))
+		    || elm.NeedDestination || elm.NoShufle || elm.Antivirus || elm.IsMoved || elm.AutoDestroy || elm.DestroyEffect != SelfDestroyEffects.Simple && elm.DestroyEffect != SelfDestroyEffects.None && elm.DestroyEffect != SelfDestroyEffects.Destination))
 			return false;
 
 		return true;
