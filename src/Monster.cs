@@ -639,12 +639,12 @@ public class Monster : MonoBehaviour
 		while ( dst == null )
 		{
 			// Each direction is tried at most once, so the loop ends after four misses with null.
-			var foo = dirs.Where( p => !p.Value ).Select( p => p.Key ).ToList();
-			if ( foo.Count == 0 )
+			var untried = dirs.Where( p => !p.Value ).Select( p => p.Key ).ToList();
+			if ( untried.Count == 0 )
 			{
 				return null;
 			}
-			Zenrevik.Directions.DirectionTypes r = RandomHelper.Any( foo );
+			Zenrevik.Directions.DirectionTypes r = RandomHelper.Any( untried );
 			dirs[ r ] = true;
 			// Neighbors is indexed by the enum's numeric value, so its order must match
 			// DirectionTypes.
