@@ -390,15 +390,15 @@ public class Monsters : Addon
 
         // Starting below any Time.time value means that if no monster was ever hit, the first one
         // in Active is chosen.
-        float LastDamageTime = -1f;
+        float latestDamageTime = -1f;
         int indx = 0;
         int iter = 0;
         // The monster hit most recently keeps taking damage, so hits stay on one target.
         foreach(var monster in damagedMonsters)
         {
-            if(monster.LastDamageTime > LastDamageTime)
+            if(monster.LastDamageTime > latestDamageTime)
             {
-                LastDamageTime = monster.LastDamageTime;
+                latestDamageTime = monster.LastDamageTime;
                 indx = iter;
             }
             iter ++;
