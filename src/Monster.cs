@@ -238,9 +238,8 @@ public class Monster : MonoBehaviour
 		// that both match one element hit twice.
 		foreach ( IntPairS damageElement in DamageElements )
 		{
-			var def = damageElement;
 			MatchElement dElement = GameGlobals.Instance.Elements.Pool.FirstOrDefault( elm => 
-				elm.InternalId == def.Key );
+				elm.InternalId == damageElement.Key );
 			if ( dElement == null )
 			{
 				continue;
@@ -386,7 +385,6 @@ public class Monster : MonoBehaviour
 			return;
 		
 		var toRemove = new List<MonsterRule>();
-		int c = 0;
 		
 		foreach ( MonsterRule r in Rulez )
 		{
@@ -474,8 +472,6 @@ public class Monster : MonoBehaviour
 					toRemove.Add( r );
 				}
 			}
-			
-			++c;
 		}
 
 		// Removal is deferred because changing Rulez inside the foreach above would throw.
@@ -540,10 +536,10 @@ public class Monster : MonoBehaviour
 		if ( cell == null || !cell.IsEnabled || cell.IsBlocked || cell.Atacked || cell.IsEmpty )
 			return false;
 		
-		// && binds tighter than ||, so the last clause rejects only effects that are nonzero and
-		// neither None nor Destination.
+		// && binds tighter than ||, so the last clause rejects only effects that are neither Simple,
+		// None nor Destination.
 		if (cell.Elements.Any(elm => elm.Layer == FieldLayersType.Special || elm.Layer == FieldLayersType.LockedVirus || elm.Unbreak || elm.Virus
-		    || elm.NeedDestination || elm.NoShufle || elm.Antivirus || elm.IsMoved || elm.AutoDestroy || elm.DestroyEffect != 0 && elm.DestroyEffect != SelfDestroyEffects.None && elm.DestroyEffect != SelfDestroyEffects.Destination))
+		    || elm.NeedDestination || elm.NoShufle || elm.Antivirus || elm.IsMoved || elm.AutoDestroy || elm.DestroyEffect != SelfDestroyEffects.Simple && elm.DestroyEffect != SelfDestroyEffects.None && elm.DestroyEffect != SelfDestroyEffects.Destination))
 			return false;
 
 		return true;
@@ -643,12 +639,12 @@ public class Monster : MonoBehaviour
 		while ( dst == null )
 		{
 			// Each direction is tried at most once, so the loop ends after four misses with null.
-			var foo = dirs.Where( p => !p.Value ).Select( p => p.Key ).ToList();
-			if ( foo.Count == 0 )
+			var untried = dirs.Where( p => !p.Value ).Select( p => p.Key ).ToList();
+			if ( untried.Count == 0 )
 			{
 				return null;
 			}
-			Zenrevik.Directions.DirectionTypes r = RandomHelper.Any( foo );
+			Zenrevik.Directions.DirectionTypes r = RandomHelper.Any( untried );
 			dirs[ r ] = true;
 			// Neighbors is indexed by the enum's numeric value, so its order must match
 			// DirectionTypes.
