@@ -9,7 +9,7 @@ using Match3;
 /// </summary>
 public class Tutorial001_1 : Tutorial
 {
-    private GameObject maskrGO = null;
+    private GameObject ringMask = null;
     /// <summary>
     /// Both steps use index 2, which puts the popup at y = 160.
     /// </summary>
@@ -67,10 +67,10 @@ public class Tutorial001_1 : Tutorial
         // Update.
         var monster = GameGlobals.Instance.CurrentLevel.Addons.Monsters.Active[0];
         MonstersList.Add(monster);
-        maskrGO = Instantiate(RingMask);
-        maskrGO.transform.SetParent(Fade.transform);
-        maskrGO.transform.localScale = new Vector3(2F, 2F, 2F);
-        FadeElements.Add(maskrGO);
+        ringMask = Instantiate(RingMask);
+        ringMask.transform.SetParent(Fade.transform);
+        ringMask.transform.localScale = new Vector3(2F, 2F, 2F);
+        FadeElements.Add(ringMask);
 
         // The masks and hands stay hidden until the popup has finished showing.
         CloseAllFadeElements();
@@ -153,10 +153,10 @@ public class Tutorial001_1 : Tutorial
 
             var monster = GameGlobals.Instance.CurrentLevel.Addons.Monsters.Active[0];
             MonstersList.Add(monster);
-            maskrGO = Instantiate(RingMask);
-            maskrGO.transform.SetParent(Fade.transform);
-            maskrGO.transform.localScale = new Vector3(2F, 2F, 2F);
-            FadeElements.Add(maskrGO);
+            ringMask = Instantiate(RingMask);
+            ringMask.transform.SetParent(Fade.transform);
+            ringMask.transform.localScale = new Vector3(2F, 2F, 2F);
+            FadeElements.Add(ringMask);
 
             foreach (var cellt in ActiveCellList)
             {
@@ -230,14 +230,14 @@ public class Tutorial001_1 : Tutorial
     /// </summary>
     public void Update()
     {
-        if (maskrGO == null)
+        if (ringMask == null)
             return;
 
         var monster = GameGlobals.Instance.CurrentLevel.Addons.Monsters.Active[0];
         Vector3 size = SkeletalAnimationTools.GetSize(monster.Animation);
-        maskrGO.GetComponent<RectTransform>().offsetMax = new Vector2(0F, size.y * 100F + 50F);
-        maskrGO.GetComponent<RectTransform>().offsetMin = new Vector2(-(size.y * 100F + 50F), 0F);
-        maskrGO.transform.position = monster.transform.position;
-        maskrGO.transform.position = new Vector3(maskrGO.transform.position.x + size.x / 6F, maskrGO.transform.position.y + size.y / 2F, maskrGO.transform.position.z);
+        ringMask.GetComponent<RectTransform>().offsetMax = new Vector2(0F, size.y * 100F + 50F);
+        ringMask.GetComponent<RectTransform>().offsetMin = new Vector2(-(size.y * 100F + 50F), 0F);
+        ringMask.transform.position = monster.transform.position;
+        ringMask.transform.position = new Vector3(ringMask.transform.position.x + size.x / 6F, ringMask.transform.position.y + size.y / 2F, ringMask.transform.position.z);
     }
 }
