@@ -38,7 +38,6 @@ public class Tutorial002_1 : Tutorial
         ringMask.GetComponent<RectTransform>().offsetMax = new Vector2(0F, 130F);
         ringMask.GetComponent<RectTransform>().offsetMin = new Vector2(-130F, 0F);
         ringMask.transform.position = skill.InitialPosition;
-        ringMask.transform.position = new Vector3(ringMask.transform.position.x, ringMask.transform.position.y, ringMask.transform.position.z);
         FadeElements.Add(ringMask);
 
         var pos = Hands[0].transform.position;
