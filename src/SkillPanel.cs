@@ -50,13 +50,13 @@ public class SkillPanel : BaseSkills
         if (currentIdScreen != TypeScreen.ALL_VIEWER) return;
 
         int spacing = -115;
-        int pLeft = -76;
+        int pTop = -76;
 
         for (int i = 0; i < 3; i++)
         {
             GameObject skillButton = Instantiate(SkillButton.gameObject);
             skillButton.transform.SetParent(transform);
-            skillButton.transform.localPosition = new Vector3(spacing, pLeft, 0);
+            skillButton.transform.localPosition = new Vector3(spacing, pTop, 0);
             skillButton.transform.localScale = new Vector3(1f, 1f, 1f);
             SkillsButtons.Add(skillButton.GetComponentInChildren<SkillButton>());
             spacing += 115;
@@ -275,8 +275,7 @@ public class SkillPanel : BaseSkills
         SkeletonGraphic sAnimation = fairyAnimation.GetComponent<SkeletonGraphic>();
         sAnimation.startingLoop = true;
         sAnimation.startingAnimation = "idle";
-        var aState = sAnimation.AnimationState;
-        aState.SetAnimation(0, "idle", true);
+        sAnimation.AnimationState.SetAnimation(0, "idle", true);
 
         sAnimation.transform.SetParent(CharacterButton.transform);
         sAnimation.transform.localScale = new Vector3(2.7f, 2.7f, 2.7f);
@@ -290,12 +289,12 @@ public class SkillPanel : BaseSkills
         // Black at alpha 0 hides this instance. Tutorial and blocked fairies draw it as solid
         // black.
         if(!Model.Tutorial)
-            sAnimation.GetComponent<SkeletonGraphic>().color = new Color(0, 0, 0, 0);
+            sAnimation.color = new Color(0, 0, 0, 0);
         else
-            sAnimation.GetComponent<SkeletonGraphic>().color = new Color(0, 0, 0, 1);
+            sAnimation.color = new Color(0, 0, 0, 1);
 
          if(Model.Blocked)
-             sAnimation.GetComponent<SkeletonGraphic>().color = new Color(0, 0, 0, 1);
+             sAnimation.color = new Color(0, 0, 0, 1);
          else
          {
              // Only unblocked fairies get this second instance at index 1, so Count > 1 means the
@@ -467,8 +466,7 @@ public class SkillPanel : BaseSkills
        fairyLAnimation = fairyAnimation.GetComponent<SkeletonGraphic>();
        fairyLAnimation.startingLoop = true;
        fairyLAnimation.startingAnimation = "idle";
-       var aState = fairyLAnimation.AnimationState;
-       aState.SetAnimation(0, "idle", true);
+       fairyLAnimation.AnimationState.SetAnimation(0, "idle", true);
 
        DestroebleObjects.Add(fairyAnimation);
        return fairyAnimation;
@@ -571,8 +569,7 @@ public class SkillPanel : BaseSkills
         if(FairyOpenEffect!=null)
         {
             FairyOpenEffect.SetActive(true);
-            var a = FairyOpenEffect.GetComponent<ParticleSystem>();
-            a.Play();
+            FairyOpenEffect.GetComponent<ParticleSystem>().Play();
         }
         TimeBomb.Create(gameObject, 1f, "unlock_fairy").OnComplete += (a) =>
         {
