@@ -132,7 +132,7 @@ using Button = UnityEngine.UI.Button;
                     // Level 0 reads Levels[0].
                     if (!Model.Levels[Model.Level != 0 ? Model.Level - 1 : Model.Level].MoveUnlimit)
                     {
-                        // A limit of 0 still shows the counter here; ChangeMovie shows it only for
+                        // A limit of 0 still shows the counter here; ChangeMoves shows it only for
                         // a limit above 0, so a zero limit is shown on a step change and hidden on
                         // a move.
                         if (Model.Levels[Model.Level != 0 ? Model.Level - 1 : Model.Level].MoveLimitCount > -1)
@@ -213,12 +213,12 @@ using Button = UnityEngine.UI.Button;
 
                     // The LockedVirus element is read again after Explode. A YetiFirst element is
                     // passed to SlippingEtty after the same delay.
-                    var eltNogame = _cell.Element(FieldLayersType.LockedVirus);
-                    if (eltNogame != null)
-                        if (eltNogame.Family == "YetiFirst")
+                    var virusElement = _cell.Element(FieldLayersType.LockedVirus);
+                    if (virusElement != null)
+                        if (virusElement.Family == "YetiFirst")
                             TimeBomb.Create(_cell.gameObject, duration, "mWandPause").OnComplete += cl =>
                             {
-                                SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.SlippingEtty(eltNogame);
+                                SingletonBehaviour<GameGlobals>.Instance.CurrentLevel.SlippingEtty(virusElement);
                             };
 
                    
@@ -318,11 +318,11 @@ using Button = UnityEngine.UI.Button;
             if (currentIdScreen == TypeScreen.DOWN_VIEWER)
             {
                 // Dropped first, so a button updated again is not subscribed twice.
-                Model.OnCharging -= OnCkillCharging;
+                Model.OnCharging -= OnSkillCharging;
                 Model.OnChargingComplete -= OnSkillCharged;
                 Model.OnAction -= OnSkillAction;
                 Model.OnExecute -= ActivateSkill;
-                Model.OnCharging += OnCkillCharging;
+                Model.OnCharging += OnSkillCharging;
                 Model.OnChargingComplete += OnSkillCharged;
                 Model.OnAction += OnSkillAction;
                 Model.OnExecute += ActivateSkill;
@@ -360,7 +360,7 @@ using Button = UnityEngine.UI.Button;
                                         SkillPowerPassiveAtack.GetComponent<ParticleSystem>().Play();
         }
 
-        private void OnCkillCharging()
+        private void OnSkillCharging()
         {
             // Only one pulse runs at a time. It scales to 2x and back, 0.25 s each way, and
             // charging events during those 0.5 s are ignored.
@@ -419,15 +419,15 @@ using Button = UnityEngine.UI.Button;
                 renderer.color = new Color(1f, 1f, 1f, 0f);
                 renderer.sortingOrder = 10;
 
-                var unlockEffect1 = Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.skillPassiveAttack);
+                var shieldEffect = Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.skillPassiveAttack);
                 // One effect is parented to the shield and goes away with it. The other sits on
                 // the button.
-                unlockEffect1.transform.SetParent(spriteObj.transform);
-                unlockEffect1.transform.position = spriteObj.transform.position;
+                shieldEffect.transform.SetParent(spriteObj.transform);
+                shieldEffect.transform.position = spriteObj.transform.position;
 
-                var unlockEffect2 = Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.skillPassiveAttack);
-                unlockEffect2.transform.SetParent(transform);
-                unlockEffect2.transform.position = transform.position;
+                var buttonEffect = Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.skillPassiveAttack);
+                buttonEffect.transform.SetParent(transform);
+                buttonEffect.transform.position = transform.position;
 
                 renderer.DOColor(new Color(1f, 1f, 1f, 1f), 1f).SetLoops(2, LoopType.Yoyo).Play().OnComplete(() =>
                 {
@@ -452,7 +452,7 @@ using Button = UnityEngine.UI.Button;
             OnPoweredComplete = null;
             if (Model != null)
             {
-                Model.OnCharging -= OnCkillCharging;
+                Model.OnCharging -= OnSkillCharging;
                 Model.OnChargingComplete -= OnSkillCharged;
                 Model.OnAction -= OnSkillAction;
                 Model.OnExecute -= ActivateSkill;
@@ -460,11 +460,11 @@ using Button = UnityEngine.UI.Button;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillActivate -= ParticleOn;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillDeactive -= ParticleOff;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnUpdateSkill -= UpdateSkill;
-            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUserMove -= ChangeMovie;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUserMove -= ChangeMoves;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnGameStepCount -= ChangeGameStep;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSetPicture -= ChangeIcon;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnActivateBooster -= ActivateBooster;
-            SingletonBehaviour<GameGlobals>.Instance.Skills.OnClearBooster -= ClrarActiveBooster;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnClearBooster -= ClearActiveBooster;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnOpenedSkill -= PlayUnlockSkillEffect;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnErrorEffect -= ErrorEffect;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnMagicWandEffect -= ShowMagicWandEffect;
@@ -507,11 +507,11 @@ using Button = UnityEngine.UI.Button;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillActivate += ParticleOn;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSkillDeactive += ParticleOff;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnUpdateSkill += UpdateSkill;
-            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUserMove += ChangeMovie;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnUserMove += ChangeMoves;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnGameStepCount += ChangeGameStep;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnSetPicture += ChangeIcon;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnActivateBooster += ActivateBooster;
-            SingletonBehaviour<GameGlobals>.Instance.Skills.OnClearBooster += ClrarActiveBooster;
+            SingletonBehaviour<GameGlobals>.Instance.Skills.OnClearBooster += ClearActiveBooster;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnOpenedSkill += PlayUnlockSkillEffect;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnErrorEffect += ErrorEffect;
             SingletonBehaviour<GameGlobals>.Instance.Skills.OnMagicWandEffect += ShowMagicWandEffect;
@@ -617,7 +617,7 @@ using Button = UnityEngine.UI.Button;
                 Count.SetActive(false);
                 Locker.SetActive(false);
 
-                var butt = GetComponent<Button>();
+                var button = GetComponent<Button>();
 
                 // Non-powerups are drawn fully opaque. Powerups are tinted with the given color
                 // instead.
@@ -625,7 +625,7 @@ using Button = UnityEngine.UI.Button;
                     GetComponent<CanvasGroup>().alpha = 1f;
                 else GetComponent<CanvasRenderer>().SetColor(cColor);
 
-                butt.enabled = true;
+                button.enabled = true;
 
                 if (NameSkill != null)
                     NameSkill.text = Model.Id == null ? Localization.GetLocalizedString("key_addskillname") : Utils.ConvertKey(Model.Name);
@@ -667,9 +667,9 @@ using Button = UnityEngine.UI.Button;
             }
         }
 
-        private void SetFade(float intensive)
+        private void SetFade(float alpha)
         {
-            gameObject.GetComponent<SpriteRenderer>().DOFade(intensive, 0.25f).Play();
+            gameObject.GetComponent<SpriteRenderer>().DOFade(alpha, 0.25f).Play();
         }
 
         public void OnClickSkillButton()
@@ -710,7 +710,7 @@ using Button = UnityEngine.UI.Button;
                         }
         }
 
-        private void ChangeMovie(string name, Skill skill)
+        private void ChangeMoves(string name, Skill skill)
         {
             if (Model != null && name == Model.Id && StepCounter != null && skill != null)
             {
@@ -733,7 +733,7 @@ using Button = UnityEngine.UI.Button;
 
             UpdateSkillButton(polimorfskill, currentIdScreen, cColor);
 
-            OnCkillCharging();
+            OnSkillCharging();
             ActivateSkill(polimorfskill);
         }
 
@@ -795,7 +795,7 @@ using Button = UnityEngine.UI.Button;
             SkillUnlockEffect.Play(true);
         }
 
-        private void ClrarActiveBooster(string skillid)
+        private void ClearActiveBooster(string skillid)
         {
             if (Model == null) return;
             if (Model.Id != skillid) return;
@@ -811,7 +811,7 @@ using Button = UnityEngine.UI.Button;
             if (Model.Id != skillid) return;
 
             // An active booster hides its count and shows the particle and the approval mark.
-            // Otherwise the count is shown and both are hidden, the same as ClrarActiveBooster.
+            // Otherwise the count is shown and both are hidden, the same as ClearActiveBooster.
             if (Model.BoosterActive)
             {
                 if (SkillParticle != null) SkillParticle.SetActive(true);
