@@ -11,7 +11,7 @@ using UnityEngine;
 /// </summary>
 public class PowerUpBomb : Skill
 {
-    protected Match3.MatchCell _cell;
+    protected MatchCell _cell;
     protected readonly List<MatchCell> _cross = new List<MatchCell>();
 
     public PowerUpBomb()
@@ -85,11 +85,11 @@ public class PowerUpBomb : Skill
 
         if ((Id == "PowerUpBomb" && SkillType == SkillsType.Powerup) || (Id == "BoosterBomb" && SkillType == SkillsType.Booster))
         {
-            foreach (var elemts in _cell.Elements[_cell.Elements.Count - 1].ClassicRelation)
+            foreach (var relationId in _cell.Elements[_cell.Elements.Count - 1].ClassicRelation)
             {
                 // FirstOrDefault gives 0 when the relation id is not listed, so the > 0 test keeps
                 // only listed ids.
-                int elementID = Levels[Level - 1].SpecificParameters.PowerBusterMList.FirstOrDefault(el => el == elemts);
+                int elementID = Levels[Level - 1].SpecificParameters.PowerBusterMList.FirstOrDefault(el => el == relationId);
                 if (elementID > 0)
                     crElements.Add(elementID);
             }
@@ -108,17 +108,15 @@ public class PowerUpBomb : Skill
 
             if (Id == "PowerUpPineaple" && SkillType == SkillsType.Powerup)
             {
-                var tmpCell = _cell;
-
                 // The old element id is read before the element is destroyed, and Explode is then
                 // given that id.
-                int pow = _cell.GetElementId(FieldLayersType.Gameplay);
+                int oldElementId = _cell.GetElementId(FieldLayersType.Gameplay);
 
                 _cell.ElementDestroy(FieldLayersType.Gameplay);
 
                 _cell.CreateElementImmediately(_matchElement.InternalId);
 
-                tmpCell.Explode(false, pow);
+                _cell.Explode(false, oldElementId);
             }
             else
             {
