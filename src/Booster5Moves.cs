@@ -18,7 +18,7 @@ public class Booster5Moves : Skill
 
    public void PlayEffect(Transform transform)
     {
-        var obj = (GameObject)(UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.SkillUnlock));
+        var obj = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.SkillUnlock);
         obj.transform.SetParent(transform);
         // A local scale is set after parenting, so the parent's scale still multiplies it.
         obj.transform.localScale = new Vector3(0.2f,0.2f,0.2f);

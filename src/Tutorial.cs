@@ -224,7 +224,7 @@ public class Tutorial : AnimatedPanel
         base.DOHideComplete();
         if (Next != null)
         {
-            var go = Instantiate(Next) as GameObject;
+            var go = Instantiate(Next);
             go.transform.SetParent(transform.parent);
             go.transform.localScale = new Vector3(1F, 1F, 1F);
             go.transform.localPosition = new Vector3(0F, 0F, 0F);
@@ -252,7 +252,7 @@ public class Tutorial : AnimatedPanel
 
     public static Tutorial Create(GameObject prefab, Transform parent)
     {
-        GameObject go = Instantiate(prefab) as GameObject;
+        GameObject go = Instantiate(prefab);
         go.transform.SetParent(parent);
         go.transform.localScale = new Vector3(1F, 1F, 1F);
         go.transform.localPosition = new Vector3(0F, 0F, 0F);

@@ -31,7 +31,7 @@ namespace Assets.Scripts.skills
 
         public void PlayEffect(MatchCell cell)
         {
-            var obj = (GameObject)(UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.SkillUnlock));
+            var obj = UnityEngine.Object.Instantiate(SingletonBehaviour<GameGlobals>.Instance.ParticlesPool.SkillUnlock);
             // Parented to the cell, so the effect moves and is destroyed with it.
             obj.transform.SetParent(cell.transform);
             obj.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
