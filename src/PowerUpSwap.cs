@@ -49,7 +49,7 @@ public class PowerUpSwap : Skill
         {
             _execCell = cell;
             // The area size comes from the skill Level.
-            _quad = GetResct(cell, Level);
+            _quad = GetRect(cell, Level);
             SingletonBehaviour<GameGlobals>.Instance.BlockInput = true;
             SingletonBehaviour<GameGlobals>.Instance.Skills.SwapBoost(Id, _quad);
             TimeBomb.Create(null, 0.2f, "powerBoostPause").OnComplete += delegate
@@ -159,9 +159,9 @@ public class PowerUpSwap : Skill
 
         return tmpCell;
     }
-    private List<MatchCell> GetResct(MatchCell center, int level)
+    private List<MatchCell> GetRect(MatchCell center, int level)
     {
-        MatchCell star, end;
+        MatchCell start, end;
         List<MatchCell> result = new List<MatchCell>();
 
         // Level 5 widens the reach to 10 steps each way, up to a 21x21 area where the board
@@ -171,19 +171,19 @@ public class PowerUpSwap : Skill
             level = 10;
         }
 
-        star = GetLeftUp(center, level);
+        start = GetLeftUp(center, level);
         end = GetRightDown(center, level);
 
         // Rows go down from the top-left corner while IndY is within end, and each row runs right
         // while IndX is within end; a missing Right neighbour ends that row early.
-        for (var t = star; t != null && t.IndY <= end.IndY; t = star)
+        for (var t = start; t != null && t.IndY <= end.IndY; t = start)
         {
             while (t != null && t.IndX <= end.IndX)
             {
                 result.Add(t);
                 t = t.Neighbors[Directions.Right];
             }
-            star = star.Neighbors[Directions.Down];
+            start = start.Neighbors[Directions.Down];
         }
 
         return result;
