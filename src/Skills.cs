@@ -66,21 +66,21 @@ public class Skills
             {
                 // -1 means no stored value. Free then falls back to DefaultAmount, Purchased to 0,
                 // and Level keeps the prefab value.
-                var skuCountPurchased = GameGlobals.Instance.Profiles.GetInt("skill_count_purchased" + skill.Id, -1);
-                var skuCountFree = GameGlobals.Instance.Profiles.GetInt("skill_count_free" + skill.Id, -1);
-                var skuLevel = GameGlobals.Instance.Profiles.GetInt("skill_level" + skill.Id, -1);
-                if (skuCountFree > -1)
-                    skill.Count.Free = skuCountFree;
+                var storedPurchased = GameGlobals.Instance.Profiles.GetInt("skill_count_purchased" + skill.Id, -1);
+                var storedFree = GameGlobals.Instance.Profiles.GetInt("skill_count_free" + skill.Id, -1);
+                var storedLevel = GameGlobals.Instance.Profiles.GetInt("skill_level" + skill.Id, -1);
+                if (storedFree > -1)
+                    skill.Count.Free = storedFree;
                 else
                     skill.Count.Free = skill.DefaultAmount;
 
-                if (skuCountPurchased > -1)
-                    skill.Count.Purchased = skuCountPurchased;
+                if (storedPurchased > -1)
+                    skill.Count.Purchased = storedPurchased;
                 else
                     skill.Count.Purchased = 0;
 
-                if (skuLevel > -1)
-                    skill.Level = skuLevel;
+                if (storedLevel > -1)
+                    skill.Level = storedLevel;
 
                 // A skill with no stored flag starts blocked.
                 skill.Blocked = GameGlobals.Instance.Profiles.GetBool("skill_blocked" + skill.Id, true);
