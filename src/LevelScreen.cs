@@ -479,19 +479,19 @@ public class LevelScreen : MonoBehaviour
 		}
 	}
 
-	private int SortByStartIndex(InfistrokSystem iap1, InfistrokSystem iap2)
+	private int SortByStartIndex(InfistrokSystem a, InfistrokSystem b)
 	{
-		return iap1.SIndex < iap2.SIndex ? -1 : 1;
+		return a.SIndex < b.SIndex ? -1 : 1;
 	}
 
-	private int SortByWIndex(InfistrokSystem iap1, InfistrokSystem iap2)
+	private int SortByWIndex(InfistrokSystem a, InfistrokSystem b)
 	{
-		return iap1.WIndex < iap2.WIndex ? -1 : 1;
+		return a.WIndex < b.WIndex ? -1 : 1;
 	}
 
-	private int SortByLIndex(InfistrokSystem iap1, InfistrokSystem iap2)
+	private int SortByLIndex(InfistrokSystem a, InfistrokSystem b)
 	{
-		return iap1.LIndex < iap2.LIndex ? -1 : 1;
+		return a.LIndex < b.LIndex ? -1 : 1;
 	}
 
     private void tutorial_load1()
@@ -1162,26 +1162,26 @@ public class LevelScreen : MonoBehaviour
         }
         // Every star ends at scale 1. Stars grow from 0 with an elastic ease; the gift starts at
         // 1, so only its splash shows.
-        var startScale = 0f;
+        var endScale = 0f;
         if (star == BronzeStar)
         {
-            startScale = 1f;
+            endScale = 1f;
             // Only the three stars count towards LevelStarCount; the gift does not.
             GameGlobals.Instance.LevelStarCount += 1;
         }
         else if (star == SilverStar)
         {
-            startScale = 1f;
+            endScale = 1f;
             GameGlobals.Instance.LevelStarCount += 1;
         }
         else if (star == GoldStar)
         {
-            startScale = 1f;
+            endScale = 1f;
             GameGlobals.Instance.LevelStarCount += 1;
         }
         else
         {
-            startScale = 1f;
+            endScale = 1f;
         }
 
         // Without ParticleSplusch the star is still activated and counted, but no sound, splash or
@@ -1201,10 +1201,10 @@ public class LevelScreen : MonoBehaviour
             Sequence sequence = DOTween.Sequence();
             sequence
 				.Append(star
-				.transform.DOScaleX(startScale, 2.5f).SetEase(Ease.OutElastic));
+				.transform.DOScaleX(endScale, 2.5f).SetEase(Ease.OutElastic));
             sequence
 				.Insert(0f, star
-				.transform.DOScaleY(startScale, 2.5f).SetEase(Ease.OutElastic));
+				.transform.DOScaleY(endScale, 2.5f).SetEase(Ease.OutElastic));
             sequence
 				.Play();
         }
@@ -1403,7 +1403,7 @@ public class LevelScreen : MonoBehaviour
         return fruitTween;
     }
 
-    public СhaseMover СhaseFruitTo(Vector3 startPosition, Transform destination, int elementId)
+    public СhaseMover ChaseFruitTo(Vector3 startPosition, Transform destination, int elementId)
     {
         GameObject spriteObject = new GameObject("GoFruitTo");
         MatchElement element = SingletonBehaviour<GameGlobals>

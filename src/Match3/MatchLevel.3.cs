@@ -325,7 +325,7 @@ namespace Match3
                     // The replacement happens on catch, on the caught element's cell at that
                     // moment.
                     SingletonBehaviour<GameGlobals>.Instance.LevelMain
-                      .СhaseFruitTo(elementGameplay.Cell.BrickPosition, cell.transform, magicBallId)
+                      .ChaseFruitTo(elementGameplay.Cell.BrickPosition, cell.transform, magicBallId)
                       .OnCatch += (o, transform1) =>
                       {
                         if (transform1 != null)
