@@ -49,7 +49,7 @@ public class ElmeMexe : MonoBehaviour
         var levelpointstate = SingletonBehaviour<GameGlobals>.Instance.LevelsStatistics[origLevel.Name].State;
         // True for Used or WallPassed. In every fairy branch below it selects the alternate
         // message key.
-        var islevelcompleteornotcomplete =
+        var levelCompleted =
             levelpointstate == LevelPoint.LevelPointStates.Used ||
                levelpointstate == LevelPoint.LevelPointStates.WallPassed;
 
@@ -61,7 +61,7 @@ public class ElmeMexe : MonoBehaviour
             FairyPanel.SetActive(true);
             MonsterPanel.SetActive(false);
 
-            if (islevelcompleteornotcomplete)
+            if (levelCompleted)
             {
                 targetMessage += Localization.GetLocalizedString("key_tutorial_28_1");
             }
@@ -77,7 +77,7 @@ public class ElmeMexe : MonoBehaviour
             FairyPanel.SetActive(true);
             MonsterPanel.SetActive(false);
 
-            if (islevelcompleteornotcomplete)
+            if (levelCompleted)
             {
                 targetMessage += Localization.GetLocalizedString("key_tutorial_28_2");
             }
@@ -93,7 +93,7 @@ public class ElmeMexe : MonoBehaviour
             FairyPanel.SetActive(true);
             MonsterPanel.SetActive(false);
 
-            if (islevelcompleteornotcomplete)
+            if (levelCompleted)
             {
                 targetMessage += Localization.GetLocalizedString("key_tutorial_28_3");
             }
@@ -109,7 +109,7 @@ public class ElmeMexe : MonoBehaviour
             FairyPanel.SetActive(true);
             MonsterPanel.SetActive(false);
 
-            if (islevelcompleteornotcomplete)
+            if (levelCompleted)
             {
                 targetMessage += Localization.GetLocalizedString("key_somedescr");
             }
@@ -344,14 +344,14 @@ public class ElmeMexe : MonoBehaviour
         {
             DestroyedElmeMexeObjects = new List<GameObject>();
             var addedmonsters = new List<string>();
-            var maxinenapel = 6;
+            var iconLimit = 6;
 
             foreach (var monster in monsters)
             {
                 // With more than six monsters, repeated icons are skipped. The count is checked
                 // before adding, so at most seven icons appear. For example, ten monsters with
                 // three distinct icons give three icons.
-                if (monsters.Count > maxinenapel && addedmonsters.Any(ms => ms == monster.Icon.name) || addedmonsters.Count > maxinenapel)
+                if (monsters.Count > iconLimit && addedmonsters.Any(ms => ms == monster.Icon.name) || addedmonsters.Count > iconLimit)
                 {
                     continue;
                 }
