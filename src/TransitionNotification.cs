@@ -20,8 +20,7 @@ public class TransitionNotification : TransitionFocus
         if (prms.Length == 0)
         {
             System.Array.Resize(ref prms, 1);
-            var param = new WinTransitionBase.ParamForInit(){ floatValue = 0f };
-            prms[0] = param;
+            prms[0] = new WinTransitionBase.ParamForInit(){ floatValue = 0f };
         }
 
         // The floatValue of the first param sets the starting local y.
@@ -40,7 +39,6 @@ public class TransitionNotification : TransitionFocus
                 transform.localPosition = new Vector3(transform.localPosition.x + proposedOffest, transform.localPosition.y, transform.localPosition.z);
                 return transform.DOLocalMoveX(0f, 0.5f).SetEase(Ease.OutBack).Play();
             case TransitionType.Hide:
-                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, transform.localPosition.z);
                 return transform.DOLocalMoveX(-proposedOffest, 0.5f).SetEase(Ease.InBack).Play();
             default:
                 return base.DOTransition(trType, prms);

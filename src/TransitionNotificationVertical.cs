@@ -20,8 +20,7 @@ public class TransitionNotificationVertical : TransitionFocus
         if (prms.Length == 0)
         {
             System.Array.Resize(ref prms, 1);
-            var param = new WinTransitionBase.ParamForInit() { floatValue = 0f };
-            prms[0] = param;
+            prms[0] = new WinTransitionBase.ParamForInit() { floatValue = 0f };
         }
 
         // The floatValue of the first param sets the starting local x.
@@ -40,7 +39,6 @@ public class TransitionNotificationVertical : TransitionFocus
                 transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + proposedOffest, transform.localPosition.z);
                 return transform.DOLocalMoveY(0f, 0.5f).SetEase(Ease.OutBack).Play();
             case TransitionType.Hide:
-                transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, transform.localPosition.z);
                 return transform.DOLocalMoveY(-proposedOffest, 0.5f).SetEase(Ease.InBack).Play();
             default:
                 return base.DOTransition(trType, prms);

@@ -28,7 +28,7 @@ public class UIManagerParamsUtils
 			var res = prm as T;
 			if (res != null)
 			{
-				result.Add((T)res);
+				result.Add(res);
 			}
 		}
 
