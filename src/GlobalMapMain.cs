@@ -519,9 +519,9 @@ public class GlobalMapMain : MonoBehaviour
             return false;
         if (level.FrTutorial != null && !string.IsNullOrEmpty(level.FrTutorial.Fairy))
         {
-            Fairy pairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == level.FrTutorial.Fairy);
+            Fairy tutorialFairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == level.FrTutorial.Fairy);
             // If the tutorial fairy is already unblocked, the tutorial is skipped.
-            if (pairy != null && pairy.Blocked != true)
+            if (tutorialFairy != null && tutorialFairy.Blocked != true)
             {
                 return false;
             }
@@ -828,20 +828,20 @@ public class GlobalMapMain : MonoBehaviour
 
     public void OnAddFairy()
     {
-        var fFr = GameGlobals.PopUpSystem.GetPopUp<FakeChoiceFairy>(Hud);
-        if (fFr != null)
+        var fakeFairyScreen = GameGlobals.PopUpSystem.GetPopUp<FakeChoiceFairy>(Hud);
+        if (fakeFairyScreen != null)
         {
-            fFr.OnChangeRewardFairy += delegate(string name)
+            fakeFairyScreen.OnChangeRewardFairy += delegate(string name)
             {
                 ActivationFairy = name;
-                fFr.OnHide += delegate
+                fakeFairyScreen.OnHide += delegate
                 {
                     ActiveFairyByName(ActivationFairy);
                     var passedLevelReward = RewardType.NewFairy;
                     ShowWinTestRewardWindow(passedLevelReward);
                 };
             };
-            fFr.Show(true, true, 0.5f);
+            fakeFairyScreen.Show(true, true, 0.5f);
         }
     }
 
@@ -903,10 +903,10 @@ public class GlobalMapMain : MonoBehaviour
 
     private void ActiveFairyByName(string name)
     {
-        var pairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == name);
-        if (pairy)
+        var fairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == name);
+        if (fairy)
         {
-            pairy.Blocked = false;
+            fairy.Blocked = false;
         }
     }
 
@@ -959,22 +959,22 @@ public class GlobalMapMain : MonoBehaviour
            
     public void OnADButton()
     {
-        var adStreeScreen = UIManager.Instance.CreateWindowAndShow<ViewingVideoOffers, INoModel>("gui/ViewingVideoOffers");
+        var videoOffersScreen = UIManager.Instance.CreateWindowAndShow<ViewingVideoOffers, INoModel>("gui/ViewingVideoOffers");
 
         var rewards = new List<ItemReward>();
-        var GG = GameGlobals.Instance;
+        var globals = GameGlobals.Instance;
 
         // Works on a copy, so removing the life reward never changes the inspector list.
         rewards.AddRange(this.rewards);
 
         // The life reward is dropped when lives are already at the maximum. List.Remove takes out
         // only its first occurrence.
-        if (ignoreOnFullLifes != null && GG.LifeCount >= GameGlobals.MaxLifes)
+        if (ignoreOnFullLifes != null && globals.LifeCount >= GameGlobals.MaxLifes)
         {
             rewards.Remove(ignoreOnFullLifes);
         }
 
-        adStreeScreen.winScript.Rewards.AddRange(rewards); // It's okay to have duplicates here!
+        videoOffersScreen.winScript.Rewards.AddRange(rewards); // It's okay to have duplicates here!
     }
 
     #endregion
