@@ -102,7 +102,7 @@ public class TerrainRoll : MonoBehaviour {
 		for (int i = 0; i < Clouds.Length; i++) {
 			Clouds [i] = GameObject.Find ("Clouds" + (i + 1));
 		}
-		MeshRenderer meshRenderer = (MeshRenderer)GameObject.Find("SkyPlane").gameObject.GetComponent<MeshRenderer>();
+		MeshRenderer meshRenderer = GameObject.Find("SkyPlane").GetComponent<MeshRenderer>();
 		// A copy of the sky material, so SetColor never changes the shared asset.
 		SkyMaterial = UnityEngine.Object.Instantiate(meshRenderer.sharedMaterials[0]);
 		meshRenderer.material = SkyMaterial;
@@ -305,20 +305,20 @@ public class TerrainRoll : MonoBehaviour {
 			// destroyed and the earlier chapter loads into slot 0.
 			if (c.z + delta > -1.2f) {
 				
-				int startChapter = this.startChapter - 1;
+				int chapterToLoad = this.startChapter - 1;
 
-				if (startChapter < 0)
+				if (chapterToLoad < 0)
 					return;
 
 				//Move all chapters one item right, first - to last
-				GameObject firstChapter = Chapters[2];
+				GameObject droppedChapter = Chapters[2];
 				Chapters [2] = Chapters [1];
 				Chapters [1] = Chapters [0];
 				Chapters [0] = null;
 				
-				Destroy(firstChapter);
+				Destroy(droppedChapter);
 
-				LoadChapter (startChapter, 0);
+				LoadChapter (chapterToLoad, 0);
 				this.startChapter--;
 			}
 		}
@@ -331,21 +331,21 @@ public class TerrainRoll : MonoBehaviour {
 			// Chapter 1 passing -0.9 shifts the window forward. The window holds
 			// startChapter..startChapter+2, so +3 is the next chapter.
 			if (c.z + delta < -0.9f) {
-				int startChapter = this.startChapter + 3;
-				GameObject firstChapter = Chapters [0];
+				int chapterToLoad = this.startChapter + 3;
+				GameObject droppedChapter = Chapters [0];
 
 				//Move all chapters one item left, first - to last
 				Chapters[0] = Chapters[1];
 				Chapters[1] = Chapters[2];
 				Chapters[2] = null;
 				
-				Destroy(firstChapter);
+				Destroy(droppedChapter);
 
 				this.startChapter++;
 
 				// At the end of the story line slot 2 stays null.
-				if (startChapter < SingletonBehaviour<GameGlobals>.Instance.StoryLine.Chapters.Count) {
-					LoadChapter (startChapter, 2);
+				if (chapterToLoad < SingletonBehaviour<GameGlobals>.Instance.StoryLine.Chapters.Count) {
+					LoadChapter (chapterToLoad, 2);
 				}
 			}
 		}
@@ -417,7 +417,7 @@ public class TerrainRoll : MonoBehaviour {
 			return false;
 		}
 		
-		GameObject obj = UnityEngine.Object.Instantiate (loaded) as GameObject;
+		GameObject obj = UnityEngine.Object.Instantiate (loaded);
 		obj.transform.position = new Vector3(0, 0, ChapterOffset * arrayIndex);
 		
 		Chapters[arrayIndex] = obj;
@@ -633,7 +633,7 @@ public class TerrainRoll : MonoBehaviour {
 		Camera cam = GlobalMapMain.Current.Camera3D;
 		Ray clickRay = cam.ScreenPointToRay (Input.mousePosition);
 
-		float maxZ = 0;
+		float maxDot = 0;
 		float desired = 0;
 		foreach (GameObject chapter in Chapters) {
 			if (chapter != null) {
@@ -650,17 +650,17 @@ public class TerrainRoll : MonoBehaviour {
 							
 							float pointDir = Vector3.Dot(clickRay.direction, dir);
 							
-							// Picks the point closest in direction to the click ray. maxZ starts
+							// Picks the point closest in direction to the click ray. maxDot starts
 							// at 0, so points behind the ray never win.
-							if (maxZ < pointDir) {
-								maxZ = pointDir;
+							if (maxDot < pointDir) {
+								maxDot = pointDir;
 								desired = point.FlatPos().z;
 							}
 						}
 					}
 			}
 		}
-		if (maxZ != 0)
+		if (maxDot != 0)
 			MoveToPosition(desired, true);
 	}
 
@@ -670,10 +670,10 @@ public class TerrainRoll : MonoBehaviour {
 	/// and angle z/2. For (0, 0, π) that gives (0, -2, 2).
 	/// </summary>
 	static Vector3 spherify(Vector3 pt) {
-		float radius1 = pt.y + 2f;
+		float radius = pt.y + 2f;
 		float alpha = pt.z * 0.5f;
 		
-		return new Vector3 (pt.x, Mathf.Cos(alpha) * radius1 - 2f, Mathf.Sin(alpha) * radius1);
+		return new Vector3 (pt.x, Mathf.Cos(alpha) * radius - 2f, Mathf.Sin(alpha) * radius);
 	}
 
 	private float LastPosition() {
