@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 public class FairysScrollPanel : ManagedWindow<INoModel> {
 
-    private const float screenWeight = 800.0f;
+    private const float screenWidth = 800.0f;
 
     public GameObject FairiesScroll;
     public SkillPanel FairieOptionRenerer;
@@ -20,7 +20,7 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
     private List<SkillPanel> FairyPanels;
 
     private int screenscount;
-    private float scrollWeight;
+    private float scrollWidth;
     private Fairy TargetCharacter;
     private Skill newSkill;
 
@@ -147,7 +147,7 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
         SingletonBehaviour<GameGlobals>.Instance.OnOpenNotificationPanel += FairyAnimationOff;
 
         ScrollPage scroll = GetComponentInChildren<ScrollPage>(true);
-        scroll.Cell = screenWeight;
+        scroll.Cell = screenWidth;
         scroll.OnEndDragEvent += OnEndDrag;
 
         // Dragging is disabled during a tutorial or an opening, so the player cannot scroll away
@@ -160,12 +160,12 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
         SelectAnimation.gameObject.SetActive(false);
         screenscount = SingletonBehaviour<GameGlobals>.Instance.Fairys.Pool.Count;
         RectTransform scrollRec = FairiesScroll.GetComponent<RectTransform>();
-        scrollWeight = screenWeight * screenscount;
+        scrollWidth = screenWidth * screenscount;
 
         // The content is 800 units per fairy, centred on its anchor. Six fairies give a width of
         // 4800, so offsets of -2400 and +2400.
-        scrollRec.offsetMin = new Vector2(-(scrollWeight / 2), scrollRec.offsetMin.y);
-        scrollRec.offsetMax = new Vector2(scrollWeight / 2, scrollRec.offsetMax.y);
+        scrollRec.offsetMin = new Vector2(-(scrollWidth / 2), scrollRec.offsetMin.y);
+        scrollRec.offsetMax = new Vector2(scrollWidth / 2, scrollRec.offsetMax.y);
 
         FairyPanels = new List<SkillPanel>();
         for(int i = 0; i < SingletonBehaviour<GameGlobals>.Instance.Fairys.Pool.Count; i++)
@@ -287,7 +287,7 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
 
 		// Each step of id moves the strip 800 units left. With screenscount 6, id 0 gives x = 800
 		// * 2.5 = 2000 and id 5 gives x = -2000.
-		FairiesScroll.transform.DOLocalMove(new Vector3(screenWeight * (screenscount - id - 3.5f), 0f, 0f), 0.25f).SetEase(Ease.Unset).Play().OnKill(ScrollComplete);
+		FairiesScroll.transform.DOLocalMove(new Vector3(screenWidth * (screenscount - id - 3.5f), 0f, 0f), 0.25f).SetEase(Ease.Unset).Play().OnKill(ScrollComplete);
     }
 
     private void ChangeStatusButton(int id)

@@ -229,11 +229,11 @@ namespace RewardSystem
 
         private void ShowChestAnimation(string anim, GameObject chest)
         {
-            var stat = chest.GetComponentInChildren<Animation>();
-            if (stat != null)
+            var chestAnimation = chest.GetComponentInChildren<Animation>();
+            if (chestAnimation != null)
             {
-                stat.Play(anim, PlayMode.StopAll);
-                stat.clip.wrapMode = WrapMode.PingPong;
+                chestAnimation.Play(anim, PlayMode.StopAll);
+                chestAnimation.clip.wrapMode = WrapMode.PingPong;
             }
         }
 
@@ -357,10 +357,10 @@ namespace RewardSystem
                 chistRay.transform.parent = AnimationPlace.transform;
                 chistRay.transform.localScale = Vector3.one;
                 chistRay.transform.localPosition = Vector3.zero;
-                var pr = chistRay.transform.Find("splash");
-                if (pr != null)
+                var splash = chistRay.transform.Find("splash");
+                if (splash != null)
                 {
-                    pr.GetComponent<ParticleSystem>().Play();
+                    splash.GetComponent<ParticleSystem>().Play();
                 }
             }
             StartCoroutine(CloseWindow(5f));
@@ -411,12 +411,12 @@ namespace RewardSystem
             var rnd = new System.Random();
             // Only unblocked fairies can hand over the skill. If there are none, nothing is
             // granted or shown.
-            var fairo1 = g.Fairys.Pool.Where(o => !o.Blocked);
-            var fairos = fairo1.OrderBy(o => rnd.Next()).ToArray();
+            var unblockedFairies = g.Fairys.Pool.Where(o => !o.Blocked);
+            var shuffledFairies = unblockedFairies.OrderBy(o => rnd.Next()).ToArray();
 
-            if (fairos.Length > 0)
+            if (shuffledFairies.Length > 0)
             {
-                var fairyObject = Instantiate(fairos[0].gameObject);
+                var fairyObject = Instantiate(shuffledFairies[0].gameObject);
                 var fairy = fairyObject.GetComponent<Fairy>();
                 // The first skill whose Id contains the reward item receives Count charges. If
                 // none match, only the animation plays.
