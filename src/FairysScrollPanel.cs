@@ -243,8 +243,6 @@ public class FairysScrollPanel : ManagedWindow<INoModel> {
     {
         foreach (SkillPanel item in FairyPanels)
 		{
-            string nm = item.Model.name;
-
             // Only the first panel flagged as Tutorial plays the opening.
             if(item.Model.Tutorial)
 			{

@@ -49,8 +49,7 @@ public class GlobalMapMain : MonoBehaviour
 
     private void Awake()
     {
-        SuperSonicHost ssh = SuperSonicHost.Instance;
-        ssh.Register();
+        SuperSonicHost.Instance.Register();
 
         Current = this;
         // The Camera3D field is always replaced by the scene object of that name, whatever the
@@ -369,7 +368,7 @@ public class GlobalMapMain : MonoBehaviour
                     // neither applies, the skill Id is shown.
                     if (!String.IsNullOrEmpty(level.Description))
                     {
-                        description = level.Description; ;
+                        description = level.Description;
                     }
                     else
                     {
@@ -407,7 +406,7 @@ public class GlobalMapMain : MonoBehaviour
                     GameGlobals.Instance.CurrencyCount.Analytics.SetAddOperationReason(CurrencyAddReason.Gift);
                     GameGlobals.Instance.CurrencyCount.Add(alterGems);
 
-                    var windowGem = RewardsPopUp.ShowSprite(gemSprite, descriptionGem);
+                    RewardsPopUp.ShowSprite(gemSprite, descriptionGem);
                 };
                 // The gem grant runs only in the callback, after the "Gift" purchase data has been
                 // updated.
@@ -609,7 +608,7 @@ public class GlobalMapMain : MonoBehaviour
     /// <param name="newSkill">New skill for this character</param>
     public void ShowFairyOptionWindow(Fairy character, Skill newSkill, FarysTutorial fTutorial, string openItem)
     {
-        var window = UIManager.Instance.CreateWindowAndShow<FairysScrollPanel, INoModel>("gui/character/FairysOptionScreen", null, 
+        UIManager.Instance.CreateWindowAndShow<FairysScrollPanel, INoModel>("gui/character/FairysOptionScreen", null, 
                                 character,
                                 newSkill,
                                 fTutorial,
@@ -818,8 +817,7 @@ public class GlobalMapMain : MonoBehaviour
                 fakeSkillScreen.OnHide += delegate
                 {
                     ActiveFairySkill(ActivationSkill);
-                    var passedLevelReward = RewardType.NewSkill;
-                    ShowWinTestRewardWindow(passedLevelReward);
+                    ShowWinTestRewardWindow(RewardType.NewSkill);
                 };
             };
             fakeSkillScreen.Show(true, 0.5f);
@@ -837,8 +835,7 @@ public class GlobalMapMain : MonoBehaviour
                 fakeFairyScreen.OnHide += delegate
                 {
                     ActiveFairyByName(ActivationFairy);
-                    var passedLevelReward = RewardType.NewFairy;
-                    ShowWinTestRewardWindow(passedLevelReward);
+                    ShowWinTestRewardWindow(RewardType.NewFairy);
                 };
             };
             fakeFairyScreen.Show(true, true, 0.5f);

@@ -83,7 +83,7 @@ public class LevelPoint : TerrainElement
 	{
 		var tm = gameObject.GetComponentInChildren<TextMesh>();
 		// Numbers are one-based: Index 0 shows "1".
-		tm.text = (desc.Index + 1).ToString(); ;
+		tm.text = (desc.Index + 1).ToString();
 		Info = desc;
 		// State comes from saved statistics and must be set before UpdateMaterial draws it.
 		State = GetState(Info.Name);
@@ -181,13 +181,13 @@ public class LevelPoint : TerrainElement
 		if (State == LevelPointStates.LockedGlobal)
 		{
 			tm.transform.localPosition = new Vector3(0, 0.075f, 0.04f);
-			tm.transform.localEulerAngles = new Vector3(85, 0, 0); ;
+			tm.transform.localEulerAngles = new Vector3(85, 0, 0);
 			tm.transform.localScale = new Vector3(0.2f, 0.2f, 0.2f);
 
 		} else
 		{
 			tm.transform.localPosition = new Vector3(0, 0.08f, -0.075f);
-			tm.transform.localEulerAngles = new Vector3(45, 0, 0); ;
+			tm.transform.localEulerAngles = new Vector3(45, 0, 0);
 			tm.transform.localScale = new Vector3(0.125f, 0.125f, 0.125f);
 		}
 

@@ -230,7 +230,7 @@ public class OptionSetPanel : AnimatedPanel
         AnimationHalfButton animationButtopn = object_.GetComponent<AnimationHalfButton>();
         if (animationButtopn)
         {
-            animationButtopn.GetComponent<AnimationHalfButton>().StopAnimation();
+            animationButtopn.StopAnimation();
         }
     }
 
@@ -383,7 +383,7 @@ public class OptionSetPanel : AnimatedPanel
     /// <returns>sound</returns>
     private bool CheckSoundSprite()
     {
-        return SoundButton.GetComponent<Image>().sprite == SoundOn ? true : false;
+        return SoundButton.GetComponent<Image>().sprite == SoundOn;
     }
 
     /// <summary>
@@ -392,7 +392,7 @@ public class OptionSetPanel : AnimatedPanel
     /// <returns>music</returns>
     private bool CheckMusicSprite()
     {
-        return MusicButton.GetComponent<Image>().sprite == MusicOn ? true : false;
+        return MusicButton.GetComponent<Image>().sprite == MusicOn;
     }
 
     /// <summary>

@@ -135,7 +135,7 @@ public class TerrainRoll : MonoBehaviour {
 			if (time >= 2.0f) {
 				if (IsFirstScroll) {
 					object[] param = new object[0];
-					UIManager.WindowScriptPair<StartFairyWindow> window = UIManager.Instance.CreateWindowAndShow<StartFairyWindow, INoModel>("gui/StartFairyWindow", null, param);
+					UIManager.Instance.CreateWindowAndShow<StartFairyWindow, INoModel>("gui/StartFairyWindow", null, param);
 					IsFirstScroll = false;
 				}
 				IsSmoothScroll = false;

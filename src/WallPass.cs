@@ -96,7 +96,7 @@ public class WallPass : TerrainElement
 		{
 			SingletonBehaviour<GameGlobals>.Instance.WallPassTime=DateTime.MaxValue;
 			SingletonBehaviour<GameGlobals>.Instance.isDataDirty=true;
-			var bundle=UIManager.Instance.CreateWindowAndShow<UnderConstructionPopUp, INoModel>("popups/UnderConstructionPopUp");
+			UIManager.Instance.CreateWindowAndShow<UnderConstructionPopUp, INoModel>("popups/UnderConstructionPopUp");
 		}
 		else
 		{

@@ -103,7 +103,6 @@ namespace RewardSystem
 
         private void GenerateSkillRewards()
         {
-            var g = GameGlobals.Instance;
             var rnd = new System.Random();
 
             drop.ForEach(o => o.gameObject.SetActive(false));
