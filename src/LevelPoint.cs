@@ -103,8 +103,8 @@ public class LevelPoint : TerrainElement
 		{
 			if (State != LevelPointStates.WallPassed)
 			{
-				var skillDesc = GameGlobals.Instance.Skills.Get(Info.Skill);
-				if (skillDesc)
+				var skill = GameGlobals.Instance.Skills.Get(Info.Skill);
+				if (skill)
 					Chest.Init(this);
 			}
 		}
@@ -116,10 +116,10 @@ public class LevelPoint : TerrainElement
 		// The fairy is shown until the gate is passed; a name missing from the pool gives no box.
 		if (State != LevelPointStates.WallPassed)
 		{
-			var testFairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fry => fry.name == fairy);
+			var levelFairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fry => fry.name == fairy);
 		
-			if (testFairy != null)
-				fairyBox = FairyBox.Init(this, testFairy);
+			if (levelFairy != null)
+				fairyBox = FairyBox.Init(this, levelFairy);
 		}
 	}
 
