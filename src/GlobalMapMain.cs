@@ -49,8 +49,7 @@ public class GlobalMapMain : MonoBehaviour
 
     private void Awake()
     {
-        SuperSonicHost ssh = SuperSonicHost.Instance;
-        ssh.Register();
+        SuperSonicHost.Instance.Register();
 
         Current = this;
         // The Camera3D field is always replaced by the scene object of that name, whatever the
@@ -369,7 +368,7 @@ public class GlobalMapMain : MonoBehaviour
                     // neither applies, the skill Id is shown.
                     if (!String.IsNullOrEmpty(level.Description))
                     {
-                        description = level.Description; ;
+                        description = level.Description;
                     }
                     else
                     {
@@ -407,7 +406,7 @@ public class GlobalMapMain : MonoBehaviour
                     GameGlobals.Instance.CurrencyCount.Analytics.SetAddOperationReason(CurrencyAddReason.Gift);
                     GameGlobals.Instance.CurrencyCount.Add(alterGems);
 
-                    var windowGem = RewardsPopUp.ShowSprite(gemSprite, descriptionGem);
+                    RewardsPopUp.ShowSprite(gemSprite, descriptionGem);
                 };
                 // The gem grant runs only in the callback, after the "Gift" purchase data has been
                 // updated.
@@ -519,9 +518,9 @@ public class GlobalMapMain : MonoBehaviour
             return false;
         if (level.FrTutorial != null && !string.IsNullOrEmpty(level.FrTutorial.Fairy))
         {
-            Fairy pairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == level.FrTutorial.Fairy);
+            Fairy tutorialFairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == level.FrTutorial.Fairy);
             // If the tutorial fairy is already unblocked, the tutorial is skipped.
-            if (pairy != null && pairy.Blocked != true)
+            if (tutorialFairy != null && tutorialFairy.Blocked != true)
             {
                 return false;
             }
@@ -609,7 +608,7 @@ public class GlobalMapMain : MonoBehaviour
     /// <param name="newSkill">New skill for this character</param>
     public void ShowFairyOptionWindow(Fairy character, Skill newSkill, FarysTutorial fTutorial, string openItem)
     {
-        var window = UIManager.Instance.CreateWindowAndShow<FairysScrollPanel, INoModel>("gui/character/FairysOptionScreen", null, 
+        UIManager.Instance.CreateWindowAndShow<FairysScrollPanel, INoModel>("gui/character/FairysOptionScreen", null, 
                                 character,
                                 newSkill,
                                 fTutorial,
@@ -818,8 +817,7 @@ public class GlobalMapMain : MonoBehaviour
                 fakeSkillScreen.OnHide += delegate
                 {
                     ActiveFairySkill(ActivationSkill);
-                    var passedLevelReward = RewardType.NewSkill;
-                    ShowWinTestRewardWindow(passedLevelReward);
+                    ShowWinTestRewardWindow(RewardType.NewSkill);
                 };
             };
             fakeSkillScreen.Show(true, 0.5f);
@@ -828,20 +826,19 @@ public class GlobalMapMain : MonoBehaviour
 
     public void OnAddFairy()
     {
-        var fFr = GameGlobals.PopUpSystem.GetPopUp<FakeChoiceFairy>(Hud);
-        if (fFr != null)
+        var fakeFairyScreen = GameGlobals.PopUpSystem.GetPopUp<FakeChoiceFairy>(Hud);
+        if (fakeFairyScreen != null)
         {
-            fFr.OnChangeRewardFairy += delegate(string name)
+            fakeFairyScreen.OnChangeRewardFairy += delegate(string name)
             {
                 ActivationFairy = name;
-                fFr.OnHide += delegate
+                fakeFairyScreen.OnHide += delegate
                 {
                     ActiveFairyByName(ActivationFairy);
-                    var passedLevelReward = RewardType.NewFairy;
-                    ShowWinTestRewardWindow(passedLevelReward);
+                    ShowWinTestRewardWindow(RewardType.NewFairy);
                 };
             };
-            fFr.Show(true, true, 0.5f);
+            fakeFairyScreen.Show(true, true, 0.5f);
         }
     }
 
@@ -903,10 +900,10 @@ public class GlobalMapMain : MonoBehaviour
 
     private void ActiveFairyByName(string name)
     {
-        var pairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == name);
-        if (pairy)
+        var fairy = GameGlobals.Instance.Fairys.Pool.FirstOrDefault(fr => fr.name == name);
+        if (fairy)
         {
-            pairy.Blocked = false;
+            fairy.Blocked = false;
         }
     }
 
@@ -959,22 +956,22 @@ public class GlobalMapMain : MonoBehaviour
            
     public void OnADButton()
     {
-        var adStreeScreen = UIManager.Instance.CreateWindowAndShow<ViewingVideoOffers, INoModel>("gui/ViewingVideoOffers");
+        var videoOffersScreen = UIManager.Instance.CreateWindowAndShow<ViewingVideoOffers, INoModel>("gui/ViewingVideoOffers");
 
         var rewards = new List<ItemReward>();
-        var GG = GameGlobals.Instance;
+        var globals = GameGlobals.Instance;
 
         // Works on a copy, so removing the life reward never changes the inspector list.
         rewards.AddRange(this.rewards);
 
         // The life reward is dropped when lives are already at the maximum. List.Remove takes out
         // only its first occurrence.
-        if (ignoreOnFullLifes != null && GG.LifeCount >= GameGlobals.MaxLifes)
+        if (ignoreOnFullLifes != null && globals.LifeCount >= GameGlobals.MaxLifes)
         {
             rewards.Remove(ignoreOnFullLifes);
         }
 
-        adStreeScreen.winScript.Rewards.AddRange(rewards); // It's okay to have duplicates here!
+        videoOffersScreen.winScript.Rewards.AddRange(rewards); // It's okay to have duplicates here!
     }
 
     #endregion
