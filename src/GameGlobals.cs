@@ -510,7 +510,7 @@ public const float BrickSwapTime = 0.2f;
 
         CurrencyCount.FirstGemsSubtracted = Profiles.GetBool("FirstGemsSubtracted", false);
 
-        LifeCount = Profiles.GetInt("LifeCount", 5);
+        LifeCount = Profiles.GetInt("LifeCount", MaxLifes);
 
         IsFirstStart = Profiles.GetBool("IsFirstStart", true);
 
@@ -608,16 +608,16 @@ public const float BrickSwapTime = 0.2f;
         // While UndyendTime is in the future, lives stay pinned at 5.
         if (UndyendTime > GlobalIngameTime)
         {
-            if (LifeCount != 5)
+            if (LifeCount != MaxLifes)
             {
-                LifeCount = 5;
+                LifeCount = MaxLifes;
             }
         }
 
         // Awards at most one life per frame. Adding the wait to the old deadline keeps the
         // schedule from drifting. At full lives the deadline keeps sliding forward, so the
         // countdown starts when a life is spent.
-        if (LifeCount < 5)
+        if (LifeCount < MaxLifes)
         {
             if (TimeToAwardLife < GlobalIngameTime)
             {
@@ -856,7 +856,7 @@ public const float BrickSwapTime = 0.2f;
         // no-more-lives panel, 1–4 offers a purchase, and exactly 5 shows "full".
         _switchButton.OnLife += () =>
         {
-            if (SingletonBehaviour<GameGlobals>.Instance.LifeCount > 5 || SingletonBehaviour<GameGlobals>.Instance.UndyendTime > SingletonBehaviour<GameGlobals>.Instance.GlobalIngameTime)
+            if (SingletonBehaviour<GameGlobals>.Instance.LifeCount > MaxLifes || SingletonBehaviour<GameGlobals>.Instance.UndyendTime > SingletonBehaviour<GameGlobals>.Instance.GlobalIngameTime)
             {
                 NotificationPopUpNew.Show(Utils.ConvertKey("key_life_is_full"), 0f, NotificationPopUpNew.FAIRY_HAPPY, string.Empty, string.Empty, string.Empty, NotificationPopUpNew.NOBUTTON, 0.5f, null, null, null, true);
             }
@@ -864,7 +864,7 @@ public const float BrickSwapTime = 0.2f;
             {
                 UIManager.Instance.CreateWindowAndShow<OnMoreLifs, INoModel>("gui/NoMoreLifePanel", null, new object[0]);
             }
-            else if (SingletonBehaviour<GameGlobals>.Instance.LifeCount > 0 && SingletonBehaviour<GameGlobals>.Instance.LifeCount < 5)
+            else if (SingletonBehaviour<GameGlobals>.Instance.LifeCount > 0 && SingletonBehaviour<GameGlobals>.Instance.LifeCount < MaxLifes)
             {
                 SingletonBehaviour<GameGlobals>.Instance.Notification(Localization.GetLocalizedString("key_neddmorelife"), 0f, NotificationPopUp.FAIRY_HAPPY, Localization.GetLocalizedString("key_bank"), "Cancel", string.Empty, NotificationPopUp.TWO_BUTTON, 0.5f, LifeBuyWindows, null, null, true);
             }
