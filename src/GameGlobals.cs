@@ -236,11 +236,11 @@ public const float BrickSwapTime = 0.2f;
     {
         get
         {
-            float AspectRatio = (float)Screen.height / (float)Screen.width;
+            float ratio = (float)Screen.height / Screen.width;
 
-            if (AspectRatio >= 1.7)
+            if (ratio >= 1.7)
                 return global::AspectRatio.AS_16_9;
-            else if (AspectRatio >= 1.49)
+            else if (ratio >= 1.49)
                 return global::AspectRatio.AS_3_2;
             else
                 return global::AspectRatio.AS_4_3;
@@ -824,13 +824,13 @@ public const float BrickSwapTime = 0.2f;
 
         // Activates this object itself, not go.
         base.gameObject .SetActive(true);
-        int getSiblingIndex = (go.transform.GetSiblingIndex());
+        int siblingIndex = (go.transform.GetSiblingIndex());
 
-        this.LifeButton.gameObject.transform.SetSiblingIndex(getSiblingIndex);
-        this.CurrencyButton.gameObject.transform.SetSiblingIndex(getSiblingIndex);
+        this.LifeButton.gameObject.transform.SetSiblingIndex(siblingIndex);
+        this.CurrencyButton.gameObject.transform.SetSiblingIndex(siblingIndex);
 
         // Both buttons take go's old sibling index, and go is then moved three places back.
-        go.transform.SetSiblingIndex(getSiblingIndex - 3);
+        go.transform.SetSiblingIndex(siblingIndex - 3);
     }
 
     public void SetVisibleTopPanel(bool visible)
@@ -846,15 +846,15 @@ public const float BrickSwapTime = 0.2f;
 
     public void ShowLifeCountButton()
     {
-        GameObject swicthButtonGo = UnityEngine.Object.Instantiate(Resources.Load("gui/LifeCounterButton")) as GameObject;
-        swicthButtonGo.transform.SetParent(this.Hud.transform);
-        swicthButtonGo.transform.localScale = Vector3.one * 1.25f;
+        GameObject buttonGo = UnityEngine.Object.Instantiate(Resources.Load("gui/LifeCounterButton")) as GameObject;
+        buttonGo.transform.SetParent(this.Hud.transform);
+        buttonGo.transform.localScale = Vector3.one * 1.25f;
 
-        LifeCountButton _switchButton = swicthButtonGo.GetComponent<LifeCountButton>();
+        LifeCountButton lifeButton = buttonGo.GetComponent<LifeCountButton>();
 
         // Checked in this order: unlimited or above 5 shows "full", 0 lives opens the
         // no-more-lives panel, 1–4 offers a purchase, and exactly 5 shows "full".
-        _switchButton.OnLife += () =>
+        lifeButton.OnLife += () =>
         {
             if (SingletonBehaviour<GameGlobals>.Instance.LifeCount > MaxLifes || SingletonBehaviour<GameGlobals>.Instance.UndyendTime > SingletonBehaviour<GameGlobals>.Instance.GlobalIngameTime)
             {
@@ -875,27 +875,27 @@ public const float BrickSwapTime = 0.2f;
 
         };
 
-        float liveHaveHeigth = (this.Hud.GetComponent<RectTransform>().rect.height);
-        _switchButton.Initialization(liveHaveHeigth);
-        this.LifeButton = _switchButton;
+        float hudHeight = (this.Hud.GetComponent<RectTransform>().rect.height);
+        lifeButton.Initialization(hudHeight);
+        this.LifeButton = lifeButton;
     }
 
     public void ShowCurencyCountButton()
     {
-        GameObject swicthButtonGo = UnityEngine.Object.Instantiate(Resources.Load("gui/CurencyCounterButton")) as GameObject;
-        swicthButtonGo.transform.SetParent(this.Hud.transform);
-        swicthButtonGo.transform.localScale = Vector3.one * 1.25f;
+        GameObject buttonGo = UnityEngine.Object.Instantiate(Resources.Load("gui/CurencyCounterButton")) as GameObject;
+        buttonGo.transform.SetParent(this.Hud.transform);
+        buttonGo.transform.localScale = Vector3.one * 1.25f;
 
-        CurencyCountButton _switchButton = swicthButtonGo.GetComponent<CurencyCountButton>();
+        CurencyCountButton currencyButton = buttonGo.GetComponent<CurencyCountButton>();
 
-        _switchButton.OnCurency += () =>
+        currencyButton.OnCurency += () =>
         {
             BankWindow();
         };
 
-        float liveHaveHeigth = (this.Hud.GetComponent<RectTransform>().rect.height);
-        _switchButton.Initialization(liveHaveHeigth);
-        this.CurrencyButton = _switchButton;
+        float hudHeight = (this.Hud.GetComponent<RectTransform>().rect.height);
+        currencyButton.Initialization(hudHeight);
+        this.CurrencyButton = currencyButton;
     }
     public void LifeBuyWindows()
     {
@@ -944,7 +944,7 @@ public const float BrickSwapTime = 0.2f;
         if (Integration.Instance.Facebook.isConnected())
         {
             object[] arg = new object[] { PanelStait.messagebox, FriendLifsState.AllFriens, true };
-            var loginWin = UIManager.Instance.CreateWindowAndShow<GetMoreLive, INoModel>(
+            UIManager.Instance.CreateWindowAndShow<GetMoreLive, INoModel>(
             "gui/LifeWallFriendPanel", null, arg);
         }
     }
