@@ -458,8 +458,6 @@ public const float BrickSwapTime = 0.2f;
 
             Profiles.Set("AutoChangeMusics", AutoChangeMusics);
 
-            Profiles.Set("AutoChangeMusics", AutoChangeMusics);
-
             Profiles.SetString("LeftFairy", Fairys.LeftFairy);
 
             Profiles.Set("FBLogined", Integration.Instance.Facebook.IsLoggedIn);
