@@ -121,12 +121,12 @@ public class AnalyticsController {
         }
     }
 
-    public void EventLevelEnd(int levelIndex, AnalyticsLevelResult result, AnalyticsLevelStars starts, AnalyticsUsedSkills usedSkills, int turnsLeft, int score)
+    public void EventLevelEnd(int levelIndex, AnalyticsLevelResult result, AnalyticsLevelStars stars, AnalyticsUsedSkills usedSkills, int turnsLeft, int score)
     {
         Debug.Log("AnalyticsController EventLevelEnd:: " + levelIndex);
         foreach (IAnalyticsWrapper w in analyticsWrappers)
         {
-            w.EventLevelEnd(levelIndex, result, starts, usedSkills, turnsLeft, score);
+            w.EventLevelEnd(levelIndex, result, stars, usedSkills, turnsLeft, score);
         }
     }
 

@@ -316,7 +316,6 @@ public class AnalyticsWrapperDeltaDNA : IAnalyticsWrapper
                                     .AddParam(AnalyticsSettings.PARAM_UIELEMENT, uiElement)
                                     .AddParam(AnalyticsSettings.PARAM_LEVEL_ID, nameByIndex);
         }
-        string gameeventst = gameEvent.ToString();
         Singleton<DDNA>.Instance.RecordEvent(gameEvent);
     }
 
@@ -352,7 +351,6 @@ public class AnalyticsWrapperDeltaDNA : IAnalyticsWrapper
                                     .AddParam(AnalyticsSettings.PARAM_TRANS_PRODUCTID, productID)
                                     .AddParam(AnalyticsSettings.PARAM_RESULT, result);
         }
-        string gameeventst = gameEvent.ToString();
         Singleton<DDNA>.Instance.RecordEvent(gameEvent);
     }
 }

@@ -163,7 +163,7 @@ public class AnalyticsWrapperUnity : IAnalyticsWrapper
         {
             // Each window produces its own event name, such as "ui_Shop". With no element, only
             // the name is sent, with a null dictionary.
-            Analytics.CustomEvent(AnalyticsSettings.EVENT_UIEVENT_PREFIX + uiWindow, (IDictionary<string, object>)null);
+            Analytics.CustomEvent(AnalyticsSettings.EVENT_UIEVENT_PREFIX + uiWindow, null);
         }
         else
         {

@@ -19,7 +19,7 @@ public  abstract class IAnalyticsWrapper
     /// AnalyticsController.GetCurrentLevelNameByIndex.
     /// </summary>
     public abstract void EventLevelStart(int levelIndex);
-    public abstract void EventLevelEnd(int levelIndex, AnalyticsLevelResult result, AnalyticsLevelStars starts, AnalyticsUsedSkills usedSkills, int turnsLeft, int score);
+    public abstract void EventLevelEnd(int levelIndex, AnalyticsLevelResult result, AnalyticsLevelStars stars, AnalyticsUsedSkills usedSkills, int turnsLeft, int score);
     public abstract void EventSkillUsed(string skillName, bool active, int currentLevelIndex);
 
     /// <summary>
@@ -35,8 +35,8 @@ public  abstract class IAnalyticsWrapper
 
     public abstract void EventTollBoothPassed(int levelIndex, WallPassReason reson);
 
-    public abstract void EventIncreaseGems(int levelIndex, CurrencyAddReason reasonint, int value);
-    public abstract void EventDecreaseGems(int levelIndex, CurrencySubReason reasonint, int value);
+    public abstract void EventIncreaseGems(int levelIndex, CurrencyAddReason reason, int value);
+    public abstract void EventDecreaseGems(int levelIndex, CurrencySubReason reason, int value);
     public abstract void EventFirstGemsAdd(int levelIndex, int value);
     public abstract void EventFirstGemsSub(int levelIndex, int value);
 
