@@ -63,7 +63,7 @@ namespace UnityEngine.Analytics
 
         public static AnalyticsResult CustomEvent(string customEventName)
         {
-            return CustomEvent(customEventName, (IDictionary<string, object>)null);
+            return CustomEvent(customEventName, null);
         }
 
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)

@@ -32,7 +32,7 @@ namespace Spine.Unity
             bool overwrite, string startingAnimation, bool startingLoop)
         {
             if (!overwrite && current != null && current.OwnerId == owner.GetInstanceID()) return current;
-            var data = new Spine.SkeletonData(() => animations());
+            var data = new Spine.SkeletonData(animations);
             var r = new SkeletonRuntime
             {
                 OwnerId = owner.GetInstanceID(),
