@@ -37,8 +37,7 @@ namespace DG.Tweening
         public static void ManualUpdate(float deltaTime, float unscaledDeltaTime)
         {
             _tweens.RemoveAll(t => !t.active || t.sequenced);
-            var snapshot = _tweens.ToArray();
-            foreach (var t in snapshot) t.RootUpdate(deltaTime);
+            foreach (var t in _tweens.ToArray()) t.RootUpdate(deltaTime);
             _tweens.RemoveAll(t => !t.active || t.sequenced);
         }
 

@@ -87,8 +87,7 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            var t = new Transform();
-            t.Attach(this);
+            new Transform().Attach(this);
             Runtime.Register(this);
             foreach (Type c in components) AddComponent(c);
         }
